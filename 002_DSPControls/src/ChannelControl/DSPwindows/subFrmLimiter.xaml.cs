@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DSP.Controls.ChannelControl.DSPwindows
+{
+    public partial class subFrmLimiter : Window
+    {
+        /// <summary>
+        /// This window has no controls or logic beyond its generated setup.
+        /// </summary>
+        public subFrmLimiter()
+        {
+            InitializeComponent();
+        }
+    }
+}
