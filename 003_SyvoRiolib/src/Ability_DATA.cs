@@ -1,4 +1,4 @@
-using kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib
 {

@@ -1,10 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using SyvoRio.lib;
-using SyvoRio.lib.dbCore.master;
-using SyvoRio.lib.sub;
 using System.Runtime.InteropServices.Marshalling;
 using System.Text.Json;
-using SyvoRio.lib.ch;
 using static SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib
 {

@@ -1,9 +1,7 @@
-using SyvoRio.view;
-using kStruct;
+using static SyvoRio.lib.kStruct;
 using System;
 using System.Net;
 using System.Threading.Tasks;
-using static kStruct.kStruct;
 
 namespace SyvoRio.lib
 {

@@ -4,8 +4,7 @@ using System.Timers;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.VisualBasic;
-using BS200HC;
-using static BS200HP.DataStruct;
+using static SyvoRio.lib.DataStruct;
 
 
 namespace SyvoRio.lib

@@ -6,6 +6,7 @@ using System.Text.Json.Serialization;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
+using static SyvoRio.lib.kStruct;
 
 
 
@@ -70,6 +71,7 @@ namespace SyvoRio.lib
         /// </summary>
         public const int MSG_PACKET_LEN = (16 + MSG_DATA_LEN);
         public const int MSG_HEADER_LEN = (16);
+        public const int Msgheader = MSG_HEADER_LEN;
         public const int UNIQUE_ID_SIZE = 16;
         public const byte kOFF = 0;
         public const byte kON = 0xFF;
@@ -140,6 +142,14 @@ namespace SyvoRio.lib
             kLowpass = 3,
             kHighpass = 4,
 
+        }
+        public enum PEQ_type : byte
+        {
+            PEQ_PEAK = 0, // kEqType.kParametric
+        }
+        public enum eq_type : byte
+        {
+            eq_BAND_PASS_1OCT = 0, // kEqType.kParametric
         }
         /// <summary>
         /// Listed in the same order as the kEqType values 0 to 4, so an index into this array
@@ -471,6 +481,12 @@ namespace SyvoRio.lib
             AES67 = 3,
             BLUETOOTH = 4,
             Other = 5,
+            DAC_STANDEN = 6,
+            Analog = ANALOG,
+            ADC = ANALOG,
+            AES_INPUT = AES_EBU,
+            DANTE_INPUT = DANTE,
+            BT_INPUT = BLUETOOTH,
         }
 
         public struct tag_port
@@ -540,6 +556,11 @@ namespace SyvoRio.lib
                     eqSection[i].q = 3;
                     eqSection[i].type = 17; //default
                 }
+            }
+            public enum Mbp_attr_tag : byte
+            {
+                BYPASS = 0,
+                UNBYPASS = 1,
             }
             public struct eq_attr
             {
@@ -1256,6 +1277,43 @@ namespace SyvoRio.lib
             ID_DYNAMICS = 21,
             ID_BEQ = 22,
             ID_PC = 101,
+            ID_SYSTEM = ID_SYS_MUTE,
+            PROC_DEIVE = ID_PRESET_Name,
+            PROC_GROUP = ID_GROUP_ID,
+            SYS = ID_SYS_MUTE - 1, // SYS + 1 is the system mute
+        }
+
+        /// <summary>
+        /// Command byte under ID_INPUT / ID_OUTPUT: the same numbers as InputCmd / OutputCmd.
+        /// </summary>
+        public enum DSP_HEADER_CMD : byte
+        {
+            ID_SYSTEM = 1,
+            ID_INPUT_CH_VOLUME = InputCmd.INPUT_GAIN,
+            ID_MUTE = InputCmd.INPUT_MUTE,
+            ID_INPUT_CH_INVERT = InputCmd.INPUT_POL,
+            ID_ROUTER = InputCmd.INPUT_SELECT,
+            ID_CH_LINK = InputCmd.INPUT_LINK,
+            ID_INPUT_NAME = InputCmd.INPUT_NAME,
+            ID_OUTPUT_NAME = OutputCmd.OUTPUT_NAME,
+            ID_DCA = 14,
+            ID_DCA_ASSIGN,
+            ID_MUTE_GROUP_ASSIGN,
+        }
+
+        public enum ParameterID
+        {
+            ID_DELAY = ProcID.ID_DELAY,
+            ID_OUTPUT = ProcID.ID_OUTPUT,
+        }
+
+        /// <summary>
+        /// Carried in tag_module_header.GroupID of a PC parameter request.
+        /// </summary>
+        public enum PacketType : byte
+        {
+            PK_MODULEALL = 0, // device data, not a group
+            PK_GETDATA = ParamType.ALL_CHANNEL_DATA,
         }
 
         public enum InputCmd : byte {
@@ -1306,6 +1364,7 @@ namespace SyvoRio.lib
             XOVER_LOWPASS_TYPE,
             XOVER_LOWPASS_FREQ,
             NON_CMD,
+            XOVER_NON = NON_CMD,
         }
         public enum FIR_Cmd : byte
         {
@@ -1657,6 +1716,44 @@ namespace SyvoRio.lib
             MSG_MEMORY_RES,
             MSG_POWERCORE_REQ,
             MSG_POWERCORE_RES,
+            MSG_PARAM_GET_REQ,
+            MSG_IPLIST_SAVE_REQ,
+            MSG_COLOR_SETTING_SAVE_REQ,
+            MSG_COLOR_SETTING_REQ,
+            DISPLAY_CTRL_REQ,
+            INFO_IPGROUP_ERROR,
+            BelvoRix_SYSTEM_RESET,
+            DEV_CMD_IDENTIFY,
+            // other names of the messages above
+            Header_ctrl_DspParamDownloadReq = MSG_SCENE_LOAD_REQ,
+            Header_ctrl_DspParamDownloadReqDspIn1 = MSG_INPUT_LOAD_REQ,
+            Header_ctrl_DspParamDownloadReqDspOut1 = MSG_OUTPUT_LOAD_REQ,
+            DSP_CTRL_SAVE_REQ = MSG_CURRENT_PRESET_SAVE_REQ,
+            MSG_PING_REQ = MSG_DEV_CONN_REQ,
+            MSG_POWERCORE_CNCT_REQ = MSG_DEV_CONN_REQ,
+            MSG_LINECHECK_REQ = MSG_DEV_DISCONN_REQ,
+            MSG_POWERCORE_HANDSHAKE_RESPONSE = MSG_HANDSHAKE_REQ,
+            DEVICECONFIG_SET = MSG_DEV_CONFIG_REQ,
+            SET_DEVICE_DETAIL = MSG_DEV_CONFIG_REQ,
+            BelvoRix_RESP_GPI = MSG_GPIO_SET_REQ,
+            MSG_FP_READ = MSG_GPI_GET_REQ,
+            MSG_GPIO_READ = MSG_GPO_GET_REQ,
+            DSP_FIR_REQ = MSG_FIR_REQ,
+            MSG_FIR_DATA_SAVE_RES = MSG_FIR_DATA_REQ,
+            MSG_DSP_BACK_DOOR = MSG_RUN_BOOTMODE_REQ,
+            BelvoRix_BACKUP_PARAMS = MSG_BACKUP_REQ,
+            MSG_SCENE_NAME_REQ = MSG_NAME_REQ,
+            MSG_DBID_REQ = MSG_DBID_GET,
+            SET_DSP_COLOR = MSG_COLOR_SET,
+            GET_DSP_COLOR = MSG_COLOR_GET,
+            VOLUME_TYPE = MSG_DISABLE_VOLUME_REQ,
+            WIFI_STATUS = MSG_WIFI_CONFIG_REQ,
+            MSG_WIFI_CTRL_REQ = MSG_WIFI_CONFIG_REQ,
+            PANEL_BRIGHTNESS = MSG_BRIGHTNESS_SET_REQ,
+            MSG_CFG_REQ = MSG_CONFIG_SET,
+            MSG_MEMORY_SET_REQ = MSG_MEMORY_SET,
+            MSG_MEMORY_GET_REQ = MSG_MEMORY_GET,
+            MSG_POWERCORE_REQ_EX = MSG_POWERCORE_REQ,
             /// <summary>
             /// 0xFF serves as the no-message marker. It sits outside the run of values that counts
             /// up from 1.
@@ -1794,6 +1891,13 @@ namespace SyvoRio.lib
             ID_HARDWARE_MODEL,
             ID_ABILITY,
             ID_WIFI_SSID_LIST,
+            DEVICE_WIFIMODE = ID_WIFI,
+            GT_BAT = ID_BATTERY,
+            Device_BATTERY_CFG = ID_BATTERY,
+            Device_BatteryATT_CFG = ID_SUB_MODEL,
+            GT_GENERAL = ID_HARDWARE_MODEL,
+            GT_PARAM = ID_ABILITY,
+            GT_WIFI = ID_WIFI_SSID_LIST,
         }
 
         public enum cfg_WIFI : byte
@@ -1848,6 +1952,7 @@ namespace SyvoRio.lib
             PEAK_DYNAMIC = 4,
             PEQ = 5,
             AUX_DATA = 6,
+            GEQ_80BAND = GEQ,
             /// <summary>
             /// The values 0xFE and 0xFF are kept apart from the data-block codes that count up from
             /// 0.

@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib
 {

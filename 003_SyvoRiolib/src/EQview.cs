@@ -1,3 +1,4 @@
+using SyvoRio.lib.ViewModels;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

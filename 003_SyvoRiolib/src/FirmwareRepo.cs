@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
 using System.Collections.Specialized;
 using System.IO;
 using System.Runtime.InteropServices;

@@ -1,4 +1,3 @@
-using kLib;
 using System;
 using System.Runtime.InteropServices;
 using static SyvoRio.lib.kStruct;

@@ -1,8 +1,4 @@
-using SyvoRio.lib.DataStruct.Types;
-using Gangnam_STYLE.net;
-using Gangnam_STYLE.Types.ConnectionDSP;
-using Gangnam_STYLE.Types.Models;
-using kStruct;
+using static SyvoRio.lib.kStruct;
 
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using DataStruct;
+using static SyvoRio.lib.DataStruct;
 using System;
 using System.Threading;
 

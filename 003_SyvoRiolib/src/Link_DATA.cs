@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib
 {

@@ -1,4 +1,3 @@
-using Amp48.SocketCore;
 using System;
 using static SyvoRio.lib.kStruct;
 

@@ -1,4 +1,3 @@
-using SyvoRio.setup;
 using System.Threading.Tasks;
 
 namespace SyvoRio.lib

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using static SyvoRio.lib.kStruct;
-using static SyvoRio.lib.Kernel;
 
 namespace SyvoRio.lib {
     public partial class ManageDSP : ConnDSP {

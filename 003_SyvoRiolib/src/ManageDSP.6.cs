@@ -68,8 +68,8 @@ public partial class ManageDSP : ConnDSP
                 EQdata.eqSection[i].freq = (ushort)kStruct.DefaultEQfreq4[i];
             }
             EQdata.eqSection[i].gain = 0;
-            EQdata.eqSection[i].type = (Int16)DataStruct.PEQ_type.PEQ_PEAK;
-            EQdata.eqSection[i].bypass = (Int16)kSwitch.OFF; //! off
+            EQdata.eqSection[i].type = (byte)DataStruct.PEQ_type.PEQ_PEAK;
+            EQdata.eqSection[i].bypass = (byte)kSwitch.OFF; //! off
         }
         // The write back is what stores the reset; this overload only stores it and returns the
         // progress total, and sends nothing to the device.
@@ -122,7 +122,7 @@ public partial class ManageDSP : ConnDSP
                 SECtion[i].q = Q15;
             }
             SECtion[i].gain = 0;
-            SECtion[i].EQtype = (Int16)DataStruct.PEQ_type.PEQ_PEAK;
+            SECtion[i].EQtype = (byte)DataStruct.PEQ_type.PEQ_PEAK;
         }
         return total;
     }
@@ -150,8 +150,8 @@ public partial class ManageDSP : ConnDSP
                 EQdata.eqSection[i].freq = (ushort)kStruct.DefaultEQfreq4[i];
             }
             EQdata.eqSection[i].gain = 0;
-            EQdata.eqSection[i].type = (Int16)DataStruct.PEQ_type.PEQ_PEAK;
-            EQdata.eqSection[i].bypass = (Int16)kSwitch.OFF; //! off
+            EQdata.eqSection[i].type = (byte)DataStruct.PEQ_type.PEQ_PEAK;
+            EQdata.eqSection[i].bypass = (byte)kSwitch.OFF; //! off
         }
 
         Master.eqData = EQdata;
@@ -230,7 +230,7 @@ public partial class ManageDSP : ConnDSP
         Int16[] Parameter = new Int16[4];
         // The parameter layout is side, channel, value, with the side always OUTPUT for crossover
         // commands; the fourth slot stays 0.
-        Parameter[0] = (int)DataStruct.IOside.OUTPUT;
+        Parameter[0] = (int)kStruct.IOside.OUTPUT;
         Parameter[1] = (Int16)chindex;
 
         // A command not in this switch keeps XOVER_NON and 0 as the value, and that is still sent.
@@ -282,7 +282,7 @@ public partial class ManageDSP : ConnDSP
                 case 0:
                     ManageGroup.arrGroupDevice[hdr.GroupID].InputData[hdr.chindex].EQ = copyEQ(EQdata);
                     break;
-                case DataStruct.IOside.OUTPUT:
+                case kStruct.IOside.OUTPUT:
                     ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].EQ = copyEQ(EQdata);
                     break;
             }
@@ -297,13 +297,13 @@ public partial class ManageDSP : ConnDSP
                     DSPdata.arrDevice[hdr.DeviceID].InputData[hdr.chindex].EQ = copyEQ(EQdata);
 
                     break;
-                case DataStruct.IOside.OUTPUT:
+                case kStruct.IOside.OUTPUT:
                     DSPdata.arrDevice[hdr.DeviceID].OutputData[hdr.chindex].EQ = copyEQ(EQdata);
                     break;
-                case DataStruct.IOside.EQHin:
+                case kStruct.IOside.EQHin:
                     DSPdata.arrDevice[hdr.DeviceID].InputData[hdr.chindex].EQH = copyEQ(EQdata);
                     break;
-                case DataStruct.IOside.EQH:
+                case kStruct.IOside.EQH:
                     DSPdata.arrDevice[hdr.DeviceID].OutputData[hdr.chindex].EQH = copyEQ(EQdata);
                     break;
             }
@@ -398,7 +398,7 @@ public partial class ManageDSP : ConnDSP
                     }
                 }
                 break;
-            case DataStruct.IOside.OUTPUT:
+            case kStruct.IOside.OUTPUT:
                 if (hdr.GroupID > 0)
                 {
                     eqdata = ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].EQ;
@@ -417,7 +417,7 @@ public partial class ManageDSP : ConnDSP
                     }
                 }
                 break;
-            case DataStruct.IOside.EQHin:
+            case kStruct.IOside.EQHin:
                 if (hdr.GroupID > 0)
                 {   //! 그룹
                     eqdata = ManageGroup.arrGroupDevice[hdr.GroupID].InputData[hdr.chindex].EQH;
@@ -444,7 +444,7 @@ public partial class ManageDSP : ConnDSP
                     }
                 }
                 break;
-            case DataStruct.IOside.EQH:
+            case kStruct.IOside.EQH:
                 if (hdr.GroupID > 0)
                 {   //! 그룹
                     eqdata = ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].EQH;
@@ -471,7 +471,7 @@ public partial class ManageDSP : ConnDSP
                     }
                 }
                 break;
-            case DataStruct.IOside.EQ_TONE:
+            case kStruct.IOside.EQ_TONE:
                 // For tone EQ, a holds the model's first section index of the tone bands in the
                 // EQH data.
                 byte a = 0;
@@ -509,9 +509,9 @@ public partial class ManageDSP : ConnDSP
                     }
                 }
                 break;
-            case DataStruct.IOside.INSERT_PORT_INPUT:
-            case DataStruct.IOside.PORT_ANA_INPUT:
-            case DataStruct.IOside.PORT_DIGITAL_INPUT:
+            case kStruct.IOside.INSERT_PORT_INPUT:
+            case kStruct.IOside.PORT_ANA_INPUT:
+            case kStruct.IOside.PORT_DIGITAL_INPUT:
                 if (hdr.GroupID > 0)
                 {
                     eqdata = ManageGroup.arrGroupDevice[hdr.GroupID].PortInputPEQ[hdr.chindex];
@@ -519,31 +519,31 @@ public partial class ManageDSP : ConnDSP
                     {
                         // All three port input sides are sent as INSERT_PORT_INPUT, so the device
                         // sees one port input type.
-                        EQ_SEND(MemberIP[i], DataStruct.IOside.INSERT_PORT_INPUT, hdr.chindex, Band, cmd, eqdata, hdr);
+                        EQ_SEND(MemberIP[i], kStruct.IOside.INSERT_PORT_INPUT, hdr.chindex, Band, cmd, eqdata, hdr);
                     }
                 }
                 else
                 {
                     eqdata = DSPdata.arrDetail[hdr.DeviceID].PortInputPEQ[hdr.chindex];
-                    EQ_SEND(DSPdata.arrDevice[hdr.DeviceID].devIPstring, DataStruct.IOside.INSERT_PORT_INPUT, hdr.chindex, Band, cmd, eqdata, hdr);
+                    EQ_SEND(DSPdata.arrDevice[hdr.DeviceID].devIPstring, kStruct.IOside.INSERT_PORT_INPUT, hdr.chindex, Band, cmd, eqdata, hdr);
                 }
                 break;
-            case DataStruct.IOside.INSERT_PORT_OUTPUT:
-            case DataStruct.IOside.PORT_ANA_OUTPUT:
-            case DataStruct.IOside.PORT_DIGITAL_OUTPUT:
+            case kStruct.IOside.INSERT_PORT_OUTPUT:
+            case kStruct.IOside.PORT_ANA_OUTPUT:
+            case kStruct.IOside.PORT_DIGITAL_OUTPUT:
                 if (hdr.GroupID > 0)
                 {
                     eqdata = ManageGroup.arrGroupDevice[hdr.GroupID].PortOutputPEQ[hdr.chindex];
                     for (int i = 0; i < GroupCount; i++)
                     {
                         // All three port output sides are sent as INSERT_PORT_OUTPUT.
-                        EQ_SEND(MemberIP[i], DataStruct.IOside.INSERT_PORT_OUTPUT, hdr.chindex, Band, cmd, eqdata, hdr);
+                        EQ_SEND(MemberIP[i], kStruct.IOside.INSERT_PORT_OUTPUT, hdr.chindex, Band, cmd, eqdata, hdr);
                     }
                 }
                 else
                 {
                     eqdata = DSPdata.arrDetail[hdr.DeviceID].PortOutputPEQ[hdr.chindex];
-                    EQ_SEND(DSPdata.arrDevice[hdr.DeviceID].devIPstring, DataStruct.IOside.INSERT_PORT_OUTPUT, hdr.chindex, Band, cmd, eqdata, hdr);
+                    EQ_SEND(DSPdata.arrDevice[hdr.DeviceID].devIPstring, kStruct.IOside.INSERT_PORT_OUTPUT, hdr.chindex, Band, cmd, eqdata, hdr);
                 }
                 break;
         }
@@ -565,7 +565,7 @@ public partial class ManageDSP : ConnDSP
 
         // Pre equalizer sends use the ID_EQ_PRE process id and are not registered as requests;
         // every other side is recorded with REQsend for reply tracking.
-        if (IO == DataStruct.IOside.EQH || IO == DataStruct.IOside.EQHin)
+        if (IO == kStruct.IOside.EQH || IO == kStruct.IOside.EQHin)
         {
             ProcID = DataStruct.ProcID.ID_EQ_PRE;
         }
@@ -648,7 +648,7 @@ public partial class ManageDSP : ConnDSP
                 SECtion[i].q = Q15;
             }
             SECtion[i].gain = 0;
-            SECtion[i].EQtype = (Int16)DataStruct.PEQ_type.PEQ_PEAK;
+            SECtion[i].EQtype = (byte)DataStruct.PEQ_type.PEQ_PEAK;
         }
 
         ManageDSP.SEND_GEQ_ALL(hdr);
@@ -749,7 +749,7 @@ public partial class ManageDSP : ConnDSP
                     }
                 }
                 break;
-            case DataStruct.IOside.OUTPUT:
+            case kStruct.IOside.OUTPUT:
                 if (hdr.GroupID > 0)
                 {
                     geqdata = ManageGroup.arrGroupDevice[hdr.GroupID].Output_GEQ[hdr.chindex];
@@ -844,18 +844,18 @@ public partial class ManageDSP : ConnDSP
         //!전체 프리에 값을 넣는다.
         for (int i = 0; i < DSPdata.arrDevice[DeviceID].ModelData.Output_DSP; i++)
         {
-            _ = new kStruct.tag_module_header(DeviceID, i, 0, DataStruct.IOside.EQH);
+            _ = new kStruct.tag_module_header(DeviceID, i, 0, kStruct.IOside.EQH);
             // The same EQH data is stored for every output DSP channel, since the send below goes
             // to every channel index.
             DSPdata.arrDevice[DeviceID].OutputData[i].EQH = EQHdata;
         }
         // Channel 0 in the header is enough because the EQH send loops over all output channels
         // itself.
-        ManageDSP.SEND_EQ_ALL(new kStruct.tag_module_header(DeviceID, 0, 0, DataStruct.IOside.EQH));
+        ManageDSP.SEND_EQ_ALL(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQH));
         if (ChangeBypass)
         {
             // The master bypass is sent only when the caller asks for it.
-            ManageDSP.SEND_EQ(new kStruct.tag_module_header(DeviceID, 0, 0, DataStruct.IOside.EQH), 0, kStruct.EQ_CMD.MASTER_BYPASS);
+            ManageDSP.SEND_EQ(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQH), 0, kStruct.EQ_CMD.MASTER_BYPASS);
         }
         //! 기능 바뀐 후에 Mute 해 준것은 다시 Unmute
         if (flag)
@@ -881,16 +881,16 @@ public partial class ManageDSP : ConnDSP
         //!전체 프리에 값을 넣는다.
         for (int i = 0; i < DSPdata.arrDevice[DeviceID].ModelData.Input_DSP; i++)
         {
-            _ = new kStruct.tag_module_header(DeviceID, i, 0, DataStruct.IOside.EQHin);
+            _ = new kStruct.tag_module_header(DeviceID, i, 0, kStruct.IOside.EQHin);
             // The same EQH data is stored for every input DSP channel.
             DSPdata.arrDevice[DeviceID].InputData[i].EQH = EQHdata;
         }
         // Channel 0 in the header is enough because the EQHin send loops over all input channels
         // itself.
-        ManageDSP.SEND_EQ_ALL(new kStruct.tag_module_header(DeviceID, 0, 0, DataStruct.IOside.EQHin));
+        ManageDSP.SEND_EQ_ALL(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQHin));
         if (ChangeBypass)
         {
-            ManageDSP.SEND_EQ(new kStruct.tag_module_header(DeviceID, 0, 0, DataStruct.IOside.EQHin), 0, kStruct.EQ_CMD.MASTER_BYPASS);
+            ManageDSP.SEND_EQ(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQHin), 0, kStruct.EQ_CMD.MASTER_BYPASS);
         }
         //! 기능 바뀐 후에 Mute 해 준것은 다시 Unmute
         if (flag)

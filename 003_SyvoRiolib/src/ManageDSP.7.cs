@@ -1,6 +1,3 @@
-using SyvoRio.lib.Device;
-using SyvoRio.lib.Struct;
-using SyvoRio.lib.Tools;
 
 namespace SyvoRio.lib
 {

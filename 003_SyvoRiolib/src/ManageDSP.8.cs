@@ -1,5 +1,5 @@
 using System.Net.Sockets;
-using kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib
 {

@@ -1,12 +1,7 @@
 namespace SyvoRio.lib;
 
-using SyvoRio.Lib.stdDSP;
-using static SyvoRio.lib.Soket;
-using static SyvoRio.lib.AllStruct;
 using static SyvoRio.lib.DataStruct;
 using static SyvoRio.lib.kStruct;
-using static SyvoRio.lib.stdString;
-using static SyvoRio.lib.MyFunc;
 
 public partial class ManageDSP : ConnDSP
 {

@@ -129,7 +129,7 @@ namespace SyvoRio.lib
             arrPowerCore[cnt].DeviceMAC = MACdev;
             arrPowerCore[cnt].DeviceIP = IPdev;
             arrPowerCore[cnt].PcoreModelID = recive_Dev.SubModel;
-            arrPowerCore[cnt].checksum = (ushort)rndnumm(256);
+            arrPowerCore[cnt].checksum = rndnumm(256);
             PowerCoreAr[cnt] = new PowerCoreDevice(cnt);
             PdevCount++;
             return cnt;

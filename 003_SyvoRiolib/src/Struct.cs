@@ -1,5 +1,6 @@
 using System;
 using static System.Net.Mime.MediaTypeNames;
+using static SyvoRio.lib.kStruct;
 
 
 

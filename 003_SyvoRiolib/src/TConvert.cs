@@ -1,9 +1,9 @@
+using static SyvoRio.lib.kStruct;
 using System;
 using System.IO;
 using System.IO.Compression;
 using System.Numerics;
 using System.Runtime.InteropServices;
-using ClassLIB;
 
 namespace SyvoRio.lib;
 
@@ -1441,6 +1441,30 @@ public class TConvert
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// Reads a FirmwareData stack: a tag_stack header, then dataNum tag_Firmware_Store records,
+    /// compressed as the other stacks. ModelID -1 keeps every record, any other value that model's.
+    /// </summary>
+    public static FirmwareManage.tag_Firmware_Store[] DeStackFirmware(byte[] data, int ModelID)
+    {
+        FirmwareManage.tag_Firmware_Store[] retData = new FirmwareManage.tag_Firmware_Store[0];
+        byte[] StackData = DataDeCompress(data);
+        if (StackData.Length < tag_stackSize) return retData;
+        tag_stack tagStack = (tag_stack)BytesToStuct(StackData, 0, typ_tagStack);
+        if (tagStack.stackType != stackType.FirmwareData || !StackFits(tagStack, tag_stackSize, StackData.Length)) return retData;
+        int offset = tag_stackSize;
+        for (var x = 0; x < tagStack.dataNum; x++)
+        {
+            FirmwareManage.tag_Firmware_Store fw = (FirmwareManage.tag_Firmware_Store)BytesToStuct(StackData, offset,
+                typeof(FirmwareManage.tag_Firmware_Store));
+            offset += tagStack.dataSize;
+            if (ModelID >= 0 && fw.ModelID != ModelID) continue;
+            Array.Resize(ref retData, retData.Length + 1);
+            retData[retData.Length - 1] = fw;
+        }
+        return retData;
     }
 
     public static byte[] StackData()

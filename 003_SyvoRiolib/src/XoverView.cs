@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib
 {

@@ -4,9 +4,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using SyvoRio.logrus;
 using SyvoRio.lib;
-using SyvoRio.lib.Network;
 
 namespace SyvoRio.lib;
 
@@ -635,11 +633,11 @@ public class ConnDSP : DSPdata
             // device is marked as rebooting.
             if (data[0] == 0)
             {
-                DSPdata.DSPres = kStruct.DSP_Responce.FIRMWARE_UPDATE_FALSE;
+                DSPres = kStruct.DSP_Responce.FIRMWARE_UPDATE_FALSE;
             }
             else
             {
-                DSPdata.DSPres = kStruct.DSP_Responce.FIRMWARE_UPDATE_SUCCESS;
+                DSPres = kStruct.DSP_Responce.FIRMWARE_UPDATE_SUCCESS;
             }
             arrDevice[devID].dev_Mode = kStruct.DEV_MODE.REBOOT;
             // AliveCount is set so the device is seen as rebooting, not as lost, while it stays
@@ -698,8 +696,8 @@ public class ConnDSP : DSPdata
         
             if (typ== DataStruct.tag_Channel_Data_type.GEQ)
             {
-                if (ioside == IOside.INPUT) pData = DSPdata.TConvert.StructToBytes(DSPdata.arrDetail[devID].Input_GEQ[chindex]);
-                else if (ioside == IOside.OUTPUT) pData = DSPdata.TConvert.StructToBytes(DSPdata.arrDetail[devID].Output_GEQ[chindex]);
+                if (ioside == IOside.INPUT) pData = TConvert.StructToBytes(DSPdata.arrDetail[devID].Input_GEQ[chindex]);
+                else if (ioside == IOside.OUTPUT) pData = TConvert.StructToBytes(DSPdata.arrDetail[devID].Output_GEQ[chindex]);
             }
             else if (typ == DataStruct.tag_Channel_Data_type.FIR)
             {
@@ -708,7 +706,7 @@ public class ConnDSP : DSPdata
 
                     DataStruct.tag_fir f = new DataStruct.tag_fir(0);
                     for (int z = 0; z < f.fir_coefs.Length; z++) { f.fir_coefs[z] = DSPdata.arrFIRdata[devID].OutputFIRdata[chindex].fir_coefs[z]; }
-                    pData = DSPdata.TConvert.StructToBytes(f);
+                    pData = TConvert.StructToBytes(f);
                 }
                 
             }

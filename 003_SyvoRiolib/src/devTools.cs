@@ -1,4 +1,3 @@
-using SyvoRio.lib.control;
 
 namespace SyvoRio.lib
 {

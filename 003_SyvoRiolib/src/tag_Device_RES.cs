@@ -1,4 +1,5 @@
 using SyvoRio.lib;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib
 {

@@ -299,9 +299,8 @@ namespace Digit_DSP_wpf
             ConnServer.evnActivateCode += ActivateCodeRes;
             ProcBar.Detail = "Loading Config";
             ProcBar.INCtab();
-            // English needs no change. Any other language goes through changLANG, which saves the
-            // config only once StartupRDY is valid.
-            if (kStruct.pgmConfig.Lang != kStruct.Language.eng)
+            // Every language, English too, goes through changLANG, which loads the theme and
+            // language dictionaries and saves the config only once StartupRDY is valid.
             {
                 changLANG((int)kStruct.pgmConfig.Lang);
             }
@@ -646,7 +645,7 @@ namespace Digit_DSP_wpf
         {
             // This only applies while a block is being edited, because the input EQ windows belong
             // to that block.
-            if (MainModData.IOside != SyvoRio.lib.IOside.BLOCK)
+            if (MainModData.IOside != SyvoRio.lib.kStruct.IOside.BLOCK)
                 return;
             for (int n = 0; n < inputEQfrm.Length; n++)
             {
@@ -756,7 +755,7 @@ namespace Digit_DSP_wpf
             if (ConnDSP.FeedBackLAG > 5)
             {
                 ConnDSP.FeedBackLAG = 0;
-                if (ConnDSP.paramRES == Ctr_Responce.NONE && ConnDSP.CtrRES == Ctr_Responce.NONE && MainModData.IOside == SyvoRio.lib.IOside.BLOCK)
+                if (ConnDSP.paramRES == Ctr_Responce.NONE && ConnDSP.CtrRES == Ctr_Responce.NONE && MainModData.IOside == SyvoRio.lib.kStruct.IOside.BLOCK)
                 {
                     UpdateCtrlCurrentData();
                 }
@@ -939,11 +938,11 @@ namespace Digit_DSP_wpf
 
 
         #region <<<<< Response >>>>>
-        private void DeviceEQres(int devID, SyvoRio.lib.IOside side, DataStruct.PeqCmd eqCMD, byte band)
+        private void DeviceEQres(int devID, SyvoRio.lib.kStruct.IOside side, DataStruct.PeqCmd eqCMD, byte band)
         {
             // Panel EQ responses go to the panel EQ window while it is open, otherwise to the
             // popup EQ. Responses for other sides are ignored.
-            if (side == SyvoRio.lib.IOside.PANELEQ)
+            if (side == SyvoRio.lib.kStruct.IOside.PANELEQ)
             {
                 if(panelEQ!=null)
                 {
@@ -961,7 +960,7 @@ namespace Digit_DSP_wpf
                 UpdatePicoFrmContent();
             }
         }
-        private void DeviceRESchData(DataStruct.tag_Channel_Data_type typ,int devID,SyvoRio.lib.IOside side,int chindex)
+        private void DeviceRESchData(DataStruct.tag_Channel_Data_type typ,int devID,SyvoRio.lib.kStruct.IOside side,int chindex)
         {
             // Only the lowest device ID with an open PicoRack or BlueArt window is considered, and
             // the loop always stops there. A PicoRack window gets the update only while StartingUP
@@ -1256,7 +1255,7 @@ namespace Digit_DSP_wpf
 
         private void BlueArtUpdateParam_Res(tag_Param_RES ParamRES)
         {
-            SyvoRio.lib.IOside tmpSide = kStruct.IOsideModuleConverter(ParamRES.cmdRes);
+            SyvoRio.lib.kStruct.IOside tmpSide = kStruct.IOsideModuleConverter(ParamRES.cmdRes);
             MODULE_TYPE tmpModule = kStruct.ModuleTypeConverter(ParamRES.cmdRes);
             if (tmpModule != MODULE_TYPE.NONE)
             {
@@ -1268,7 +1267,7 @@ namespace Digit_DSP_wpf
         }
         private void PicoUpdateParam_Res(tag_Param_RES ParamRES)
         {
-            SyvoRio.lib.IOside tmpSide = kStruct.IOsideModuleConverter(ParamRES.cmdRes);
+            SyvoRio.lib.kStruct.IOside tmpSide = kStruct.IOsideModuleConverter(ParamRES.cmdRes);
             MODULE_TYPE tmpModule = kStruct.ModuleTypeConverter(ParamRES.cmdRes);
             if (tmpModule != MODULE_TYPE.NONE)
             {
@@ -1705,19 +1704,19 @@ namespace Digit_DSP_wpf
             byte tmpByp = 0;
             if (mGroupID <= 0)
             {
-                if (side == SyvoRio.lib.IOside.INPUT)
+                if (side == SyvoRio.lib.kStruct.IOside.INPUT)
                 {
                     tmpByp = DSPdata.arrDevice[DeviceID].InputData[chindex].EQ.bypass;
                 }
-                else if (side == SyvoRio.lib.IOside.OUTPUT)
+                else if (side == SyvoRio.lib.kStruct.IOside.OUTPUT)
                 {
                     tmpByp = DSPdata.arrDevice[DeviceID].OutputData[chindex].EQ.bypass;
                 }
-                else if (side == SyvoRio.lib.IOside.OUTPUTEQH)
+                else if (side == SyvoRio.lib.kStruct.IOside.OUTPUTEQH)
                 {
                     tmpByp = DSPdata.arrDevice[DeviceID].OutputData[0].EQH.bypass;
                 }
-                else if (side == SyvoRio.lib.IOside.INPUTEQH)
+                else if (side == SyvoRio.lib.kStruct.IOside.INPUTEQH)
                 {
                     tmpByp = DSPdata.arrDevice[DeviceID].InputData[0].EQH.bypass;
                 }
@@ -1733,7 +1732,7 @@ namespace Digit_DSP_wpf
             tmpData.bypass = tmpByp;
             if (mGroupID > 0)
             {
-                if (side == SyvoRio.lib.IOside.INPUT)
+                if (side == SyvoRio.lib.kStruct.IOside.INPUT)
                 {
                     int[] tmpCHlink = ManageDSP.GetChannelLink(hdr);
                     ManageGroup.arrGroupDevice[DeviceID].InputData[chindex].EQ = tmpData;
@@ -1745,7 +1744,7 @@ namespace Digit_DSP_wpf
                         }
                     }
                 }
-                else if (side == SyvoRio.lib.IOside.OUTPUT)
+                else if (side == SyvoRio.lib.kStruct.IOside.OUTPUT)
                 {
                     int[] tmpCHlink = ManageDSP.GetChannelLink(hdr);
                     ManageGroup.arrGroupDevice[DeviceID].OutputData[chindex].EQ = tmpData;
@@ -1762,7 +1761,7 @@ namespace Digit_DSP_wpf
             {
                 // For INPUT and OUTPUT only the local data is changed, and the CMDtools load path
                 // sends it afterwards with SEND_EQ_ALL. The EQH sides are sent here.
-                if (side == SyvoRio.lib.IOside.INPUT)
+                if (side == SyvoRio.lib.kStruct.IOside.INPUT)
                 {
                     int[] tmpCHlink = ManageDSP.GetChannelLink(hdr);
                     DSPdata.arrDevice[DeviceID].InputData[chindex].EQ = tmpData;
@@ -1774,7 +1773,7 @@ namespace Digit_DSP_wpf
                         }
                     }
                 }
-                else if (side == SyvoRio.lib.IOside.OUTPUT)
+                else if (side == SyvoRio.lib.kStruct.IOside.OUTPUT)
                 {
                     int[] tmpCHlink = ManageDSP.GetChannelLink(hdr);
                     DSPdata.arrDevice[DeviceID].OutputData[chindex].EQ = tmpData;
@@ -1786,11 +1785,11 @@ namespace Digit_DSP_wpf
                         }
                     }
                 }
-                else if (side == SyvoRio.lib.IOside.OUTPUTEQH)
+                else if (side == SyvoRio.lib.kStruct.IOside.OUTPUTEQH)
                 {
                     ManageDSP.SEND_EQH(DeviceID,tmpData,false);
                 }
-                else if (side == SyvoRio.lib.IOside.INPUTEQH)
+                else if (side == SyvoRio.lib.kStruct.IOside.INPUTEQH)
                 {
                     ManageDSP.SEND_EQHin(DeviceID,tmpData,true);
                 }
@@ -1818,22 +1817,22 @@ namespace Digit_DSP_wpf
             }
 
             DataStruct.tag_eq tmpData = new DataStruct.tag_eq();
-            if (side == SyvoRio.lib.IOside.INPUT)
+            if (side == SyvoRio.lib.kStruct.IOside.INPUT)
             {
                 tmpData = DSPdata.arrDevice[DeviceID].InputData[chindex].EQ;
 
             }
-            else if (side == SyvoRio.lib.IOside.OUTPUT)
+            else if (side == SyvoRio.lib.kStruct.IOside.OUTPUT)
             {
                 tmpData = DSPdata.arrDevice[DeviceID].OutputData[chindex].EQ;
 
             }
-            else if (side == SyvoRio.lib.IOside.OUTPUTEQH)
+            else if (side == SyvoRio.lib.kStruct.IOside.OUTPUTEQH)
             {
                 tmpData = DSPdata.arrDevice[DeviceID].OutputData[0].EQH;
 
             }
-            else if (side == SyvoRio.lib.IOside.INPUTEQH)
+            else if (side == SyvoRio.lib.kStruct.IOside.INPUTEQH)
             {
                 tmpData = DSPdata.arrDevice[DeviceID].InputData[0].EQH;
 
@@ -1922,7 +1921,7 @@ namespace Digit_DSP_wpf
             // fetch.
             if (DSPdata.arrDevice[hdr.DeviceID].ModelData.Output_FIR > 0)
             {
-               await ConnDSP.GET_ALL_FIR_DATA(hdr.DeviceID, SyvoRio.lib.IOside.OUTPUT);
+               await ConnDSP.GET_ALL_FIR_DATA(hdr.DeviceID, SyvoRio.lib.kStruct.IOside.OUTPUT);
             }
                 byte[] b = DSPdata.getDeviceData(hdr,0);
             Microsoft.Win32.SaveFileDialog opf = new Microsoft.Win32.SaveFileDialog();
@@ -1955,7 +1954,7 @@ namespace Digit_DSP_wpf
             }
             byte[] b = DSPdata.getChannelData(hdr);
             Microsoft.Win32.SaveFileDialog opf = new Microsoft.Win32.SaveFileDialog();
-            if (hdr.IOside == SyvoRio.lib.IOside.INPUT)
+            if (hdr.IOside == SyvoRio.lib.kStruct.IOside.INPUT)
             {
                 opf.Filter = kStruct.InputFileFilter;
             }
@@ -1981,7 +1980,7 @@ namespace Digit_DSP_wpf
         {
             string nfile;
             Microsoft.Win32.OpenFileDialog opf = new Microsoft.Win32.OpenFileDialog();
-            if (hdr.IOside == SyvoRio.lib.IOside.INPUT)
+            if (hdr.IOside == SyvoRio.lib.kStruct.IOside.INPUT)
             {
                 opf.Filter = kStruct.InputFileFilter;
             }
@@ -2034,11 +2033,11 @@ namespace Digit_DSP_wpf
         private void SaveCHdata(tag_module_header hdr)
         {
             Microsoft.Win32.SaveFileDialog opf = new Microsoft.Win32.SaveFileDialog();
-            if (hdr.IOside == SyvoRio.lib.IOside.INPUT)
+            if (hdr.IOside == SyvoRio.lib.kStruct.IOside.INPUT)
             {
                 opf.Filter = kStruct.InputChannelfileFilter;
             }
-            else if (hdr.IOside == SyvoRio.lib.IOside.OUTPUT)
+            else if (hdr.IOside == SyvoRio.lib.kStruct.IOside.OUTPUT)
             {
                 opf.Filter = kStruct.OutputChannelFileFilter;
             }
@@ -2053,7 +2052,7 @@ namespace Digit_DSP_wpf
         {
             Microsoft.Win32.OpenFileDialog opf = new Microsoft.Win32.OpenFileDialog();
             int tmpWait = 100;
-            if (hdr.IOside == SyvoRio.lib.IOside.INPUT)
+            if (hdr.IOside == SyvoRio.lib.kStruct.IOside.INPUT)
             {
                 // Inputs on model ID 104 use 38 progress steps instead of 100.
                 if (DSPdata.arrDevice[hdr.DeviceID].ModelData.ID == 104)
@@ -2062,7 +2061,7 @@ namespace Digit_DSP_wpf
                 }
                 opf.Filter = kStruct.InputChannelfileFilter;
             }
-            else if (hdr.IOside == SyvoRio.lib.IOside.OUTPUT)
+            else if (hdr.IOside == SyvoRio.lib.kStruct.IOside.OUTPUT)
             {
                 opf.Filter = kStruct.OutputChannelFileFilter;
             }
@@ -2637,7 +2636,7 @@ namespace Digit_DSP_wpf
                         frmSamControl[DeviceID] = new frmSAMcomtrol();
                         frmSamControl[DeviceID].modData.DeviceID = DeviceID;
                         frmSamControl[DeviceID].modData.chindex = 10;
-                        frmSamControl[DeviceID].modData.IOside = SyvoRio.lib.IOside.OUTPUT;
+                        frmSamControl[DeviceID].modData.IOside = SyvoRio.lib.kStruct.IOside.OUTPUT;
                         frmSamControl[DeviceID].Lang =kStruct.pgmConfig.Lang;
 
                         frmSamControl[DeviceID].Closed += delegate (object sen, EventArgs args)
@@ -2745,7 +2744,7 @@ namespace Digit_DSP_wpf
                 // to the group, since they belong to the old block.
                 CloseSubFrm();
                 DSPdata.MainModData.GroupID = id;
-                DSPdata.MainModData.IOside = SyvoRio.lib.IOside.BLOCK;
+                DSPdata.MainModData.IOside = SyvoRio.lib.kStruct.IOside.BLOCK;
                 kStruct.ProcBar.Value = 10;
                 int nInput = ManageGroup.arrGroupDevice[id].ModelData.Input_port;
                 int nOutput = ManageGroup.arrGroupDevice[id].ModelData.Output_port;
@@ -2814,7 +2813,7 @@ namespace Digit_DSP_wpf
         private void editDeviceGroupSelect(int DevID, int groupID, Transfer_TYPE TransType)
         {
 
-            if (DSPdata.MainModData.IOside != SyvoRio.lib.IOside.BLOCK)
+            if (DSPdata.MainModData.IOside != SyvoRio.lib.kStruct.IOside.BLOCK)
                 return;
             if (DSPdata.MainModData.GroupID > 0)
                 return;
@@ -3068,7 +3067,7 @@ namespace Digit_DSP_wpf
                 DeviceID = DeviceID,
                 GroupID = GroupID,
                 chindex = chindex,
-                IOside = SyvoRio.lib.IOside.OUTPUT
+                IOside = SyvoRio.lib.kStruct.IOside.OUTPUT
             }, tmpOut);
         }
         #endregion
@@ -3082,7 +3081,7 @@ namespace Digit_DSP_wpf
         private void SaveCurrentEditData()
         {
             // Saving, and loading below, apply only while a block is open for editing.
-            if (DSPdata.MainModData.IOside == SyvoRio.lib.IOside.BLOCK)
+            if (DSPdata.MainModData.IOside == SyvoRio.lib.kStruct.IOside.BLOCK)
             {
                 Microsoft.Win32.SaveFileDialog opf = new Microsoft.Win32.SaveFileDialog();
                 opf.Filter = kStruct.DataFileDialogFilter;
@@ -3101,7 +3100,7 @@ namespace Digit_DSP_wpf
         #region << DSP Data Save Load >>
         private void cmdLoadDSPfile_Click(object sender, RoutedEventArgs e)
         {
-            if (DSPdata.MainModData.IOside == SyvoRio.lib.IOside.BLOCK)
+            if (DSPdata.MainModData.IOside == SyvoRio.lib.kStruct.IOside.BLOCK)
             {
                 LoadCurrentEditData();
             }
@@ -3120,7 +3119,7 @@ namespace Digit_DSP_wpf
         }
         private void LoadCurrentEditData(string path)
         {
-            if (DSPdata.MainModData.IOside != SyvoRio.lib.IOside.BLOCK)
+            if (DSPdata.MainModData.IOside != SyvoRio.lib.kStruct.IOside.BLOCK)
                 return;
 
             byte[] b = new byte[Marshal.SizeOf((typeof(kStruct.tag_Device)))];
@@ -3228,7 +3227,7 @@ namespace Digit_DSP_wpf
             {
                 tag_module_header tmpHdr = new tag_module_header();
                 tmpHdr.DeviceID = DSPdata.MainModData.DeviceID;
-                tmpHdr.IOside = SyvoRio.lib.IOside.OUTPUT;
+                tmpHdr.IOside = SyvoRio.lib.kStruct.IOside.OUTPUT;
                 if (PresetBox == null)
                 {
                     PresetBox = new DSP.Controls.WindowsUI.frmPresetBox();
@@ -3249,7 +3248,7 @@ namespace Digit_DSP_wpf
             {
                 tag_module_header tmpHdr = new tag_module_header();
                 tmpHdr.DeviceID = DSPdata.MainModData.DeviceID;
-                tmpHdr.IOside = SyvoRio.lib.IOside.INPUT;
+                tmpHdr.IOside = SyvoRio.lib.kStruct.IOside.INPUT;
                 if (PresetBox == null)
                 {
                     PresetBox = new DSP.Controls.WindowsUI.frmPresetBox();
@@ -3302,7 +3301,7 @@ namespace Digit_DSP_wpf
                 tmpPOPeqCMD = new tag_EQ_cmd(0);
             });
         }
-        private void PopUpPanelEQ(int devID, SyvoRio.lib.IOside side, DataStruct.PeqCmd eqCMD, byte band)
+        private void PopUpPanelEQ(int devID, SyvoRio.lib.kStruct.IOside side, DataStruct.PeqCmd eqCMD, byte band)
         {
             if (!PanelEQadded)
                 return;
@@ -3457,7 +3456,7 @@ namespace Digit_DSP_wpf
         /// <param name="outputChannel"></param>
         private void loadOutputSection(int outputChannel)
         {
-            panelOutput.SetDevicePanel(new kStruct.tag_module_header(MainModData.DeviceID, 0, MainModData.GroupID, SyvoRio.lib.IOside.OUTPUT));
+            panelOutput.SetDevicePanel(new kStruct.tag_module_header(MainModData.DeviceID, 0, MainModData.GroupID, SyvoRio.lib.kStruct.IOside.OUTPUT));
         }
 
         #endregion <<Switch Page>>
@@ -3730,7 +3729,7 @@ namespace Digit_DSP_wpf
 
         #region << Import and update>>
 
-        private void cmdLogin_Click(object sender, RoutedEventArgs e)
+        private async void cmdLogin_Click(object sender, RoutedEventArgs e)
         {
             // Login needs the server to be online and is ignored when a user is already signed in.
             // A result of 1 means success.
@@ -3739,7 +3738,7 @@ namespace Digit_DSP_wpf
             if (kStruct.pgmConfig.UserData.user_type == USER_TYPE.NON_AUTH)
             {
 
-                if (ConnServer.CheckUserlogin(txtPGMUsername.Text, txtPGMPassword.Password) == 1)
+                if (await ConnServer.CheckUserlogin(txtPGMUsername.Text, txtPGMPassword.Password) == 1)
                 {
                     txtPGMUsername.Text = "";
                     txtPGMPassword.Password = "";
@@ -3763,7 +3762,7 @@ namespace Digit_DSP_wpf
             ShowUserLogon();
         }
 
-        private void txtPGMPassword_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private async void txtPGMPassword_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
             {
@@ -3772,7 +3771,7 @@ namespace Digit_DSP_wpf
                 // refreshed here.
                 if (kStruct.pgmConfig.UserData.user_type == USER_TYPE.NON_AUTH)
                 {
-                    if (ConnServer.CheckUserlogin(txtPGMUsername.Text, txtPGMPassword.Password) == 1)
+                    if (await ConnServer.CheckUserlogin(txtPGMUsername.Text, txtPGMPassword.Password) == 1)
                     {
                         txtPGMUsername.Text = "";
                         txtPGMPassword.Password = "";

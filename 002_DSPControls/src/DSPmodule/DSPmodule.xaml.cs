@@ -70,7 +70,7 @@ namespace DSP.Controls.DSPmodule
         private string DeviceVer => SyvoRio.lib.DSPdata.DeviceAr[DeviceID].strFirmwareVersion;
         private int DeviceGroupID => SyvoRio.lib.DSPdata.arrDevice[DeviceID].Parameter.GroupID;
         private int InputVUnum => ModelData.Input_VU;
-        private SyvoRio.lib.kMUTE sysMute => SyvoRio.lib.DSPdata.arrDevice[DeviceID].DSPstatus.sys_mute;
+        private SyvoRio.lib.kStruct.kMUTE sysMute => SyvoRio.lib.DSPdata.arrDevice[DeviceID].DSPstatus.sys_mute;
         private SyvoRio.lib.kStruct.DEV_MODE DeviceMode => SyvoRio.lib.DSPdata.arrDevice[DeviceID].dev_Mode;
 
         /// <summary>
@@ -754,7 +754,7 @@ namespace DSP.Controls.DSPmodule
         public void UpdateStatusButton()
         {
             string sys;
-            if (sysMute == SyvoRio.lib.kMUTE.enable)
+            if (sysMute == SyvoRio.lib.kStruct.kMUTE.enable)
             {
                 sys = "mute";
             }
@@ -1143,7 +1143,7 @@ namespace DSP.Controls.DSPmodule
         }
         private void ShowSetting()
         {
-            SyvoRio.lib.kStruct.tag_detail_table detail = SyvoRio.lib.DSPdata.arrDetail[DeviceID].Detail_State;
+            SyvoRio.lib.kSTATE detail = SyvoRio.lib.DSPdata.arrDetail[DeviceID].Detail_State;
             // The scene is loaded before the dialog opens, and UpdateData runs after the modal
             // dialog closes, so changes made in the dialog show at once.
             SyvoRio.lib.ConnDSP.LoadScene(DeviceID);
@@ -1183,12 +1183,12 @@ namespace DSP.Controls.DSPmodule
             frmEQH.ShowDialog();
         }
 
-        private void SaveEQH(int ID, SyvoRio.lib.IOside IOside)
+        private void SaveEQH(int ID, SyvoRio.lib.kStruct.IOside IOside)
         {
             evnEQHSaveFile?.Invoke(new SyvoRio.lib.kStruct.tag_module_header(ID, 0, 0, IOside));
         }
 
-        private void LoadEQH(int ID, SyvoRio.lib.IOside IOside)
+        private void LoadEQH(int ID, SyvoRio.lib.kStruct.IOside IOside)
         {
             evnEQHLoadFile?.Invoke(new SyvoRio.lib.kStruct.tag_module_header(ID, 0, 0, IOside));
         }
@@ -1326,7 +1326,7 @@ namespace DSP.Controls.DSPmodule
 
         private void cmdShowPanelEQ_Click(object sender, RoutedEventArgs e)
         {
-            SyvoRio.lib.kStruct.tag_module_header hdr = new SyvoRio.lib.kStruct.tag_module_header(DeviceID, 0, 0, SyvoRio.lib.IOside.PanelEQ);
+            SyvoRio.lib.kStruct.tag_module_header hdr = new SyvoRio.lib.kStruct.tag_module_header(DeviceID, 0, 0, SyvoRio.lib.kStruct.IOside.PanelEQ);
             evnDeviceSetting?.Invoke(hdr);
         }
 

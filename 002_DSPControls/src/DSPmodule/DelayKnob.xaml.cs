@@ -203,7 +203,7 @@ namespace DSP.Controls.DSPmodule
             }
 
             // 更新Delay ON/OFF按鈕
-            if (this.DelayData.bYPASS == SyvoRio.lib.kBYPASS.ON)
+            if (this.DelayData.bYPASS == SyvoRio.lib.kStruct.kBYPASS.ON)
             {
                 cmdDelay.Tag = "delay_on";
             }
@@ -365,9 +365,9 @@ namespace DSP.Controls.DSPmodule
         {
             // Assigning REVERSE asks Delay_DATA to flip the state. The getter is then read back to
             // choose the button tag.
-            this.DelayData.bYPASS = SyvoRio.lib.kBYPASS.REVERSE;
+            this.DelayData.bYPASS = SyvoRio.lib.kStruct.kBYPASS.REVERSE;
 
-            if (this.DelayData.bYPASS == SyvoRio.lib.kBYPASS.ON)
+            if (this.DelayData.bYPASS == SyvoRio.lib.kStruct.kBYPASS.ON)
             {
                 cmdDelay.Tag = "delay_on";
             }

@@ -414,7 +414,7 @@ namespace DSP.Controls.Device
         private void UpdateButton()
         {
             // mute master 
-            if (HA_master.Mute == SyvoRio.lib.kMUTE._Off)
+            if (HA_master.Mute == SyvoRio.lib.kStruct.kMUTE._Off)
             {
                 cmdMuteMaster.Content = bMuteCMD;
                 cmdMuteMaster.Tag = "mute";
@@ -425,7 +425,7 @@ namespace DSP.Controls.Device
                 cmdMuteMaster.Tag = "un_mute";
             }
             // phase master 
-            if (HA_master.Phase == SyvoRio.lib.kPHASE.Normal)
+            if (HA_master.Phase == SyvoRio.lib.kStruct.kPHASE.Normal)
             {
                 cmdPhaseMaster.Content = bPhaseCMD;
                 cmdPhaseMaster.Tag = "phase_nor";
@@ -436,7 +436,7 @@ namespace DSP.Controls.Device
                 cmdPhaseMaster.Tag = "phase_inv";
             }
             // mute aux 
-            if (HA_aux.Mute == SyvoRio.lib.kMUTE._Off)
+            if (HA_aux.Mute == SyvoRio.lib.kStruct.kMUTE._Off)
             {
                 cmdMuteAUX.Content = bOFF;
                 cmdMuteAUX.Tag = "un_mute";
@@ -447,7 +447,7 @@ namespace DSP.Controls.Device
                 cmdMuteAUX.Tag = "eq_on_small";
             }
             // mute bt 
-            if (HA_bt.Mute == SyvoRio.lib.kMUTE._Off)
+            if (HA_bt.Mute == SyvoRio.lib.kStruct.kMUTE._Off)
             {
                 cmdMuteBT.Content = bOFF;
                 cmdMuteBT.Tag = "un_mute";
@@ -459,7 +459,7 @@ namespace DSP.Controls.Device
             }
 
             // phase aux 
-            if (HA_aux.Phase == SyvoRio.lib.kPHASE.Normal)
+            if (HA_aux.Phase == SyvoRio.lib.kStruct.kPHASE.Normal)
             {
                 cmdPhaseAUX.Content = bInphase;
                 cmdPhaseAUX.Tag = "phase_nor";
@@ -470,7 +470,7 @@ namespace DSP.Controls.Device
                 cmdPhaseAUX.Tag = "phase_inv";
             }
             // phase bt 
-            if (HA_bt.Phase == SyvoRio.lib.kPHASE.Normal)
+            if (HA_bt.Phase == SyvoRio.lib.kStruct.kPHASE.Normal)
             {
                 cmdPhaseBT.Content = bInphase;
                 cmdPhaseBT.Tag = "phase_nor";

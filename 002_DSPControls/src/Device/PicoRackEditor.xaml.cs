@@ -913,7 +913,7 @@ namespace DSP.Controls.Device
         Matrix_DATA outputMTX;
         Device_Source_DATA sourceDATA;
 
-        private SyvoRio.lib.kBYPASS LimitBypass;
+        private SyvoRio.lib.kStruct.kBYPASS LimitBypass;
         private void CheckLimitBypass()
         {
             if (DeviceModel.Output_limit_peak == LimiterFormat.NOLIM && DeviceModel.Output_limit_rms == LimiterFormat.NOLIM)
@@ -927,11 +927,11 @@ namespace DSP.Controls.Device
                 {
                     if (moddata.GroupID > 0)
                     {
-                        LimitBypass = (SyvoRio.lib.kBYPASS)SyvoRio.lib.ManageGroup.arrGroupDevice[moddata.GroupID].Output_Dynamic_RMS[moddata.chindex].bypass;
+                        LimitBypass = (SyvoRio.lib.kStruct.kBYPASS)SyvoRio.lib.ManageGroup.arrGroupDevice[moddata.GroupID].Output_Dynamic_RMS[moddata.chindex].bypass;
                     }
                     else
                     {
-                        LimitBypass = (SyvoRio.lib.kBYPASS)SyvoRio.lib.DSPdata.arrDetail[moddata.DeviceID].Output_Dynamic_RMS[moddata.chindex].bypass;
+                        LimitBypass = (SyvoRio.lib.kStruct.kBYPASS)SyvoRio.lib.DSPdata.arrDetail[moddata.DeviceID].Output_Dynamic_RMS[moddata.chindex].bypass;
                     }
                 }
                 // RMS bypass is read first. The peak limiter is consulted only while the result is
@@ -940,11 +940,11 @@ namespace DSP.Controls.Device
                 {
                     if (moddata.GroupID > 0)
                     {
-                        LimitBypass = (SyvoRio.lib.kBYPASS)SyvoRio.lib.ManageGroup.arrGroupDevice[moddata.GroupID].Output_Dynamic_Peak[moddata.chindex].bypass;
+                        LimitBypass = (SyvoRio.lib.kStruct.kBYPASS)SyvoRio.lib.ManageGroup.arrGroupDevice[moddata.GroupID].Output_Dynamic_Peak[moddata.chindex].bypass;
                     }
                     else
                     {
-                        LimitBypass = (SyvoRio.lib.kBYPASS)SyvoRio.lib.DSPdata.arrDetail[moddata.DeviceID].Output_Dynamic_Peak[moddata.chindex].bypass;
+                        LimitBypass = (SyvoRio.lib.kStruct.kBYPASS)SyvoRio.lib.DSPdata.arrDetail[moddata.DeviceID].Output_Dynamic_Peak[moddata.chindex].bypass;
                     }
 
                 }
@@ -954,11 +954,11 @@ namespace DSP.Controls.Device
                 //one peak limiter
                 if (moddata.GroupID > 0)
                 {
-                    LimitBypass = (SyvoRio.lib.kBYPASS)SyvoRio.lib.ManageGroup.arrGroupDevice[moddata.GroupID].OutputData[moddata.chindex].peak_limit.bypass;
+                    LimitBypass = (SyvoRio.lib.kStruct.kBYPASS)SyvoRio.lib.ManageGroup.arrGroupDevice[moddata.GroupID].OutputData[moddata.chindex].peak_limit.bypass;
                 }
                 else
                 {
-                    LimitBypass = (SyvoRio.lib.kBYPASS)SyvoRio.lib.DSPdata.arrDevice[moddata.DeviceID].OutputData[moddata.chindex].peak_limit.bypass;
+                    LimitBypass = (SyvoRio.lib.kStruct.kBYPASS)SyvoRio.lib.DSPdata.arrDevice[moddata.DeviceID].OutputData[moddata.chindex].peak_limit.bypass;
                 }
 
             }

@@ -110,7 +110,7 @@ namespace DSP.Controls.Dynamics
             bON = FindResource("eqON") as string;
             bOFF = FindResource("eqOFF") as string;
 
-            if (LimitBypass == SyvoRio.lib.kBYPASS.OFF)
+            if (LimitBypass == SyvoRio.lib.kStruct.kBYPASS.OFF)
             {
                 bBypassTag = "eq_off_small";
                 bBypassContent = bOFF;
@@ -204,7 +204,7 @@ namespace DSP.Controls.Dynamics
             this.Resources.MergedDictionaries.Add(DSP.Controls.Themes.ThemeControl.CurrentTheme);
             UpdateLang();
         }
-        public SyvoRio.lib.kBYPASS LimitBypass;
+        public SyvoRio.lib.kStruct.kBYPASS LimitBypass;
         public void UpdateLimit()
         {
             RESupdate = true;
@@ -246,7 +246,7 @@ namespace DSP.Controls.Dynamics
             }
             // Writing Tag and Content directly replaces their XAML bindings. From here on the
             // button shows these values rather than bBypassTag/bBypassContent.
-            if (LimitBypass == SyvoRio.lib.kBYPASS.OFF)
+            if (LimitBypass == SyvoRio.lib.kStruct.kBYPASS.OFF)
             {
                 cmdBypass.Tag = "eq_off_small";
                 cmdBypass.Content = bOFF;

@@ -249,7 +249,7 @@ namespace DSP.Controls.EQ
                 cmdBypass.Tag = "eq_off_small"; HPFparam.ByPass = 1;
             }
             HPFdata = f;
-            SyvoRio.lib.ManageDSP.OUTPUT_XOVER(modData.GroupID, modData.DeviceID, SyvoRio.lib.IOside.INPUT,
+            SyvoRio.lib.ManageDSP.OUTPUT_XOVER(modData.GroupID, modData.DeviceID, SyvoRio.lib.kStruct.IOside.INPUT,
                                                modData.chindex, 0,
                                                SyvoRio.lib.kStruct.EQ_CMD.OP_LSBPassL);
             if (evnDataChange != null) evnDataChange(chLink, SyvoRio.lib.kStruct.MODULE_TYPE.FILTER);

@@ -164,7 +164,7 @@ namespace DSP.Controls.FormsData
             DataContext = this;
         }
         //保存的预设数据
-        public PresetRow(SyvoRio.lib.kStruct.tag_Speaker_preset PresetData, int id)
+        public PresetRow(SyvoRio.lib.ManagePreset.tag_Speaker_preset PresetData, int id)
         {
             InitializeComponent();
             DataContext = this;
@@ -193,7 +193,7 @@ namespace DSP.Controls.FormsData
             }
         }
         //DSP 数据
-        public PresetRow(SyvoRio.lib.kStruct.tag_Device_Preset_Data PresetData, int id)
+        public PresetRow(SyvoRio.lib.ManagePreset.tag_Device_Preset_Data PresetData, int id)
         {
             InitializeComponent();
             DataContext = this;

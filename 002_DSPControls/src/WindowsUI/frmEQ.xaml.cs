@@ -245,7 +245,7 @@ namespace DSP.Controls.WindowsUI
 
         void UpdateBypass()
         {
-            if (eqView.MasterBypass == kBYPASS.EQ_ON)
+            if ((kBYPASS)eqView.MasterBypass == kBYPASS.EQ_ON)
             {
                 cmdMasterBypass.Tag = "eq_on_small";
             }

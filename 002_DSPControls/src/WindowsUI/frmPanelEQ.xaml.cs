@@ -28,7 +28,7 @@ namespace DSP.Controls.WindowsUI
 			this.InitializeComponent();
 
 			// The stored header is set to the master side before the EQ control is built from it.
-			this.modData.IOside = SyvoRio.lib.IOside.MASTER;
+			this.modData.IOside = SyvoRio.lib.kStruct.IOside.MASTER;
 			ResTimmer.Tick += ResUpdate;
 
 			this.ResTimmer.Interval = SyvoRio.lib.ConfigService.FloodTime; //object EQ all channel display update

@@ -575,7 +575,7 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
             {
                 // The header targets the single output channel chosen in the Output Channel combo.
                 SyvoRio.lib.kStruct.tag_module_header tHdr = new SyvoRio.lib.kStruct.tag_module_header(moddata.DeviceID,
-                    SelDeviceChannelID, 0, SyvoRio.lib.IOside.OUTPUT);
+                    SelDeviceChannelID, 0, SyvoRio.lib.kStruct.IOside.OUTPUT);
                 ManageDSP.ImportDeviceOutputData(tHdr, SyvoRio.lib.kStruct.SpeakerPreset[i].OutputData, false);
                 // GEQ, FIR and limiter data are sent only when the model has that block. For FIR,
                 // only the first Output_FIR coefficients are copied.
@@ -595,10 +595,10 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
 
                 // Limiter settings are sent only when the model's limiter is Programable;
                 // otherwise the device values stay unchanged.
-                if (devModel.Output_limit_rms == SyvoRio.lib.LimiterFormat.Programable)
+                if (devModel.Output_limit_rms == SyvoRio.lib.kStruct.LimiterFormat.Programable)
                     ManageDSP.TAG_DYNAMIC_EXP_SEND(tHdr, SyvoRio.lib.kStruct.SpeakerPreset[i].OutputLimitRMS,
                         SyvoRio.lib.LimiterType.rms);
-                if (devModel.Output_limit_peak == SyvoRio.lib.LimiterFormat.Programable)
+                if (devModel.Output_limit_peak == SyvoRio.lib.kStruct.LimiterFormat.Programable)
                     ManageDSP.TAG_DYNAMIC_EXP_SEND(tHdr, SyvoRio.lib.kStruct.SpeakerPreset[i].OutputLimitPEAK,
                         SyvoRio.lib.LimiterType.peak);
                 if (evnPresetLoaded != null) evnPresetLoaded.Invoke();
@@ -941,7 +941,7 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
         // The saved data is the live data of the output channel chosen in the Manage tab. It is
         // compressed before upload.
         byte[] SpeakerPresetData = SyvoRio.lib.DSPdata.getChannelData(new SyvoRio.lib.kStruct.tag_module_header(
-            moddata.DeviceID, SelManageDeviceChannelID, 0, SyvoRio.lib.IOside.OUTPUT));
+            moddata.DeviceID, SelManageDeviceChannelID, 0, SyvoRio.lib.kStruct.IOside.OUTPUT));
         ConnServer.SaveSpeakerModel(tbxModelID.Text, txtModelName.Text,
             (int)SyvoRio.lib.DSPdata.arrDevice[moddata.DeviceID].ModelData.ID,
             cboStatus.SelectedIndex,

@@ -97,7 +97,7 @@ namespace DSP.Controls.WindowsUI
                 // tag_module_header type is.
                 DeviceChannel[ch].modData = this.modData;
                 DeviceChannel[ch].modData.chindex = ch;
-                DeviceChannel[ch].modData.IOside = SyvoRio.lib.IOside.OUTPUT;
+                DeviceChannel[ch].modData.IOside = SyvoRio.lib.kStruct.IOside.OUTPUT;
 
                 DeviceChannel[ch].evnDataChange += new Device.SAMdeviceEditor.ctrDataChange(DataChange);
                 DeviceChannel[ch].evnEQchange += new Device.SAMdeviceEditor.ctrEQdataChange(EQchange);

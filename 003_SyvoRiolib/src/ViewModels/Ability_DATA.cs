@@ -1,3 +1,4 @@
+using static SyvoRio.lib.kStruct;
 using System;
 
 namespace SyvoRio.lib.ViewModels
@@ -36,10 +37,10 @@ namespace SyvoRio.lib.ViewModels
                 {
                     IsPEQ = ModelData.Input_EQ;
                 }
-                else if (modData.IOside == ViewModels.IOside.OUTPUT)
+                else if (modData.IOside == kStruct.IOside.OUTPUT)
                 {
                     IsPEQ = ModelData.Output_EQ;
-                } else if ((modData.IOside == ViewModels.IOside.PORT_ANA_INPUT) || ( modData.IOside == ViewModels.IOside.PORT_DIGITAL_INPUT))
+                } else if ((modData.IOside == kStruct.IOside.PORT_ANA_INPUT) || ( modData.IOside == kStruct.IOside.PORT_DIGITAL_INPUT))
                 {
                     if (((byte)DSPdata.GETsubModelData(modData).Port_Input_Insert) != 0) {
                         IsPEQ = 1;
@@ -68,7 +69,7 @@ namespace SyvoRio.lib.ViewModels
                 {
                     IsGEQ = ModelData.Input_GEQ;
                 }
-                else if (modData.IOside == ViewModels.IOside.OUTPUT)
+                else if (modData.IOside == kStruct.IOside.OUTPUT)
                 {
                     IsGEQ = ModelData.Output_GEQ;
                 }
@@ -91,7 +92,7 @@ namespace SyvoRio.lib.ViewModels
                     if (ModelData.DeviceTYPE == kStruct.Device_TYPE.BLUE_ART) return false;
                     IsDLY = ModelData.Input_Delay;
                 }
-                else if (modData.IOside == ViewModels.IOside.OUTPUT)
+                else if (modData.IOside == kStruct.IOside.OUTPUT)
                 {
                     IsDLY = ModelData.Output_Delay;
                 }
@@ -115,7 +116,7 @@ namespace SyvoRio.lib.ViewModels
                 {
                     isLIM = ModelData.Input_limit_peak;
                 }
-                else if (modData.IOside == ViewModels.IOside.OUTPUT)
+                else if (modData.IOside == kStruct.IOside.OUTPUT)
                 {
                     isLIM = ModelData.Output_limit_peak;
                 }
@@ -125,7 +126,7 @@ namespace SyvoRio.lib.ViewModels
                     {
                         isLIM = ModelData.Input_limit_rms;
                     }
-                    else if (modData.IOside == ViewModels.IOside.OUTPUT)
+                    else if (modData.IOside == kStruct.IOside.OUTPUT)
                     {
                         isLIM = ModelData.Output_limit_rms;
                     }
@@ -148,7 +149,7 @@ namespace SyvoRio.lib.ViewModels
                     if (ModelData.DeviceTYPE == kStruct.Device_TYPE.BLUE_ART) return false;
                     IsFIR = ModelData.Input_FIR;
                 }
-                else if (modData.IOside == ViewModels.IOside.OUTPUT)
+                else if (modData.IOside == kStruct.IOside.OUTPUT)
                 {
                     IsFIR = ModelData.Output_FIR;
                 }
@@ -166,7 +167,7 @@ namespace SyvoRio.lib.ViewModels
         public bool isXover
         {
             get  {
-                if (modData.IOside == ViewModels.IOside.OUTPUT)
+                if (modData.IOside == kStruct.IOside.OUTPUT)
                 {
                     return true;
                 }
@@ -184,7 +185,7 @@ namespace SyvoRio.lib.ViewModels
             isCHname = true;
             // Routing is only enabled for BLUE_ART ProDevice outputs; otherwise isRouting stays
             // false.
-            if (ModelData.DeviceTYPE == kStruct.Device_TYPE.BLUE_ART) if ((ModelData.DeviceTYPE_sub == kStruct.Device_TYPE_sub.ProDevice) && (modData.IOside == ViewModels.IOside.OUTPUT)) isRouting = true;
+            if (ModelData.DeviceTYPE == kStruct.Device_TYPE.BLUE_ART) if ((ModelData.DeviceTYPE_sub == kStruct.Device_TYPE_sub.ProDevice) && (modData.IOside == kStruct.IOside.OUTPUT)) isRouting = true;
         }
     }
 }

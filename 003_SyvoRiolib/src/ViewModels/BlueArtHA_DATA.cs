@@ -1,3 +1,4 @@
+using static SyvoRio.lib.kStruct;
 namespace SyvoRio.lib.ViewModels
 {
     public class BLUE_ART_HA_DATA

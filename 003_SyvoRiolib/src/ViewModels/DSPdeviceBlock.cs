@@ -1,6 +1,5 @@
 using SyvoRio.lib;
 using System.ComponentModel;
-using static SyvoRio.lib.kModel;
 using static SyvoRio.lib.kStruct;
 
 

@@ -1,4 +1,3 @@
-using SyvoRio.lib.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -292,7 +291,7 @@ namespace SyvoRio.lib.ViewModels
             TickTimmer = new Timer(tmrTick, null, 0, 500);
             // Only a BLUE_ART with no sub-type gets the Dstack pickers. CreateDstackModel must run
             // first because UpdateDstackModel indexes into the lists it fills.
-            if (DeviceModel.DeviceTYPE == kStruct.Device_TYPE.BLUE_ART && DeviceModel.DeviceTYPE_sub == kStruct.Device_TYPE_SUB.NONE)
+            if (DeviceModel.DeviceTYPE == kStruct.Device_TYPE.BLUE_ART && DeviceModel.DeviceTYPE_sub == kStruct.Device_TYPE_sub.NONE)
             {
                 isDstack = true;
                 CreateDstackModel();

@@ -1,5 +1,4 @@
-using SyvoRio.lib.DataHandle;
-using kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib.ViewModels
 {

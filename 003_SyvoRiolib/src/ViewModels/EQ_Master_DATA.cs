@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using kStruct = SyvoRio.lib.DataStruct.ModuleStructures.ModuleStructures_Main;
+using kStruct = SyvoRio.lib.kStruct;
+using DSP = SyvoRio.lib;
 
 namespace SyvoRio.lib.ViewModels
 {

@@ -1,4 +1,4 @@
-using SyvoRio.lib.Report;
+using static SyvoRio.lib.kStruct;
 using System;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;

@@ -1,4 +1,5 @@
-using static SyvoRio.DataStruct;
+using static SyvoRio.lib.kStruct;
+using static SyvoRio.lib.DataStruct;
 
 namespace SyvoRio.lib.ViewModels
 {

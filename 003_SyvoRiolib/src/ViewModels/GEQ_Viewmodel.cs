@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using SyvoRio.lib.Infrastructure;
 using static SyvoRio.lib.ConfigService;
 
 using static SyvoRio.lib.kStruct;

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Threading;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib.ViewModels;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
-using SyvoRio.lib.ViewModels.Contants;
-using static SyvoRio.lib.ViewModels.kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib.ViewModels;
 
@@ -881,29 +880,29 @@ public class Limiter_EXP_DATA
         {
             // Each step goes through the property setter, so it also updates linked channels and
             // schedules a send.
-            if (Threshold < Contants.DynamicConstaint.ThreshMax) Threshold += 1;
+            if (Threshold < DynamicConstaint.ThreshMax) Threshold += 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_RATIO)
         {
             // A step of 1 on UserRatio adds 100 to ratio, e.g. 2.0 (200) to 3.0 (300). RatioMax is
             // compared with the user-scale value, not the raw value.
-            if (UserRatio < Contants.DynamicConstaint.RatioMax) UserRatio += 1;
+            if (UserRatio < DynamicConstaint.RatioMax) UserRatio += 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_ATTACK)
         {
-            if (attack < Contants.DynamicConstaint.AttackMax) attack += 1;
+            if (attack < DynamicConstaint.AttackMax) attack += 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_HOLD)
         {
-            if (hold < Contants.DynamicConstaint.HoldMax) hold += 1;
+            if (hold < DynamicConstaint.HoldMax) hold += 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_RELEASE)
         {
-            if (release < Contants.DynamicConstaint.ReleaseMax) release += 1;
+            if (release < DynamicConstaint.ReleaseMax) release += 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_KNEE)
         {
-            if (knee < Contants.DynamicConstaint.KneeMax) knee += 1;
+            if (knee < DynamicConstaint.KneeMax) knee += 1;
         }
     }
 
@@ -915,27 +914,27 @@ public class Limiter_EXP_DATA
     {
         if (cmd == DataStruct.DynamicsCMD.DYNAMICS_THRESHOLD)
         {
-            if (Threshold > Contants.DynamicConstaint.ThreshMin) Threshold -= 1;
+            if (Threshold > DynamicConstaint.ThreshMin) Threshold -= 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_RATIO)
         {
-            if (UserRatio > Contants.DynamicConstaint.RatioMin) UserRatio -= 1;
+            if (UserRatio > DynamicConstaint.RatioMin) UserRatio -= 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_ATTACK)
         {
-            if (attack > Contants.DynamicConstaint.AttackMin) attack -= 1;
+            if (attack > DynamicConstaint.AttackMin) attack -= 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_HOLD)
         {
-            if (hold > Contants.DynamicConstaint.HoldMin) hold -= 1;
+            if (hold > DynamicConstaint.HoldMin) hold -= 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_RELEASE)
         {
-            if (release > Contants.DynamicConstaint.ReleaseMin) release -= 1;
+            if (release > DynamicConstaint.ReleaseMin) release -= 1;
         }
         else if (cmd == DataStruct.DynamicsCMD.DYNAMICS_KNEE)
         {
-            if (knee > Contants.DynamicConstaint.KneeMin) knee -= 1;
+            if (knee > DynamicConstaint.KneeMin) knee -= 1;
         }
     }
 

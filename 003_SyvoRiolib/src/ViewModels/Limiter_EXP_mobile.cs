@@ -1,5 +1,3 @@
-using SyvoRio.lib.Helpers;
-using SyvoRio.lib.Services;
 
 using static SyvoRio.lib.kStruct;
 using System.ComponentModel;

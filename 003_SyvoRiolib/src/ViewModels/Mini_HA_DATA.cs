@@ -1,6 +1,6 @@
-using SyvoRio.lib.Models;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib.ViewModels
 {

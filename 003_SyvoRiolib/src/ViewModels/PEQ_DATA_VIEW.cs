@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using static kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib.ViewModels
 {

@@ -1,6 +1,4 @@
-using SyvoRio.lib.DataHandle;
-using SyvoRio.lib.Model;
-using kStruct;
+using static SyvoRio.lib.kStruct;
 using System;
 using System.Collections.ObjectModel;
 

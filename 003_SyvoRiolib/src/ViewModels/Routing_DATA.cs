@@ -1,3 +1,4 @@
+using static SyvoRio.lib.kStruct;
 using System;
 
 namespace SyvoRio.lib.ViewModels

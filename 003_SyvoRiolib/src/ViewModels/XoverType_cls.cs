@@ -1,6 +1,3 @@
-using SyvoRio.lib.Interfaces;
-using SyvoRio.lib.Services;
-using Microsoft.Extensions.DependencyInjection;
 
 using kBYPASS = SyvoRio.lib.kStruct.kBYPASS;
 using IOside = SyvoRio.lib.kStruct.IOside;

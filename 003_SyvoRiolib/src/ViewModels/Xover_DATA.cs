@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib.ViewModels
 {

@@ -36,7 +36,7 @@ namespace DSP.Controls.ChannelControl.DSPblock
 
         public void UpdateLimiterState(kBYPASS isLimit)
         {
-            if (isLimit == SyvoRio.lib.kBYPASS.Bypass)
+            if (isLimit == SyvoRio.lib.kStruct.kBYPASS.Bypass)
                 LimiterEnable = false;
             else
                 LimiterEnable = true;
@@ -59,14 +59,14 @@ namespace DSP.Controls.ChannelControl.DSPblock
             if (modData.GroupID <= 0)
             {
 
-                if (modData.IOside == SyvoRio.lib.IOside.Input)
+                if (modData.IOside == SyvoRio.lib.kStruct.IOside.Input)
                 {
                     if (AFL)
                         LVL = SyvoRio.lib.DSPdata.arrDevice[modData.DeviceID].DSPlevel.INPUT_AFLlevel[modData.chindex];
                     else
                         LVL = SyvoRio.lib.DSPdata.arrDevice[modData.DeviceID].DSPlevel.HAlevel[modData.chindex];
                 }
-                else if (modData.IOside == SyvoRio.lib.IOside.Output)
+                else if (modData.IOside == SyvoRio.lib.kStruct.IOside.Output)
                 {
                     if (AFL)
                         LVL = SyvoRio.lib.DSPdata.arrDevice[modData.DeviceID].DSPlevel.OUTPUT_AFLlevel[modData.chindex];
