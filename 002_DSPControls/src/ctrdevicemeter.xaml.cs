@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls
 {

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using SyvoRio.lib;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls
 {

@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls
 {

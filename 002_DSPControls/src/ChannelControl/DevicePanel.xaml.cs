@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using SyvoRio.lib;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.ChannelControl
 {

@@ -1,6 +1,6 @@
 using SyvoRio.lib;
-using SyvoRio.lib.DataStruct;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.kStruct;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

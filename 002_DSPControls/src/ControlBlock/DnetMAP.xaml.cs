@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.ControlBlock
 {

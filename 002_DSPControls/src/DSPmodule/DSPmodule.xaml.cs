@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.DSPmodule
 {

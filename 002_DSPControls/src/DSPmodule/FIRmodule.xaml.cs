@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using SyvoRio.lib;
 using DSP.Controls.EQfft;
 using DSP.Controls.WindowsUI;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.DSPmodule
 {

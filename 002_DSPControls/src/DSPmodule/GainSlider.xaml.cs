@@ -8,6 +8,7 @@ using DSP.Controls.Themes;
 using SyvoRio.lib;
 using SyvoRio.lib.ViewModels;
 using kStruct = SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.DSPmodule
 {

@@ -2,6 +2,7 @@ using SyvoRio.lib;
 using System.Windows;
 using System.Windows.Controls;
 using DSP.Controls.Knob;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.DSPmodule
 {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SyvoRio.lib;
 using DSP.Controls.Themes;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.DSPmodule
 {

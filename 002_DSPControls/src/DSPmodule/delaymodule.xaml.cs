@@ -1,4 +1,3 @@
-using DSP.Controls.Helper;
 using SyvoRio.lib;
 using System;
 using System.ComponentModel;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using SyvoRio.lib;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.DSPmodule
 {

@@ -2,7 +2,7 @@ using SyvoRio.lib;
 using System.Windows;
 using System.Windows.Controls;
 using DSP.Controls.Meter;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.DSPmodule
 {

@@ -3,7 +3,7 @@ using DSP.Controls.EQ;
 using DSP.Controls.Meter;
 using DSP.Controls.WindowsUI;
 using SyvoRio.lib;
-using SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.DataStruct;
 using static SyvoRio.lib.kStruct;
 using SyvoRio.lib.ViewModels;
 using System;

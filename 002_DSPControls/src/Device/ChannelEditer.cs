@@ -10,6 +10,7 @@ using System.ComponentModel;
 
 using System.Runtime.CompilerServices;
 using DSP.Controls.ControlBlock;
+using static SyvoRio.lib.kStruct;
 namespace DSP.Controls.Device 
 {
     /// <summary>

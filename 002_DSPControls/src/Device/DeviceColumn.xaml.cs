@@ -7,6 +7,7 @@ using System.Timers;
 using System.Windows.Threading;
 
 using SyvoRio.lib;
+using static SyvoRio.lib.kStruct;
 
 
 namespace DSP.Controls.Device {

@@ -6,6 +6,7 @@ using System.Windows.Media.Animation;
 using System.Timers;
 
 using SyvoRio.lib;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.Device {
     public partial class DeviceMeter : UserControl, System.ComponentModel.INotifyPropertyChanged {

@@ -3,8 +3,8 @@ using System.Windows.Controls;
 using DSP.Controls.ControlBlock;
 
 using SyvoRio.lib;
-using SyvoRio.lib.DataStruct;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.Device;
 

@@ -5,8 +5,8 @@ using System.Windows.Media;
 
 using DSP.Controls.Themes;
 
-using SyvoRio.lib.DataStruct;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.Device;
 

@@ -9,9 +9,9 @@ using DSP.Controls.Meter;
 using DSP.Controls.ViewModels;
 using DSP.Controls.Knob;
 using System.Text.RegularExpressions;
-using DSP.Controls.Helpers;
 using SyvoRio.lib;
 using SyvoRio.lib.ViewModels;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.Dynamics
 {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static SyvoRio.lib.ViewModels;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.Dynamics
 {

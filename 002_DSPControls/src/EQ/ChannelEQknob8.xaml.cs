@@ -2,7 +2,7 @@ using System;
 using DSP.Controls.EQfft;
 using DSP.Controls.WindowsUI;
 using SyvoRio.lib;
-using SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.DataStruct;
 using static SyvoRio.lib.kStruct;
 using SyvoRio.lib.ViewModels;
 using System.ComponentModel;

@@ -1,6 +1,6 @@
 using DSP.Controls.EQfft;
 using SyvoRio.lib;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 using SyvoRio.lib.ViewModels;
 using System;
 using System.ComponentModel;

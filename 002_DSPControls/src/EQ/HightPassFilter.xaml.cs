@@ -8,6 +8,7 @@ using static SyvoRio.lib.ManageDSP;
 using static SyvoRio.lib.ManageStackData;
 using static SyvoRio.lib.DataStruct;
 using System.Windows.Threading;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.EQ
 {

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 using SyvoRio.lib;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.EQ
 {

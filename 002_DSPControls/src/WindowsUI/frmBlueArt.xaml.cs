@@ -1,7 +1,7 @@
 using DSP.Controls.Device;
 using SyvoRio.lib;
-using SyvoRio.lib.DataStruct;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.kStruct;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;

@@ -14,12 +14,10 @@ using System.Timers;
 using System.Net.Sockets;
 using DSP.Controls;
 using SyvoRio;
-using SyvoRio.CLOUD;
 using SyvoRio.lib;
 using SyvoRio.lib.Helpers;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 using SyvoRio.lib.ViewModels;
-using SyvoRio.AES256Crypt;
 
 namespace DSP.Controls.WindowsUI
 {

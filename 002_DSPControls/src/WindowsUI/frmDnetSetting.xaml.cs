@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
 using System.ipAddressTools;
-using SyvoRio.AES256Crypt;
 using DSP.Controls;
 
 namespace DSP.Controls.WindowsUI

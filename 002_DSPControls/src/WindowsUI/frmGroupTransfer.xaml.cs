@@ -1,6 +1,7 @@
 using SyvoRio.lib;
 using System.Windows;
 using System.Windows.Controls;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.WindowsUI
 {

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.WindowsUI
 {

@@ -8,7 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Linq;
 using System.Windows.Input;
 using SyvoRio.lib;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 using Microsoft.Win32;
 using System.IO;
 using System.Text;

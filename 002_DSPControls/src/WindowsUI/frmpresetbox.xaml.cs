@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.WindowsUI
 {

@@ -1,5 +1,5 @@
 using SyvoRio.lib;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 using Microsoft.Win32;
 using System;
 using System.Net;

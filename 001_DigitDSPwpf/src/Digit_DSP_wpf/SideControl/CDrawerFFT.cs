@@ -1,4 +1,4 @@
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 using SyvoRio.lib;
 using System.Windows;
 

@@ -1,4 +1,4 @@
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace Digit_DSP_wpf.SideControl
 {

@@ -1,9 +1,9 @@
-using DSP.Controls.KnobBase;
 using SyvoRio.lib;
 using System;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Input;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.ChannelControl.DSPblock
 {

@@ -1,6 +1,7 @@
 using SyvoRio.lib;
 using System.Windows.Controls;
 using System.Windows.Input;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.ChannelControl.DSPblock
 {

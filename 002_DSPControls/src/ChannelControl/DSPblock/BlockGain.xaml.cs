@@ -1,4 +1,3 @@
-using DSP.Controls.KnobBase;
 using SyvoRio.lib;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

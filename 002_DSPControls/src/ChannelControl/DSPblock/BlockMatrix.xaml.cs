@@ -1,4 +1,4 @@
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 using SyvoRio.lib.ViewModels;
 using static System.Array;
 using System.Windows;

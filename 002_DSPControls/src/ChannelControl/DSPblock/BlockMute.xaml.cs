@@ -1,5 +1,5 @@
 using SyvoRio.lib;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -4,14 +4,13 @@ using SyvoRio.lib.ComDevice;
 using SyvoRio.lib.ViewModels;
 using DSP.Controls.EQ;
 using DSP.Controls.EQfft;
-using DSP.Controls.Project;
 using DSP.Controls.WindowsUI;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using SyvoRio.lib.kStruct;
+using static SyvoRio.lib.kStruct;
 using System.Threading;
 
 namespace DSP.Controls.ChannelControl.DSPwindows

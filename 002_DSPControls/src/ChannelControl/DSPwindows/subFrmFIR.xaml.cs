@@ -6,6 +6,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using static SyvoRio.lib.kStruct;
 
 namespace DSP.Controls.ChannelControl.DSPwindows
 {
