@@ -24,8 +24,6 @@ namespace SyvoRio.lib
         Fail,
         Standby,
         Ready,
-        VAILD_DATA,
-        INVAILD_DATA,
         FINISH,
         Request,
         Response,
@@ -46,6 +44,10 @@ namespace SyvoRio.lib
         // compared with the byte peak_limit.bypass
         bypass_ON = DataStruct.oBYPASS,
         bypass_OFF = DataStruct.oUNBYPASS,
+        // the file loads (DSPdata.setChannelData/setDeviceData) answer Success/Fail; their
+        // callers read the answer as VAILD_DATA/INVAILD_DATA
+        VAILD_DATA = Success,
+        INVAILD_DATA = Fail,
     }
 
     /// <summary>

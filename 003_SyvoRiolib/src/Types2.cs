@@ -287,6 +287,10 @@ namespace SyvoRio.lib
         Delay_mSec = 0,
         Delay_Meter,
         Delay_Feat,
+        // the same three units under the names the 002 delay controls use
+        Time = Delay_mSec, Meters = Delay_Meter, Feet = Delay_Feat,
+        ms = Delay_mSec, m = Delay_Meter, f = Delay_Feat,
+        MS = Delay_mSec, M = Delay_Meter, FE = Delay_Feat,
     }
 
     /// <summary>

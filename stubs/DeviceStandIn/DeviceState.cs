@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using SyvoRio.lib;
 using static SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace DeviceStandIn
 {
@@ -72,8 +73,7 @@ namespace DeviceStandIn
         {
             IP = ip;
             byte[] ipb = System.Net.IPAddress.Parse(ip).GetAddressBytes();
-            // Locally administered MAC made from the address: 02:53:49 ("SI") + last three octets.
-            MAC = new byte[] { 0x02, 0x53, 0x49, ipb[1], ipb[2], ipb[3] };
+            MAC = MacFor(ipb);
             ModelID = model;
             ModelName = "STANDIN";
             Name = name ?? ("StandIn " + ipb[3]);
@@ -83,12 +83,25 @@ namespace DeviceStandIn
             Reset();
         }
 
+        /// <summary>
+        /// Locally administered MAC made from the address: 02 'S' 'I' and three printable ASCII bytes
+        /// (0x21..0x7E) counting the last three octets in base 94. The library names a device by its
+        /// MAC read as text up to the first zero byte (kStruct.trimBytetoString), so the MAC holds
+        /// no zero and no byte above 0x7E; distinct for every address in 127.0.0.0/12.
+        /// </summary>
+        public static byte[] MacFor(byte[] ipb)
+        {
+            int v = (ipb[1] << 16) | (ipb[2] << 8) | ipb[3];
+            return new byte[] { 0x02, 0x53, 0x49, (byte)(0x21 + v / 8836 % 94), (byte)(0x21 + v / 94 % 94), (byte)(0x21 + v % 94) };
+        }
+
         /// <summary>Factory state: every channel at its library default, names numbered.</summary>
         public void Reset()
         {
             In = new tag_new_input[Inputs];
             Out = new tag_new_output[Outputs];
-            for (int i = 0; i < Inputs; i++) { In[i] = new tag_new_input(1); In[i].chID = (byte)i; In[i].name = Chars("Input " + (i + 1), MAX_NAME_CHAR); }
+            // Each input starts routed to the output of the same number.
+            for (int i = 0; i < Inputs; i++) { In[i] = new tag_new_input(1); In[i].chID = (byte)i; In[i].name = Chars("Input " + (i + 1), MAX_NAME_CHAR); if (i < Outputs) In[i].SendTO = 1UL << i; }
             for (int i = 0; i < Outputs; i++) { Out[i] = new tag_new_output(1); Out[i].chID = (byte)i; Out[i].name = Chars("Output " + (i + 1), MAX_NAME_CHAR); Out[i].Mute = 0; }
             PortInA = Ports(Inputs, "AnaIn "); PortOutA = Ports(Outputs, "AnaOut ");
             PortInD = Ports(Inputs, "DigIn "); PortOutD = Ports(Outputs, "DigOut ");

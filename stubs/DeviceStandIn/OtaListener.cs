@@ -78,7 +78,7 @@ namespace DeviceStandIn
                 var ns = tcp.GetStream();
                 byte[] image = new byte[size];
                 int got = 0;
-                byte[] buf = new byte[1460];
+                byte[] buf = new byte[1024];
                 ns.ReadTimeout = 10000;
                 while (got < size)
                 {

@@ -1,6 +1,7 @@
 using System;
 using SyvoRio.lib;
 using static SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace DeviceStandIn
 {

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using SyvoRio.lib;
 using static SyvoRio.lib.DataStruct;
+using static SyvoRio.lib.kStruct;
 
 namespace DeviceStandIn
 {

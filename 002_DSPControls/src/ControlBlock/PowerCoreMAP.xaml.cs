@@ -6,6 +6,7 @@ using System.Windows.Controls;
 
 namespace DSP.Controls.ControlBlock
 {
+    using PCoreModule = JALRENOR.Controls.Device.PCoreModule;
     /// <summary>
     /// PowerCoreMAP.xaml 的互動邏輯
     /// </summary>

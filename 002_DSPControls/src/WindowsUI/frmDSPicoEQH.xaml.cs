@@ -9,7 +9,6 @@ using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Threading;
-using System.ipAddressTools;
 using System.Timers;
 using System.Net.Sockets;
 using DSP.Controls;

@@ -14,6 +14,7 @@ using System.Net;
 using SyvoRio.lib;
 using static SyvoRio.lib.kStruct;
 using DSP.Controls.FormsData;
+using JALRENOR.Controls.WindowsUI;
 
 namespace DSP.Controls.WindowsUI
 {

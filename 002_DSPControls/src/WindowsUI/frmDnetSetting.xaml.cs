@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
-using System.ipAddressTools;
 using DSP.Controls;
 
 namespace DSP.Controls.WindowsUI

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JALRENOR.Controls.PCoreModule;
+using DSP.Controls.PCoreModule;
 using JALRENOR.Controls.WindowsUI;
 using SyvoRio.lib;
 using SyvoRio.lib.ViewModels;
