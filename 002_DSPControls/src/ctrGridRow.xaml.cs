@@ -410,7 +410,7 @@ public partial class ctrGridRow : UserControl
             editMode = "Group";
             editID = data.CurrentEditData.ModData.GroupID;
         }
-        else if (data.CurrentEditData.ModData.IOside != 128) editMode = "NOT Edit";
+        else if ((int)data.CurrentEditData.ModData.IOside != 128) editMode = "NOT Edit";
         else
         {
             editMode = "DSP Device";

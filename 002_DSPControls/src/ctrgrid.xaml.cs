@@ -711,7 +711,7 @@ namespace DSP.Controls
 
             // A dev_Mode below 1 counts as online. Offline disables EDIT, and the handlers check
             // the same condition again before raising events.
-            if (Data.dev_Mode < 1)
+            if ((int)Data.dev_Mode < 1)
             {
                 cellAlive.Background = BrushOnline;
                 cellAlive.Foreground = ForeOnline;
@@ -956,7 +956,7 @@ namespace DSP.Controls
 
             if (CurrentTableType == kStruct.TableType.DeviceTable)
             {
-                if (DeviceData[eID].dev_Mode < 1)
+                if ((int)DeviceData[eID].dev_Mode < 1)
                 {
                     evnCmdEdit?.Invoke(eID);
                 }
@@ -978,7 +978,7 @@ namespace DSP.Controls
 
             if (CurrentTableType == kStruct.TableType.DeviceTable)
             {
-                if (DeviceData[eID].dev_Mode < 1)
+                if ((int)DeviceData[eID].dev_Mode < 1)
                 {
                     evnCmdEditParameter?.Invoke(eID);
                 }

@@ -821,7 +821,8 @@ public class ConnPC : DSPdata
 			PCconn.Client.Bind(new IPEndPoint(IPAddress.Any, PCport));
 			PCconn.Client.ReceiveTimeout = UDP_timeout;
 			PCconn.Client.ReceiveBufferSize = UDP_buffer;
-			PCconn.JoinMulticastGroup(PCmcastAddress);        // Multicast Address
+			PCconn.JoinMulticastGroup(PCmcastAddress, ManageNetwork.CurrentAdapter.IP);        // Multicast Address
+			PCconn.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, ManageNetwork.CurrentAdapter.IP.GetAddressBytes());
 			PCconn.MulticastLoopback = false;                           // Loopback disable
 			PCconn.BeginReceive(ReciveUDP, PCconn);
 		}

@@ -1213,7 +1213,7 @@ namespace SyvoRio.lib
         /// async void: the caller cannot await this or catch its exceptions. The progress bar is
         /// always shown while sending.
         /// </summary>
-        public async void ChannelDataSend(IOside side, int chindex, DataStruct.tag_Channel_Data_type typ, bool setProcBar)
+        public async void ChannelDataSend(IOside side, int chindex, DataStruct.tag_Channel_Data_type typ, bool setProcBar = false)
         {
             byte[] sendDataArray = new byte[0];
 

@@ -1415,7 +1415,9 @@ namespace SyvoRio.lib
         {
             SHIFT_BYPASS = 1,
             SHIFT_LEVEL,
-            SHIFT_BYPASS_THRU
+            SHIFT_BYPASS_THRU,
+            SetValue = SHIFT_LEVEL,
+            BypassUpdate = SHIFT_BYPASS
         }
 
         public enum DynamicsCMD : byte
@@ -1430,6 +1432,12 @@ namespace SyvoRio.lib
             DYNAMICS_OUTPUT_GAIN,
             DYNAMICS_TYPE,
             DYNAMICS_MODE,
+            Threshold = DYNAMICS_THRESHOLD,
+            thresh = DYNAMICS_THRESHOLD,
+            Ratio = DYNAMICS_RATIO,
+            Attack = DYNAMICS_ATTACK,
+            Hold = DYNAMICS_HOLD,
+            Release = DYNAMICS_RELEASE,
         }
 
         public struct tag_Debug

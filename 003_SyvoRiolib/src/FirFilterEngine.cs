@@ -78,10 +78,10 @@ namespace SyvoRio.lib
 
         /// <summary>
         /// Returns taps real coefficients. Phase stays out of the DC and Nyquist bins so that both
-        /// remain real.
+        /// remain real. Without a window type it finishes with the Blackman window, as the old form.
         /// </summary>
         public static double[] GenerateFullFirFilter(
-            int taps, double sampleRate, List<EQbandParam> eqBands, FilterSettings filters, WindowType winTyp)
+            int taps, double sampleRate, List<EQbandParam> eqBands, FilterSettings filters, WindowType winTyp = WindowType.Blackman)
         {
             if ((taps & (taps - 1)) != 0)
                 throw new ArgumentException("Taps must be power of 2");

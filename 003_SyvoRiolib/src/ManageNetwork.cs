@@ -96,7 +96,7 @@ namespace SyvoRio.lib
             {
                 foreach (NetworkInterface nics in NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    if (nics.Supports(NetworkInterfaceComponent.IPv4) && nics.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                    if (nics.Supports(NetworkInterfaceComponent.IPv4))
                     {
                         tag_network ip= default;
                         ip.IPbyte = new byte[4];
@@ -161,9 +161,10 @@ namespace SyvoRio.lib
 
                 foreach (IPAddress address in ip)
                 {
-                    if (address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(address))
+                    if (address.AddressFamily == AddressFamily.InterNetwork)
                     {
                         tag_network ip2 = new(address);
+                        if (IPAddress.IsLoopback(address)) { ip2.iType = Interface_Type.Loopback; ip2.MACstring = DefaultMAC; }
                         ip2.AdapterDescription = "Local IPv4 Address";
                         DrawNetworkAdapters(ip2);
                     }
@@ -229,7 +230,7 @@ namespace SyvoRio.lib
             // adapter is kept across runs.
             for (byte i = 0; i < InterfaceCount; i++)   //안에서 고정된 넷어댑터 자리있으면
             {
-                if (mac == networkAdapters[i].MACstring)
+                if (mac == networkAdapters[i].MACstring && (mac != DefaultMAC || networkAdapters[i].iType == Interface_Type.Loopback))
                 {
                     CurrentAdapter = new tag_network(networkAdapters[i]);
                     NetworkRDY = true;
@@ -286,7 +287,7 @@ namespace SyvoRio.lib
             }
             // With no private or link-local match, the first adapter found is used, so NetworkRDY
             // is always set once any adapter exists.
-            if (find < 0) find = 0;
+            if (find < 0) find = Math.Max(0, networkAdapters.FindIndex(n => n.iType != Interface_Type.Loopback && n.IPbyte[0] != 127));
             CurrentAdapter = new tag_network(networkAdapters[find]);
             NetworkRDY = true; return;
         }

@@ -106,6 +106,16 @@ namespace SyvoRio.lib
     }
 
     /// <summary>
+    /// Band index of a channel's EQ as XoverFilter.xOverType holds it: 8 the high-pass, 9 the
+    /// low-pass (frmXover passes 8 and 9 with the crossover commands; XoverView's xovType).
+    /// </summary>
+    public enum EQ_Index : byte
+    {
+        HPF = 8,
+        LPF = 9,
+    }
+
+    /// <summary>
     /// Details asked from a device after the handshake. The value is the index into
     /// DSP_Detail_State (connDSP and DSPreciver use the same numbers), and the number of names is
     /// the length of that scan, so no name may be added without a slot.
@@ -138,7 +148,7 @@ namespace SyvoRio.lib
         SearchDevice,
         NETWORK,
         LoadScene,
-        SceneLoad,
+        SceneLoad = LoadScene,
         RecivePKT,
         StartBootMODE,
         Firmware,

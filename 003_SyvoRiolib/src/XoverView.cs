@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using static SyvoRio.lib.kStruct;
 
-namespace SyvoRio.lib
+namespace SyvoRio.lib.ViewModels
 {
     /// <summary>
     /// View model for one channel's crossover, a high-pass and a low-pass filter that each have
@@ -429,6 +429,13 @@ namespace SyvoRio.lib
             {
                 this.binding_EQ_on = "phantom_eq_on";
             }
+        }
+        /// <summary>
+        /// Sends one crossover field of this channel to the device.
+        /// </summary>
+        public void SendDataToDSP(kStruct.EQ_CMD cmd)
+        {
+            ManageDSP.OUTPUT_XOVER(modData, cmd);
         }
         /// <summary>
         /// Call this after channel linking changes, because setters use chLink as it was last

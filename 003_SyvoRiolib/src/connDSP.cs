@@ -237,7 +237,8 @@ public class ConnDSP : DSPdata
             DSPconn.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, DSPport));
             DSPconn.Client.ReceiveTimeout = UDP_timeout;
             DSPconn.Client.ReceiveBufferSize = UDP_buffer;
-            DSPconn.JoinMulticastGroup(mcastAddress);
+            DSPconn.JoinMulticastGroup(mcastAddress, ManageNetwork.CurrentAdapter.IP);
+            DSPconn.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.IP, System.Net.Sockets.SocketOptionName.MulticastInterface, ManageNetwork.CurrentAdapter.IP.GetAddressBytes());
             // Loopback off means this PC does not receive its own multicast sends.
             DSPconn.MulticastLoopback = false;
             // Starts the receive chain. ReciveUDP posts the next receive only after handling the

@@ -160,21 +160,22 @@ namespace SyvoRio.lib
         }
 
         /// <summary>
-        /// Device (and PC work) state, compared as a byte: 0 is unknown (PowerCore: &gt; UN_KNOW),
-        /// BOOT_MODE is 1 (handshake reply: dev_Mode &gt; 1 checks the serial); modes above BOOT_MODE
-        /// are handshaken; every mode counted online is below DIS_CONNETC.
+        /// Device (and PC work) state, compared as a byte: 0 is unknown (PowerCore: &gt; UN_KNOW);
+        /// a connect reply connects DIS_CONNETC or 0, and the alive tick pings modes up to BOOT_MODE
+        /// and handshakes those above, so DIS_CONNETC is 1 and BOOT_MODE 2 (handshake reply:
+        /// dev_Mode &gt; 1 checks the serial, else the device is searched again).
         /// </summary>
         public enum DEV_MODE : byte
         {
             UN_KNOW = 0,
-            BOOT_MODE = 1,
+            DIS_CONNETC = 1,
+            BOOT_MODE = 2,
             CONNECTED,
             LOCKED,
             NOT_REGIST,
             REBOOT,
             UPDATETING,
             STANDBY,
-            DIS_CONNETC,
 
             BOOT = BOOT_MODE,
             DEV_MODE_BOOTLOADER = BOOT_MODE,

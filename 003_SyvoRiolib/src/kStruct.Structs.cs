@@ -556,7 +556,7 @@ namespace SyvoRio.lib
         public struct tag_detail_table
         {
             public kSTATE state;
-            public int RES_count;
+            public short RES_count;
             public int REQ_count;
 
             public void Request()

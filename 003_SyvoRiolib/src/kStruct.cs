@@ -302,9 +302,7 @@ namespace SyvoRio.lib
         public static string trimBytetoString(byte[] data)
         {
             if (data == null) return "";
-            int end = Array.IndexOf(data, (byte)0);
-            if (end < 0) end = data.Length;
-            return System.Text.Encoding.ASCII.GetString(data, 0, end).Trim();
+            return BitConverter.ToString(data).Replace('-', ':');
         }
         public static byte[] strToByte(string data)
         {
@@ -438,7 +436,7 @@ namespace SyvoRio.lib
         }
         public static string deCodeString(byte[] key, byte[] data)
         {
-            return trimBytetoString(data);
+            return trimChartoString(System.Text.Encoding.ASCII.GetString(data));
         }
         public static byte[] advENcodeByte(byte[] data)
         {

@@ -85,9 +85,8 @@ namespace DeviceStandIn
 
         /// <summary>
         /// Locally administered MAC made from the address: 02 'S' 'I' and three printable ASCII bytes
-        /// (0x21..0x7E) counting the last three octets in base 94. The library names a device by its
-        /// MAC read as text up to the first zero byte (kStruct.trimBytetoString), so the MAC holds
-        /// no zero and no byte above 0x7E; distinct for every address in 127.0.0.0/12.
+        /// (0x21..0x7E) counting the last three octets in base 94; distinct for every address in
+        /// 127.0.0.0/12. The library names a device by its MAC as "02:53:49:…" (kStruct.trimBytetoString).
         /// </summary>
         public static byte[] MacFor(byte[] ipb)
         {

@@ -10,7 +10,7 @@ namespace DeviceStandIn
     /// requests on a loopback address, and processes no audio.
     ///
     /// Usage: DeviceStandIn [address] [--model N] [--name TEXT] [--serial TEXT]
-    ///                      [--inputs N] [--outputs N] [--presets N] [--new-levels] [--push-levels]
+    ///                      [--inputs N] [--outputs N] [--presets N] [--new-levels] [--no-push-levels]
     /// address defaults to 127.0.0.2 and must be in 127.0.0.0/8.
     /// </summary>
     public static class Program
@@ -23,7 +23,7 @@ namespace DeviceStandIn
             string ip = "127.0.0.2", name = null, serial = null;
             byte model = 1;
             int inputs = 4, outputs = 4, presets = 7;
-            bool newLevels = false, push = false;
+            bool newLevels = false, push = true;
             for (int i = 0; i < args.Length; i++)
             {
                 string a = args[i];
@@ -39,7 +39,7 @@ namespace DeviceStandIn
                         case "--outputs": outputs = int.Parse(Next()); break;
                         case "--presets": presets = int.Parse(Next()); break;
                         case "--new-levels": newLevels = true; break;
-                        case "--push-levels": push = true; break;
+                        case "--no-push-levels": push = false; break;
                         case "-h": case "--help": Usage(); return 0;
                         default:
                             if (a.StartsWith("-")) throw new ArgumentException("unknown option " + a);
@@ -79,7 +79,7 @@ namespace DeviceStandIn
 
         static void Usage()
         {
-            Console.WriteLine("usage: DeviceStandIn [127.x.y.z] [--model N] [--name TEXT] [--serial TEXT] [--inputs N] [--outputs N] [--presets N] [--new-levels] [--push-levels]");
+            Console.WriteLine("usage: DeviceStandIn [127.x.y.z] [--model N] [--name TEXT] [--serial TEXT] [--inputs N] [--outputs N] [--presets N] [--new-levels] [--no-push-levels]");
         }
     }
 }

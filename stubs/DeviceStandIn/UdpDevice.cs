@@ -21,7 +21,8 @@ namespace DeviceStandIn
     {
         public const int DevicePort = 6001;
         public DeviceState S;
-        public bool PushLevels;
+        /// <summary>Levels go out with every handshake reply, as the library expects: it never asks for them (no MSG_LEVEL_GET_REQ sender) and counts level replies per alive tick.</summary>
+        public bool PushLevels = true;
         public Action<string> Log = Console.WriteLine;
 
         UdpClient udp;

@@ -25,6 +25,8 @@ using DSP.Controls.DeviceGroup;
 using Digit_DSP_wpf.DSPcontrol;
 using DSP.Controls.ControlBlock;
 using Digit_DSP_wpf.PGMcontrol;
+// frmGroupManage stands in both PGMcontrol and DSP.Controls.WindowsUI; the WindowsUI copy is the fuller one.
+using frmGroupManage = DSP.Controls.WindowsUI.frmGroupManage;
 
 namespace Digit_DSP_wpf
 {
@@ -3504,7 +3506,11 @@ namespace Digit_DSP_wpf
 
         private void cmdDelAutoSave_Click(object sender, RoutedEventArgs e)
         {
-
+            // Deletes this edition's group auto-save file; closing the program writes it again.
+            if (System.IO.File.Exists(pgmDataFile))
+            {
+                System.IO.File.Delete(pgmDataFile);
+            }
         }
 
         private void chkDnetEnable_Click(object sender, RoutedEventArgs e)
@@ -4088,12 +4094,58 @@ namespace Digit_DSP_wpf
         }
         private void cmdLoadBinary_Click(object sender, RoutedEventArgs e)
         {
-
+            Microsoft.Win32.OpenFileDialog opf = new Microsoft.Win32.OpenFileDialog();
+            opf.Filter = kStruct.FirmwareFileDialogFilter;
+            if (opf.ShowDialog() == false)
+            {
+                return;
+            }
+            txtBinaryPath.Text = opf.FileName;
+            // The firmware type is the device model; the list follows DeviceModelLIB order.
+            cboFirmwareType.Items.Clear();
+            for (int n = 0; n < kStruct.DeviceModelLIB.Length; n++)
+            {
+                cboFirmwareType.Items.Add(kStruct.DeviceModelLIB[n].ID.ToString() + " " + kStruct.DeviceModelLIB[n].ProductName);
+            }
         }
 
+        /// <summary>
+        /// Writes the binary as one tag_Firmware, the struct-sized form FirmwareUpdate.initialData
+        /// and ConnDSP.InitialFirmware read: model, version ("version.build", at most 7
+        /// characters), image size and the image in the data field.
+        /// </summary>
         private void cmdSaveDGF_Click(object sender, RoutedEventArgs e)
         {
+            if (!System.IO.File.Exists(txtBinaryPath.Text) || cboFirmwareType.SelectedIndex < 0)
+            {
+                return;
+            }
+            byte[] bin = System.IO.File.ReadAllBytes(txtBinaryPath.Text);
+            if (bin.Length > kStruct.FirmwareDataSize)
+            {
+                return;
+            }
+            string tmpVer = txtFirmwareVersion.Text.Trim();
+            if (txtFirmwareBuild.Text.Trim() != "")
+            {
+                tmpVer = tmpVer + "." + txtFirmwareBuild.Text.Trim();
+            }
+            kStruct.tag_Firmware fw = new kStruct.tag_Firmware();
+            fw.ModelType = kStruct.DeviceModelLIB[cboFirmwareType.SelectedIndex].ID;
+            fw.ver = kStruct.trimStringtoChar(tmpVer, 8);
+            fw.binSize = bin.Length;
+            fw.data = new byte[kStruct.FirmwareDataSize];
+            Array.Copy(bin, fw.data, bin.Length);
+            fw.data = kStruct.enCodeFileByte(fw.data);
 
+            Microsoft.Win32.SaveFileDialog opf = new Microsoft.Win32.SaveFileDialog();
+            opf.Filter = kStruct.FirmwareFileDialogFilter;
+            if (opf.ShowDialog() == false)
+            {
+                return;
+            }
+            System.IO.File.WriteAllBytes(opf.FileName, kStruct.enCodeFileByte(TConvert.StructToBytes(fw)));
+            txtSaveFirmwarePath.Text = opf.FileName;
         }
 
         #region << Form set default data >>
@@ -4130,7 +4182,14 @@ namespace Digit_DSP_wpf
 
         private void chkSyncColor_Click(object sender, RoutedEventArgs e)
         {
-
+            // Asks every device for its stored colour; each reply replaces devColor and the tiles
+            // redraw from it.
+            if (chkSyncColor.IsChecked != true)
+                return;
+            for (int n = 0; n < DSPdata.devCount; n++)
+            {
+                ManageDSP.GET_DSP_COLOR(DSPdata.arrDevice[n].devIPstring);
+            }
         }
 
         private void cmdDSeqh_Click(object sender, RoutedEventArgs e)

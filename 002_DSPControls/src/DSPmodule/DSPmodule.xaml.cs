@@ -1297,7 +1297,7 @@ namespace DSP.Controls.DSPmodule
                         // Opening the equalizer requires three things: a successful login, a user
                         // type of at least PROGRAMER, and a client_id that matches this machine's
                         // CPUID_string.
-                        if (resultLogin > 0 && ConfigService.GetUserData().user_type >= SyvoRio.lib.kClient.PROGRAMER)
+                        if (resultLogin > 0 && (int)ConfigService.GetUserData().user_type >= (int)SyvoRio.lib.kClient.PROGRAMER)
                         {
                             if (ConfigService.GetUserData().client_id == SyvoRio.lib.kStruct.CPUID_string)
                             {

@@ -235,6 +235,36 @@ namespace DSP.Controls.DSPmodule
         }
 
         /// <summary>
+        /// Setup for a panel with no device behind it (parameterless constructor): 48 kHz, 1024
+        /// taps, no stored data, and no Send or ON button since there is nothing to send to.
+        /// isPhase turns on phase drawing in EQfft.
+        /// </summary>
+        public void CreateBlankFIR(bool isPhase)
+        {
+            fftGen = new EQfftGenerator(1);
+            EQfft.isPhase = isPhase;
+            FIRtabs = 1024;
+            sampleRate = 48000;
+            txtSample.Text = "48k";
+            txtTab.Text = FIRtabs.ToString();
+            FIRdata = new double[FIRtabs];
+            DrawFIR();
+            borFileDetail.Visibility = Visibility.Hidden;
+            cmdSendFIR.Visibility = Visibility.Collapsed;
+            cmdON.Visibility = Visibility.Collapsed;
+
+            firGen.evnFIRdata += FIRgenRES;
+            if (File.Exists(kStruct.fileRephase))
+            {
+                cmdRephase.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                cmdRephase.Visibility = Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
         /// This reloads FIRdata from the stored coefficients, replacing any unsent loaded or
         /// generated data. It then refreshes the plot, the bypass button and the tab and delay
         /// text.
@@ -494,6 +524,17 @@ namespace DSP.Controls.DSPmodule
             DrawFIR();
             // The label "Internal" marks data that did not come from a file.
             ShowFileData("Internal", data.Length);
+        }
+
+        /// <summary>
+        /// As SetFirData(data), but with markSend false the Send button is not marked as having
+        /// unsent data.
+        /// </summary>
+        public void SetFirData(double[] data, bool markSend)
+        {
+            SetFirData(data);
+            if (!markSend)
+                cmdSendFIR.Tag = null;
         }
 
         private void ShowFileData(string filename, int tabs)

@@ -619,7 +619,7 @@ namespace DSP.Controls.Device
                     SyvoRio.lib.ConnDSP.LoadPreset(moddata, tmpPresetID);
                     // Requests the preset names again so the list and the slot 0 name reflect the
                     // loaded preset.
-                    SyvoRio.lib.DSPdata.DeviceAr[moddata.DeviceID].GetAbility(kDetail._present_name);
+                    SyvoRio.lib.DSPdata.DeviceAr[moddata.DeviceID].GetAbility(kDetail.NAME);
                 }
             }
         }
@@ -642,7 +642,7 @@ namespace DSP.Controls.Device
                     curName = frmname.ResultText;
                     SyvoRio.lib.ManageDSP.SaveCurrentDatatoPRESET(moddata.DeviceID, tmpPresetID, curName);
                     // reload name 
-                    SyvoRio.lib.DSPdata.DeviceAr[moddata.DeviceID].GetAbility(kDetail._present_name);
+                    SyvoRio.lib.DSPdata.DeviceAr[moddata.DeviceID].GetAbility(kDetail.NAME);
                 }
             }
         }

@@ -36,7 +36,7 @@ public partial class PortView : UserControl
         get
         {
             if (moddata.GroupID > 0)
-                return ManageGroup.arrGroupDevice[moddata.DeviceID].SubModel;
+                return (byte)ManageGroup.arrGroupDevice[moddata.DeviceID].SubModel;
             else
                 return SyvoRio.lib.DSPdata.arrDevice[moddata.DeviceID].DeviceDetail.SubModel;
         }

@@ -16,6 +16,10 @@ namespace DSP.Controls.Dynamics
         /// <summary>
         /// 等效比1:5
         /// </summary>
-        Comp24DB
+        Comp24DB,
+        /// <summary>
+        /// 噪声门 -90dB 到 0dB
+        /// </summary>
+        Noise0dB
     }
 }

@@ -1,4 +1,5 @@
 using SyvoRio.lib;
+using SyvoRio.lib.ViewModels;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -402,13 +402,13 @@ namespace DSP.Controls.EQ
                 nextEnable = "Collapsed";
             else
             {
-                if (eqView.MasterBypass == kBYPASS.play)
+                if ((kBYPASS)eqView.MasterBypass == kBYPASS.play)
                 {
                     nextEnable = "eq_on_small";
                 }
             }
 
-            if (eqView.MasterBypass == kBYPASS.play)
+            if ((kBYPASS)eqView.MasterBypass == kBYPASS.play)
             {
                 bBypassEQcontent = bON;
             }

@@ -1,3 +1,5 @@
+using System;
+using System.Threading;
 using System.Reflection.Metadata.Ecma335;
 using System.Windows;
 using System.Windows.Controls;

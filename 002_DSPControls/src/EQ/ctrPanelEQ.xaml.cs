@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
@@ -191,7 +193,7 @@ namespace DSP.Controls.EQ
                 if (eqBand[i] != null)
                 {
                     eqBand[i].GetDSPdata();
-                    eqBand[i].UpdateData();
+                    eqBand[i].UpdateData(EQ_CMD.EQ_B_CLEAR_DATA);
                 }
             }
             FirstUpdate = true;

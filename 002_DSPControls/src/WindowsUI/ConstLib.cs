@@ -1,3 +1,7 @@
+global using msgResult = DSP.Controls.WindowsUI.ResultMessage;
+global using mssResult = DSP.Controls.WindowsUI.ResultMessage;
+global using returnValue = DSP.Controls.WindowsUI.ResultMessage;
+
 namespace DSP.Controls.WindowsUI
 {
     /// <summary>
@@ -131,8 +135,79 @@ namespace DSP.Controls.WindowsUI
         /// <summary>
         /// 创建组
         /// </summary>
-        JoinGroup
+        JoinGroup,
 
+        // Names the callers use for the messages above.
+        resetEQ = ResetEQ,
+        Reset = ResetEQ,
+        LoadpresetSuccess = LoadPresetSuccess,
+        Preset_Save = SavePresetSuccess,
+        SET_PHANTOM = PhantomPowerON,
+        inputPassword = Login,
+        incorrectpassword = UsernamePasswordError,
+        DspSendCurrentToGroup = JoinGroup,
+        interfaceSetting = ChangeNetworkInterface,
+        Error_nonMulti_pc = ErrorMultiPCdetect,
+        DSP_WifiPassword = WifiPassChange,
+        DSP_WifiAP = WifiHostChange,
+        UnlockCodeUsed = ErrorCodeInuse,
+
+        /// <summary>
+        /// 设备重启
+        /// </summary>
+        DSP_Reboot = JoinGroup + 1,
+        /// <summary>
+        /// wifi密码少于8位
+        /// </summary>
+        DSP__CHKPassword,
+        /// <summary>
+        /// 设备密码正确
+        /// </summary>
+        PasswordCorrect,
+        /// <summary>
+        /// 设备密码错误
+        /// </summary>
+        PasswordFail,
+        /// <summary>
+        /// 进入升级模式失败，仍可继续升级
+        /// </summary>
+        BootModeFail,
+        /// <summary>
+        /// 无效固件
+        /// </summary>
+        InvaildFirmware,
+        /// <summary>
+        /// 固件与设备MAC不符
+        /// </summary>
+        InvaildFirmwareMAC,
+        /// <summary>
+        /// 固件版本过旧
+        /// </summary>
+        OldFirmware,
+        /// <summary>
+        /// 恢复数据失败
+        /// </summary>
+        RestoreFirmwareFail,
+        /// <summary>
+        /// 读取完成，需重启处理
+        /// </summary>
+        LoadcompleteProcessing_restart,
+        /// <summary>
+        /// 解锁码已解锁
+        /// </summary>
+        HardcodeUnlocked,
+        /// <summary>
+        /// 解锁码已激活
+        /// </summary>
+        HardcodeActivated,
+        /// <summary>
+        /// 解锁码错误
+        /// </summary>
+        HardcodeWrong,
+        /// <summary>
+        /// 解锁码已取消
+        /// </summary>
+        UnlockCodeCanceled
     }
     /// <summary>
     /// 结果信息
@@ -175,6 +250,13 @@ namespace DSP.Controls.WindowsUI
         /// <summary>
         /// 提示确定
         /// </summary>
-        H_ok
+        H_ok,
+
+        // Names the callers use: every confirmation is the Yes answer (0), Compact is Yes with Ctrl.
+        Yes = yes,
+        YES = yes,
+        OK = yes,
+        MBR_OK = yes,
+        Compact = H_yes
     }
 }

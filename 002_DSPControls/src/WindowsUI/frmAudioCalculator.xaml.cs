@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Input;
 using static SyvoRio.lib.kStruct;
-using Settings = SyvoRio.lib.Settings;
 
 namespace DSP.Controls.WindowsUI
 {

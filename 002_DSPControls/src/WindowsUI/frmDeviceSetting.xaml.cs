@@ -246,7 +246,7 @@ namespace DSP.Controls.WindowsUI
         }
         private void LoadDeviceData()
         {
-            this.txtDeviceName.Text = DSPdata.arrDevice[DeviceID].DeviceDetail.deviceName.trimChartoString();
+            this.txtDeviceName.Text = kStruct.trimChartoString(DSPdata.arrDevice[DeviceID].DeviceDetail.deviceName);
             this.txtMac.Text = DSPdata.arrDevice[DeviceID].devMACstring;
             // Taking the current SSID response value here means WifiUpdate reacts only to replies
             // that arrive later.
@@ -683,7 +683,7 @@ namespace DSP.Controls.WindowsUI
             // The counter is captured before the request, so only the answer to this request
             // closes the wait overlay.
             ssidResponse = DSPdata.DeviceAr[DeviceID].Response.WifiSSIDlist;
-            DSPdata.DeviceAr[modData.DeviceID].GetAbility(kDetail.DETAIL_WIFI_SSID);
+            DSPdata.DeviceAr[modData.DeviceID].GetAbility(kDetail.WIFI_LIST);
             WaitBlock(true);
         }
         private void cmdSaveAP_Click(object sender, RoutedEventArgs e)
@@ -954,8 +954,8 @@ namespace DSP.Controls.WindowsUI
                 devTMP.DeviceDetail.iptype = kIP_STATE.IP_STATIC;
             else if (this.rdoDHCP.IsChecked.GetValueOrDefault())
                 devTMP.DeviceDetail.iptype = kIP_STATE.IP_DHCP;
-            devTMP.DeviceDetail.deviceName = this.txtDeviceName.Text.trimStringtoChar();
-            devTMP.DeviceDetail.modelName = this.txtModel.Text.trimStringtoChar(8);
+            devTMP.DeviceDetail.deviceName = kStruct.trimStringtoChar(this.txtDeviceName.Text);
+            devTMP.DeviceDetail.modelName = kStruct.trimStringtoChar(this.txtModel.Text, 8);
             
             string newIP = ip0.Text + ".";
             newIP += ip1.Text + ".";

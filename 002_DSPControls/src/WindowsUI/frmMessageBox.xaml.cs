@@ -100,7 +100,7 @@ namespace DSP.Controls.WindowsUI
 		/// </summary>
 		public void showMessage(typeMessage type)
 		{
-			bool en = SyvoRio.lib.ConfigService.SWlang;
+			bool en = SyvoRio.lib.ConfigService.SWlang == LangType.English;
 
 			// Kept so Window_Loaded can focus the username box; call this before the window is
 			// shown.

@@ -290,7 +290,7 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
             // Re-reads the preset data from the device so that the new name shows up in the preset
             // list.
             SyvoRio.lib.DSPdata.DeviceAr[moddata.DeviceID]
-                .GetAbility(SyvoRio.lib.kDetail.PDATA); //Update preset name
+                .GetAbility(SyvoRio.lib.kDetail.NAME); //Update preset name
             frmMessageBox frmb = new frmMessageBox();
             frmb.showMessage(typeMessage.Preset_Save);
             frmb.ShowDialog();
@@ -590,7 +590,7 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
                         tFIR.bypass = (byte)SyvoRio.lib.kStruct.SpeakerPreset[i].FIRoutputData.bypass;
                     }
 
-                    ManageDSP.TAG_FIR_SEND(tHdr, tFIR);
+                    ManageDSP.TAG_FIR_SEND(tHdr, tFIR, true);
                 }
 
                 // Limiter settings are sent only when the model's limiter is Programable;

@@ -124,7 +124,7 @@ namespace DSP.Controls.ChannelControl.DSPwindows
         }
         public void UpdateBypass()
         {
-            if (EQdata.MasterBypass == kBYPASS.on)
+            if ((kBYPASS)EQdata.MasterBypass == kBYPASS.on)
             {
                 cmdMasterBypass.Tag = "eq_off_small";
             }
@@ -249,7 +249,7 @@ namespace DSP.Controls.ChannelControl.DSPwindows
             window.ShowDialog();
             // Only a Yes answer resets; the bands are re-read after the evnTools handlers have
             // run.
-            if (window.result == System.Windows.Forms.DialogResult.Yes)
+            if (window.result == ResultMessage.Yes)
             {
                 if (evnTools != null) evnTools(modData, MODULE_TYPE.EQ_Band, kCOMMAND.resetEQ);
                 UpdateEQdata();

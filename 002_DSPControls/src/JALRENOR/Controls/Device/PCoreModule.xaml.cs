@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DSP.Controls.PCoreModule;
-using JALRENOR.Controls.WindowsUI;
+using DSP.Controls.WindowsUI;
 using SyvoRio.lib;
 using SyvoRio.lib.ViewModels;
 using static SyvoRio.lib.kStruct;

@@ -1,0 +1,119 @@
+using System.Windows;
+using System.Windows.Controls;
+using SyvoRio.lib;
+using static SyvoRio.lib.kStruct;
+
+namespace Digit_DSP_wpf.DSPcontrol
+{
+    /// <summary>
+    /// One input strip of the input page: name, EQ button, phase, mute, gain and level meter of
+    /// one input channel.
+    /// </summary>
+    public partial class ctrInputSection : UserControl
+    {
+        public delegate void EQopen(kStruct.tag_module_header hdr);
+        /// <summary>
+        /// Raised by the EQ button with this strip's header; the owner opens the EQ window.
+        /// </summary>
+        public event EQopen evnEQ;
+        public delegate void ctrDataChange(kStruct.tag_module_header hdr, int[] chl, kStruct.MODULE_TYPE modType);
+        /// <summary>
+        /// Raised with this strip's header and its linked channels after a change was sent, so
+        /// the owner refreshes the linked strips.
+        /// </summary>
+        public event ctrDataChange evnDataChange;
+
+        private kStruct.tag_module_header modData;
+        private int[] chLink = new int[0];
+
+        public ctrInputSection(kStruct.tag_module_header hdr, int chindex)
+        {
+            InitializeComponent();
+            modData = hdr;
+            modData.chindex = chindex;
+            modData.IOside = IOside.INPUT;
+            chLink = ManageDSP.GetChannelLink(modData);
+
+            ctrGain.InitialModule(modData);
+            ctrGain.UpdateLink(chLink);
+            ctrGain.evnGainChange += ctrModule_evnChange;
+            ctrMute.InitialModule(modData);
+            ctrMute.evnMuteChange += ctrModule_evnChange;
+            ctrPhase.InitialModule(modData);
+            ctrPhase.evnPhaseChange += ctrModule_evnChange;
+            txtCH.Text = "IN " + (chindex + 1).ToString();
+        }
+
+        public void UpdateModeule(kStruct.MODULE_TYPE modType)
+        {
+            if (modType == MODULE_TYPE.GAIN)
+            {
+                ctrGain.UpdateGain();
+            }
+            else if (modType == MODULE_TYPE.MUTE || modType == MODULE_TYPE.PHASE)
+            {
+                ctrMute.UpdateData(chLink);
+                ctrPhase.UpdateData(chLink);
+            }
+            else if (modType == MODULE_TYPE.NAMEDATA)
+            {
+                UpdateName();
+            }
+            else if (modType == MODULE_TYPE.EQ_LINK)
+            {
+                UpdateLink();
+            }
+            else
+            {
+                // ATTNAPAN and every other kind refresh the whole strip.
+                UpdateLink();
+                UpdateName();
+                ctrGain.UpdateGain();
+                ctrMute.UpdateData(chLink);
+                ctrPhase.UpdateData(chLink);
+            }
+        }
+
+        /// <summary>
+        /// Shows the channel's input level from the last level reply.
+        /// </summary>
+        public void LoadVU()
+        {
+            if (modData.GroupID > 0)
+                return;
+            ctrVU.posvalue = ctrVU.UpdateVisuals(DSPdata.arrDevice[modData.DeviceID].DSPlevel.INPUT_AFLlevel[modData.chindex]);
+        }
+
+        private void UpdateLink()
+        {
+            chLink = ManageDSP.GetChannelLink(modData);
+            ctrGain.UpdateLink(chLink);
+            ctrMute.chLink = chLink;
+            ctrPhase.chLink = chLink;
+        }
+
+        private void UpdateName()
+        {
+            if (modData.GroupID > 0)
+                txtName.Text = kStruct.trimChartoString(new string(ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].name));
+            else
+                txtName.Text = DSPdata.arrDetail[modData.DeviceID].Input_name[modData.chindex].Name_String;
+        }
+
+        private void cmdEQ_Click(object sender, RoutedEventArgs e)
+        {
+            if (evnEQ != null)
+            {
+                evnEQ(modData);
+            }
+        }
+
+        private void ctrModule_evnChange(int[] link, kStruct.MODULE_TYPE modType)
+        {
+            if (evnDataChange != null)
+            {
+                evnDataChange(modData, chLink, modType);
+            }
+        }
+    }
+}

@@ -1,0 +1,181 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+using DSP.Controls.Themes;
+using DSP.Controls.WindowsUI;
+using Digit_DSP_wpf.DSPcontrol;
+using SyvoRio.lib;
+using static SyvoRio.lib.kStruct;
+
+namespace Digit_DSP_wpf.PGMcontrol
+{
+    /// <summary>
+    /// Editor window of one audio interface device: one input strip per DSP input and the output
+    /// channel panel. It runs on its own thread; commands from the main window are left in
+    /// cmdUpdate and handled on the next tick of this window's timer.
+    /// </summary>
+    public partial class frmAudioInterface : Window
+    {
+        private kStruct.tag_module_header moddata;
+        private ctrInputSection[] ctrInput = new ctrInputSection[0];
+        private frmEQ[] inputEQfrm = new frmEQ[0];
+        private DispatcherTimer UpdateCtrVU = new DispatcherTimer();
+        private MODULE_TYPE DSP_MODULE = MODULE_TYPE.NONE;
+        private int CurrentScene = 0;
+
+        public frmAudioInterface(kStruct.tag_module_header hdr)
+        {
+            InitializeComponent();
+            moddata = hdr;
+            Title = DSPdata.arrDevice[moddata.DeviceID].devName;
+            txtDevName.Text = Title;
+            // The scene is read again; the reply moves the scene counter, which the timer follows.
+            CurrentScene = DSPdata.DeviceAr[moddata.DeviceID].Response.SceneLoad;
+            ConnDSP.LoadSceneAsync(moddata.DeviceID);
+            frmHeader.evnExit += FormHeader_evnExit;
+            frmHeader.evnMinisize += FormHeader_evnMinisize;
+
+            Resources.Clear();
+            Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
+
+            UpdateCtrVU.Tick += updateVU_Tick;
+            UpdateCtrVU.Interval = ConfigService.FloodTime;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ProcBar.INCtab();
+            int inputNum = DSPdata.GetInputPort(moddata);
+            Array.Resize(ref ctrInput, inputNum);
+            Array.Resize(ref inputEQfrm, inputNum);
+            for (int i = 0; i < inputNum; i++)
+            {
+                ctrInput[i] = new ctrInputSection(moddata, i);
+                ctrInput[i].evnEQ += ctrInputEQ;
+                ctrInput[i].evnDataChange += ctrInputDataChange;
+                stkInput.Children.Add(ctrInput[i]);
+                ProcBar.INCtab();
+            }
+            panelOutput.SetDevicePanel(new kStruct.tag_module_header(moddata.DeviceID, 0, 0, IOside.OUTPUT));
+            UpdateFRM();
+            ProcBar.Finish();
+            UpdateCtrVU.Start();
+        }
+
+        private void UpdateFRM()
+        {
+            for (int i = 0; i < ctrInput.Length; i++)
+            {
+                ctrInput[i].UpdateModeule(MODULE_TYPE.ATTNAPAN);
+            }
+            panelOutput.UpdateBlockModule(MODULE_TYPE.ALL);
+        }
+
+        private void updateVU_Tick(object sender, EventArgs e)
+        {
+            if (ClosedStart)
+            {
+                Close();
+                return;
+            }
+            if (CurrentScene != DSPdata.DeviceAr[moddata.DeviceID].Response.SceneLoad)
+            {
+                CurrentScene = DSPdata.DeviceAr[moddata.DeviceID].Response.SceneLoad;
+                UpdateFRM();
+            }
+            else
+            {
+                for (int i = 0; i < ctrInput.Length; i++)
+                {
+                    ctrInput[i].LoadVU();
+                }
+                panelOutput.UpdateVU();
+            }
+
+            MODULE_TYPE tmpModule = DSP_MODULE;
+            DSP_MODULE = MODULE_TYPE.NONE;
+            if (tmpModule == MODULE_TYPE.CLOSE)
+            {
+                UpdateCtrVU.Stop();
+                Close();
+            }
+            else if (tmpModule == MODULE_TYPE.ViewPUTSHOW)
+            {
+                if (WindowState == WindowState.Minimized)
+                {
+                    WindowState = WindowState.Normal;
+                }
+                Activate();
+            }
+            else if (tmpModule == MODULE_TYPE.PORT)
+            {
+                UpdateFRM();
+            }
+        }
+
+        /// <summary>
+        /// Only one command is held at a time, so a later call replaces one not handled yet.
+        /// </summary>
+        public void cmdUpdate(MODULE_TYPE modType)
+        {
+            DSP_MODULE = modType;
+        }
+
+        private void ctrInputDataChange(kStruct.tag_module_header hdr, int[] chl, MODULE_TYPE modType)
+        {
+            for (int i = 0; i < chl.Length; i++)
+            {
+                if (chl[i] < ctrInput.Length)
+                {
+                    ctrInput[chl[i]].UpdateModeule(modType);
+                }
+            }
+        }
+
+        private void ctrInputEQ(kStruct.tag_module_header hdr)
+        {
+            if (inputEQfrm[hdr.chindex] == null)
+            {
+                inputEQfrm[hdr.chindex] = new frmEQ(hdr);
+                inputEQfrm[hdr.chindex].Owner = this;
+                inputEQfrm[hdr.chindex].Closed += delegate (object sen, EventArgs args)
+                {
+                    inputEQfrm[hdr.chindex] = null;
+                };
+                inputEQfrm[hdr.chindex].UpdateLink();
+                inputEQfrm[hdr.chindex].Show();
+            }
+            else
+            {
+                inputEQfrm[hdr.chindex].Focus();
+            }
+        }
+
+        #region Header
+        private void FormHeader_evnExit()
+        {
+            this.Close();
+        }
+
+        private void FormHeader_evnMinisize()
+        {
+            this.WindowState = WindowState.Minimized;
+        }
+
+        private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                this.DragMove();
+            }
+        }
+        #endregion
+
+        protected override void OnClosed(EventArgs e)
+        {
+            UpdateCtrVU.Stop();
+            base.OnClosed(e);
+        }
+    }
+}

@@ -1,0 +1,224 @@
+using DeviceStandIn;
+using SyvoRio.lib;
+using Xunit;
+using static SyvoRio.lib.kStruct;
+
+namespace SyvoRio.lib.Tests
+{
+    /// <summary>
+    /// The library against the device stand-in (stubs/DeviceStandIn), run in this process on
+    /// 127.0.0.2. The network is chosen as the program does it: the interface setting names the
+    /// loopback adapter, then ManageNetwork starts the sockets and DSPtrigger the alive tick.
+    /// The serial table the server would give holds the stand-in's entry (the test's own call);
+    /// the serial checks themselves run as they are.
+    /// </summary>
+    public static class Stand
+    {
+        public const string IP = "127.0.0.2";
+        public static readonly DeviceState S = new DeviceState(IP, Lib.ModelID, "Stand", null, 2, 2, 7);
+        public static readonly DeviceState Silent = new DeviceState("127.0.0.3", Lib.ModelID, "Silent", null, 2, 2, 7);
+        static readonly UdpDevice silentDev;
+
+        static Stand()
+        {
+            Lib.Init();
+            ConfigService.SetValue(ConfigKey.InterfaceMAC, DefaultMAC);
+            ManageNetwork.InitializeNetwork().GetAwaiter().GetResult();
+            ManageNetwork.StartNetworkConnection().GetAwaiter().GetResult();
+            DeviceModelLIB[Lib.ModelID].ModelStatus = 1;
+            DeviceModelLIB[Lib.ModelID].PresetNum = 7;
+            DeviceModelLIB[Lib.ModelID].Output_EQ = 8;
+            DeviceModelLIB[Lib.ModelID].Output_FIR = DataStruct.FIR_TAPS;
+            DSPmodelRDY = true;
+            ConnPC.MyPCdata.pcMode = PC_MODE.MASTER;
+            DSPdata.DSPtask.StartupSuccess();
+            ConnDSP.SetTimer();
+            DSPtrigger.StartTimmer();
+            dspTable = new[] { Entry(S), Entry(Silent) };
+            new UdpDevice(S) { Log = _ => { } }.Start();
+            new OtaListener(S, _ => { }).Start();
+            silentDev = new UdpDevice(Silent) { Log = _ => { } };
+            silentDev.Start();
+        }
+
+        static tag_DSP_SN Entry(DeviceState s) =>
+            new tag_DSP_SN { ID = 1, dsp_MAC = trimBytetoString(s.MAC), dsp_SN = s.Serial, dsp_Model = s.ModelID };
+
+        public static void Init() { }
+
+        public static void StopSilent() => silentDev.Stop();
+
+        public static bool Wait(Func<bool> ok, int ms = 3000)
+        {
+            var end = DateTime.Now.AddMilliseconds(ms);
+            while (!ok() && DateTime.Now < end) Thread.Sleep(10);
+            return ok();
+        }
+
+        public static int Index(string ip = IP)
+        {
+            for (int i = 0; i < DSPdata.devCount; i++) if (DSPdata.arrDevice[i].devIPstring == ip) return i;
+            return -1;
+        }
+
+        /// <summary>The stand-in listed (found by its address when not yet) and connected.</summary>
+        public static int Device(string ip = IP)
+        {
+            if (Index(ip) < 0)
+            {
+                ConnDSP.SearchDevice(ip);
+                Assert.True(Wait(() => Index(ip) >= 0), "not found: " + ip);
+                ConnDSP.CreateDeviceModule = true;   // MainWindow does this once the tile exists
+            }
+            int d = Index(ip);
+            Assert.True(Wait(() => DSPdata.arrDevice[d].dev_Mode == DEV_MODE.CONNECTED), "not connected: " + DSPdata.arrDevice[d].dev_Mode);
+            return d;
+        }
+    }
+
+    public class DeviceTests
+    {
+        static readonly DeviceState S = Stand.S;
+
+        public DeviceTests() { Stand.Init(); }
+
+        [Fact]
+        public void Find_ByAddressAndBySweep_OnLoopbackOnly_SerialChecked()
+        {
+            Assert.Equal(Interface_Type.Loopback, ManageNetwork.CurrentAdapter.iType);
+            Assert.Equal("127.0.0.1", ManageNetwork.CurrentAdapter.ipString);
+
+            int d = Stand.Device();
+            Assert.Equal(S.Name, DSPdata.arrDevice[d].devName);
+            Assert.True(Stand.Wait(() => DSPdata.arrDetail[d].SNpass == kSTATE.CTrue), "serial not checked");
+            Assert.Equal(S.Serial, DSPdata.arrDevice[d].DSPsn);
+
+            // A device whose MAC the serial table does not hold is not listed.
+            var other = new DeviceState("127.0.0.4", Lib.ModelID, "Unlisted", null, 2, 2, 7);
+            var dev = new UdpDevice(other) { Log = _ => { } };
+            dev.Start();
+            try
+            {
+                ConnDSP.SearchDevice();
+                Assert.True(Stand.Wait(() => ConnDSP.BoardcastSend && Stand.Index() >= 0, 5000), "sweep did not find the stand-in");
+                ConnDSP.CreateDeviceModule = true;
+                Thread.Sleep(200);
+                Assert.True(Stand.Index("127.0.0.4") < 0);
+            }
+            finally { dev.Stop(); }
+            Stand.Device();
+        }
+
+        static tag_module_header In(int d, int ch) => new tag_module_header(d, ch, 0, IOside.INPUT);
+        static tag_module_header Out(int d, int ch) => new tag_module_header(d, ch, 0, IOside.OUTPUT);
+
+        [Fact]
+        public void DeviceName_Edited_ComesBackFromDevice()
+        {
+            int d = Stand.Device();
+            ManageDSP.SET_DEVICE_NAME(new tag_module_header(d, 0), "Stage L");
+            Assert.True(Stand.Wait(() => S.Name == "Stage L"));
+            Assert.True(Stand.Wait(() => DSPdata.arrDevice[Stand.Index()].devName == "Stage L"), DSPdata.arrDevice[Stand.Index()].devName);
+        }
+
+        [Fact]
+        public void Parameters_EachKind_ReachDevice()
+        {
+            int d = Stand.Device();
+            var dev = DSPdata.arrDevice[d];
+            ManageDSP.GAIN_SEND(In(d, 0), -45);
+            ManageDSP.MUTE_SEND(In(d, 1), kMUTE.MUTE);
+            ManageDSP.PHASE_SEND(In(d, 0), kPHASE.FLIP);
+            ManageDSP.DELAY_SEND(Out(d, 1), 250);
+            dev.OutputData[0].EQ.eqSection[2].gain = 60;
+            ManageDSP.SEND_EQ(Out(d, 0), 2, EQ_CMD.GAIN);
+            dev.OutputData[1].XOVER.highpass.freq = 80;
+            ManageDSP.OUTPUT_XOVER(Out(d, 1), EQ_CMD.HP_FREQ);
+            DSPdata.arrDetail[d].Output_Dynamic_RMS[0].threshold = -100;
+            ManageDSP.LIMITER_SEND(Out(d, 0), Limiter_Param_Type.THRESHOLD, LimiterType.RMS);
+            ManageDSP.OUTPUT_MATRIX(In(d, 1), 3UL, 1, 0, true);
+            float[] fir = new float[DSPdata.GetFIRtabs(Out(d, 1))]; fir[0] = 0.5f; fir[1] = 0.25f;
+            ManageDSP.OUTPUT_FIR_SEND(Out(d, 1), fir);
+
+            Assert.True(Stand.Wait(() => S.In[0].gain == -45), "gain");
+            Assert.True(Stand.Wait(() => S.ParamTable.TryGetValue(((byte)DataStruct.ProcID.ID_INPUT, (byte)DataStruct.InputCmd.INPUT_MUTE, 0, 1, 0), out var m) && m.val[2] == (short)kMUTE.MUTE), "mute");
+            Assert.True(Stand.Wait(() => S.In[0].pol != 0), "phase");
+            Assert.True(Stand.Wait(() => S.Out[1].Delay.ms == 250), "delay");
+            Assert.True(Stand.Wait(() => S.Out[0].EQ.eqSection[2].gain == 60), "EQ");
+            Assert.True(Stand.Wait(() => S.Out[1].XOVER.highpass.freq == 80), "crossover");
+            Assert.True(Stand.Wait(() => S.OutRMS[0].threshold == -100), "limiter");
+            Assert.True(Stand.Wait(() => (S.In[1].SendTO & 1UL) != 0), "routing");
+            Assert.True(Stand.Wait(() => S.OutFIR[1].fir_coefs[1] == 0.25f), "FIR");
+        }
+
+        [Fact]
+        public void Channel_CopiedAndPasted()
+        {
+            int d = Stand.Device();
+            DSPdata.arrDevice[d].OutputData[0].EQ.eqSection[4].gain = -30;
+            ManageDSP.CopyParam(Out(d, 0), MODULE_TYPE.EQ_PARA);
+            ManageDSP.PasteParam(Out(d, 1), MODULE_TYPE.EQ_PARA);
+            ManageDSP.SEND_EQ_ALL(Out(d, 1));
+            Assert.True(Stand.Wait(() => S.Out[1].EQ.eqSection[4].gain == -30));
+        }
+
+        [Fact]
+        public void Levels_ArriveWhileConnected()
+        {
+            int d = Stand.Device();
+            Assert.True(Stand.Wait(() => DSPdata.DeviceAr[d].Response.LevelSpeed > 0 || DSPdata.DeviceAr[d].Response.RESlevel > 0, 3000), "no levels");
+            Assert.True(Stand.Wait(() => DSPdata.arrDevice[d].DSPlevel.INPUT_PFLlevel[0] == S.InMeter(0) && DSPdata.arrDevice[d].DSPlevel.OUTPUT_PFLlevel[1] == S.OutMeter(1), 3000));
+        }
+
+        [Fact]
+        public void Preset_SavedAndRecalled()
+        {
+            int d = Stand.Device();
+            ManageDSP.GAIN_SEND(In(d, 1), -20);
+            Assert.True(Stand.Wait(() => S.In[1].gain == -20));
+            ConnDSP.SavePreset(new tag_module_header(d, 0), 3);
+            Assert.True(Stand.Wait(() => S.Presets.ContainsKey(3)), "not saved");
+            ManageDSP.GAIN_SEND(In(d, 1), -70);
+            Assert.True(Stand.Wait(() => S.In[1].gain == -70));
+            ConnDSP.LoadPreset(new tag_module_header(d, 0), 3);
+            Assert.True(Stand.Wait(() => S.CurrentPreset == 3 && S.In[1].gain == -20), "not recalled");
+            // The recall reply arms the scene read-back, which the alive tick sends later.
+            Assert.True(Stand.Wait(() => DSPdata.DeviceAr[d].SceneLoadState == kSTATE.Loading), "recall reply not taken");
+        }
+
+        static byte[] FirmwareFile(ushort model, byte[] bin)
+        {
+            tag_Firmware fw = new tag_Firmware();
+            fw.ModelType = model; fw.ver = trimStringtoChar("2.1.7", 8); fw.binSize = bin.Length;
+            fw.data = new byte[FirmwareDataSize];
+            Array.Copy(bin, fw.data, bin.Length);
+            fw.data = enCodeFileByte(fw.data);
+            return enCodeFileByte(TConvert.StructToBytes(fw));
+        }
+
+        [Fact]
+        public void Firmware_UpdatedFromFile_WrongModelAndSizeRejected()
+        {
+            int d = Stand.Device();
+            byte[] bin = new byte[1000]; new Random(3).NextBytes(bin);
+            Assert.Equal(kSTATE.Model_not_match, ConnDSP.InitialFirmware(FirmwareFile(99, bin), d));
+            Assert.Equal(kSTATE.File_Size_not_match, ConnDSP.InitialFirmware(new byte[500], d));
+            Assert.Equal(kSTATE.Ready, ConnDSP.InitialFirmware(FirmwareFile(Lib.ModelID, bin), d));
+            Assert.Equal("2.1.7", ConnDSP.FirmwareUpdateVersion);
+            ConnDSP.StartBootMode();
+            Assert.True(Stand.Wait(() => S.FwUpdates == 1, 5000), "packets " + S.FwPacketsSeen);
+            Assert.Equal(bin, S.FwImage[..bin.Length]);
+            Assert.True(Stand.Wait(() => DSPdata.arrDevice[Stand.Index()].dev_Mode == DEV_MODE.REBOOT || DSPdata.arrDevice[Stand.Index()].dev_Mode == DEV_MODE.CONNECTED));
+        }
+
+        [Fact]
+        public void DeviceNotAnswering_NotFound_AndDisconnected()
+        {
+            ConnDSP.SearchDevice("127.0.0.9");
+            int d = Stand.Device(Stand.Silent.IP);
+            Assert.True(Stand.Index("127.0.0.9") < 0);
+            Stand.StopSilent();
+            Assert.True(Stand.Wait(() => DSPdata.arrDevice[Stand.Index(Stand.Silent.IP)].dev_Mode == DEV_MODE.DIS_CONNETC, 10000));
+        }
+    }
+}
