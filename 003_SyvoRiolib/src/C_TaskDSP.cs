@@ -124,6 +124,24 @@ namespace SyvoRio.lib
             CheckSearchEnable();
         }
 
+        /// <summary>
+        /// Asks the device for one detail; the answer comes back through ConnDSP.evnDEVresponse.
+        /// </summary>
+        public void GetDeviceDetail(int devID, kDetail detail)
+        {
+            DSPdata.DeviceAr[devID].GetAbility(detail);
+        }
+
+        /// <summary>
+        /// With all, starts the device's detail requests again from NAME; every detail not yet
+        /// answered is asked for in turn.
+        /// </summary>
+        public void GetDeviceDetail(int devID, bool all)
+        {
+            if (all)
+                DSPdata.DeviceAr[devID].GetAbility(kDetail.NAME);
+        }
+
         public void CheckSearchEnable(){
             if (StartupRDY == kSTATE.Success && ConnPC.MyPCdata.pcMode == PC_MODE.MASTER)
             {

@@ -509,6 +509,23 @@ public class ConnPC : DSPdata
 	public static tag_pcData[] PCdata = new tag_pcData[0];
 	public static tag_pcData MyPCdata = default;
 	public static tag_pcData MasterPCdata = new(0);
+
+	/// <summary>
+	/// True only when the stored user data was issued for this machine (ConfigService.ConfigPass)
+	/// and the server has unlocked the asset (unlock codes 1, 2, 3 in ConnServer).
+	/// </summary>
+	public static bool CheckPCconfig(PGMconfigType typ)
+	{
+		if (!ConfigService.ConfigPass)
+			return false;
+		if (typ == PGMconfigType.PanelEQ)
+			return ConfigService.GetBool(ConfigKey.PanelEQenable);
+		else if (typ == PGMconfigType.DstackEQH)
+			return ConfigService.GetBool(ConfigKey.EQHUserEnable);
+		else if (typ == PGMconfigType.MULTI_PC)
+			return ConfigService.GetBool(ConfigKey.MultiPCenable);
+		return false;
+	}
 	public static int tmpPCid = 0;
 	public static bool tcpDisableNetwork = false;
 

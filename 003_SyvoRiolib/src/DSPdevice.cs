@@ -773,6 +773,7 @@ namespace SyvoRio.lib
 
             if (det == kDetail.NAME)
                 Response.NameRes++;
+            ConnDSP.DetailRES(DeviceID, det, kSTATE.Success);
 
         }
 

@@ -726,6 +726,7 @@ namespace SyvoRio.lib
                     DataStruct.tag_status tmpSTAT;
                     tmpSTAT = (DataStruct.tag_status)TConvert.BytesToStuct(data, 0, typeof(DataStruct.tag_status));
                     DeviceStatusRecive(DevID, tmpSTAT);
+                    ConnDSP.StatusRES(ReciveIPstring, DevID);
                     if (!DSPdata.DSPtask.VUenable) return true;
                     DSPdata.DeviceAr[DevID].Response.StatusRes++;
                     return true;

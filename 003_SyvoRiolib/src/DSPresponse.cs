@@ -1558,6 +1558,7 @@ namespace SyvoRio.lib {
                 DSPdata.DeviceAr[devIndex].Response.RESch = resParam.val[1];
                 DSPdata.DeviceAr[devIndex].Response.RESchl = sendCH;
                 DSPdata.DeviceAr[devIndex].REScmd = response_cmd;
+                ConnDSP.paramRES = response_cmd;
             }
 
             // RESprocID runs for every accepted reply, including ones that changed nothing.

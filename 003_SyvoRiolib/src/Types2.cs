@@ -55,6 +55,16 @@ namespace SyvoRio.lib
     }
 
     /// <summary>
+    /// Licensed program assets, numbered like the unlock codes ActivateUnlockCode sends.
+    /// </summary>
+    public enum PGMconfigType : byte
+    {
+        PanelEQ = 1,
+        DstackEQH = 2,
+        MULTI_PC = 3,
+    }
+
+    /// <summary>
     /// Language of the controls. Numbered like kStruct.Language (eng, ch, Thai) so one casts to the
     /// other. The other names are the spellings the controls use for the same three languages.
     /// </summary>

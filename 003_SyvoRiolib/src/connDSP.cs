@@ -95,6 +95,15 @@ public class ConnDSP : DSPdata
     public static kStruct.Frm_Responce frmRes = kStruct.Frm_Responce.NON_RES;
     public static kStruct.Ctr_Responce CtrRES = kStruct.Ctr_Responce.NON_RES;
     public static kStruct.Ctr_Responce[] CtrRESproperty = new kStruct.Ctr_Responce[10];
+    /// <summary>
+    /// Response code of the last parameter reply (DSPresponse.paramResUpdate); the main window
+    /// handles it and sets it back to NONE.
+    /// </summary>
+    public static kStruct.Ctr_Responce paramRES = kStruct.Ctr_Responce.NONE;
+    /// <summary>
+    /// Address bytes of the network adapter in use.
+    /// </summary>
+    public static byte[] NetworkIP { get { return ManageNetwork.CurrentAdapter.IPbyte; } }
 
     public static kStruct.DSP_Responce DSPres = kStruct.DSP_Responce.NONres;
     public static kStruct.DSP_Responce intRES = kStruct.DSP_Responce.NONres;
@@ -172,6 +181,19 @@ public class ConnDSP : DSPdata
 
     public delegate void TimerAlive(byte State);
     public static event TimerAlive evnAliveTick;
+
+    public delegate void DSPstatusEvent(string DSPip, int id);
+    /// <summary>
+    /// Raised for every status reply with the device's IP and index.
+    /// </summary>
+    public static event DSPstatusEvent evnStatus;
+    public delegate void DEVresponseEvent(int devID, kDetail DetailRES, kSTATE stat);
+    /// <summary>
+    /// Raised when a device has answered one of its details.
+    /// </summary>
+    public static event DEVresponseEvent evnDEVresponse;
+    public static void StatusRES(string DSPip, int id) { evnStatus?.Invoke(DSPip, id); }
+    public static void DetailRES(int devID, kDetail det, kSTATE stat) { evnDEVresponse?.Invoke(devID, det, stat); }
 
     public static void SetTimer()
     {

@@ -1,3 +1,4 @@
+// Part of DeviceStandIn: a stand-in for a DSP device (see Program.cs), not a device.
 using System;
 using System.Collections.Generic;
 using System.Text;

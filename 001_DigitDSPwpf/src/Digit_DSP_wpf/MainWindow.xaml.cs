@@ -14,6 +14,7 @@ using System.Windows.Controls;
 using System.Text.RegularExpressions;
 
 using SyvoRio.lib;
+using SyvoRio.lib.ViewModels;
 using static SyvoRio.lib.kStruct;
 using DSP.Controls;
 using DSP.Controls.Themes;
@@ -244,7 +245,7 @@ namespace Digit_DSP_wpf
             if (!(UpdateCtrVU.IsEnabled))
                 UpdateCtrVU.Start();
             // The device response handlers are attached only here, once startup has completed.
-            ConnDSP.evnDeviceEQresponse += DeviceEQres;
+            DSPresponse.evnDeviceEQresponse += DeviceEQres;
             ConnDSP.evnDEVresponse += DeviceRES;
             DeviceRes.evnDeviceRESchData += DeviceRESchData;
 
@@ -1847,7 +1848,7 @@ namespace Digit_DSP_wpf
             System.IO.File.WriteAllBytes(nfile, b);
         }
 
-        private void LoadDSPfile(tag_module_header hdr)
+        private async void LoadDSPfile(tag_module_header hdr)
         {
             string nfile;
             Microsoft.Win32.OpenFileDialog opf = new Microsoft.Win32.OpenFileDialog();
@@ -1865,7 +1866,7 @@ namespace Digit_DSP_wpf
             byte[] tmpByte= System.IO.File.ReadAllBytes(nfile);
 
             
-            kSTATE tmpErr = DSPdata.setDeviceData(hdr, tmpByte);
+            kSTATE tmpErr = await DSPdata.setDeviceData(hdr, tmpByte);
             if (tmpErr == kSTATE.INVAILD_DATA)
             {
                 ShowMessageBox(typeMessage.LoadPresetFail);
@@ -1943,7 +1944,7 @@ namespace Digit_DSP_wpf
         }
 
 
-        private void SaveChannelFile(tag_module_header hdr)
+        private async void SaveChannelFile(tag_module_header hdr)
         {
             // FIR data is fetched only for a single device, not a group, and only when the model
             // has input or output FIR.
@@ -1951,7 +1952,7 @@ namespace Digit_DSP_wpf
             {
                 if (DSPdata.arrDevice[hdr.DeviceID].ModelData.Output_FIR > 0 || DSPdata.arrDevice[hdr.DeviceID].ModelData.Input_FIR > 0)
                 {
-                    ConnDSP.GET_FIR_DATA(hdr.DeviceID,hdr.IOside, hdr.chindex,true);
+                    await ConnDSP.GET_FIR_DATA_Await(hdr.DeviceID,hdr.IOside, hdr.chindex);
                 }
             }
             byte[] b = DSPdata.getChannelData(hdr);
@@ -2639,7 +2640,7 @@ namespace Digit_DSP_wpf
                         frmSamControl[DeviceID].modData.DeviceID = DeviceID;
                         frmSamControl[DeviceID].modData.chindex = 10;
                         frmSamControl[DeviceID].modData.IOside = SyvoRio.lib.kStruct.IOside.OUTPUT;
-                        frmSamControl[DeviceID].Lang =kStruct.pgmConfig.Lang;
+                        frmSamControl[DeviceID].Lang =(LangType)kStruct.pgmConfig.Lang;
 
                         frmSamControl[DeviceID].Closed += delegate (object sen, EventArgs args)
                         {
@@ -4309,7 +4310,7 @@ namespace Digit_DSP_wpf
 
         private delegate void levelCallback(int level);
 
-        public static tag_pcData tmpPCdata = new tag_pcData();
+        public static ConnPC.tag_pcData tmpPCdata = new ConnPC.tag_pcData();
         public static byte kParametric = 0;
         public static bool EditComplete = false;
         private void Test_Button_Click(object sender, RoutedEventArgs e)

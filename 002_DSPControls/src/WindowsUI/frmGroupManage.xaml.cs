@@ -237,7 +237,7 @@ namespace DSP.Controls.WindowsUI
                 memberDel[i].Width = 45;
                 memberDel[i].Height = 20;
                 memberDel[i].Tag = "mute";
-                memberDel[i].Style = Resources["CL5Button"] as Style;
+                memberDel[i].Style = TryFindResource("CL5Button") as Style;
 
                 memberStack[i] = new StackPanel();
                 memberStack[i].Margin = new Thickness(2);

@@ -264,6 +264,78 @@ namespace DSP.Controls.WindowsUI
 					bOK = true;
 					bCancel = true;
 					break;
+				case typeMessage.DSP_Reboot:
+					bHeader = this.FindResource("msgReboot") as string;
+					bMessage = this.FindResource("msgRebootContent") as string;
+					bYes = true;
+					bNo = true;
+					break;
+				case typeMessage.DSP__CHKPassword:
+					bHeader = this.FindResource("msgWifiWarningPassword") as string;
+					bMessage = this.FindResource("msgWifiPasswordLength") as string;
+					bOK = true;
+					break;
+				case typeMessage.PasswordCorrect:
+					bHeader = this.FindResource("msgPassword") as string;
+					bMessage = this.FindResource("msgPasswordCorrect") as string;
+					bOK = true;
+					break;
+				case typeMessage.PasswordFail:
+					bHeader = this.FindResource("msgPassword") as string;
+					bMessage = this.FindResource("msgPasswordFail") as string;
+					bOK = true;
+					break;
+				case typeMessage.BootModeFail:
+					bHeader = this.FindResource("msgFirmwareUpdate") as string;
+					bMessage = this.FindResource("msgBootModeFail") as string;
+					bYes = true;
+					bNo = true;
+					break;
+				case typeMessage.InvaildFirmware:
+					bHeader = this.FindResource("msgFirmwareError") as string;
+					bMessage = this.FindResource("msgFirmwareInvalid") as string;
+					bOK = true;
+					break;
+				case typeMessage.InvaildFirmwareMAC:
+					bHeader = this.FindResource("msgFirmwareError") as string;
+					bMessage = this.FindResource("msgFirmwareMACmismatch") as string;
+					bOK = true;
+					break;
+				case typeMessage.OldFirmware:
+					bHeader = this.FindResource("msgFirmwareError") as string;
+					bMessage = this.FindResource("msgFirmwareOld") as string;
+					bOK = true;
+					break;
+				case typeMessage.RestoreFirmwareFail:
+					bHeader = this.FindResource("msgFirmwareUpdate") as string;
+					bMessage = this.FindResource("msgFirmwareRestoreFail") as string;
+					bOK = true;
+					break;
+				case typeMessage.LoadcompleteProcessing_restart:
+					bHeader = this.FindResource("msgLoadComplete") as string;
+					bMessage = this.FindResource("msgLoadCompleteRestart") as string;
+					bOK = true;
+					break;
+				case typeMessage.HardcodeUnlocked:
+					bHeader = this.FindResource("msgUnlockCode") as string;
+					bMessage = this.FindResource("msgUnlockCodeUnlocked") as string;
+					bOK = true;
+					break;
+				case typeMessage.HardcodeActivated:
+					bHeader = this.FindResource("msgUnlockCode") as string;
+					bMessage = this.FindResource("msgUnlockCodeActivated") as string;
+					bOK = true;
+					break;
+				case typeMessage.HardcodeWrong:
+					bHeader = this.FindResource("msgUnlockCode") as string;
+					bMessage = this.FindResource("msgUnlockCodeWrong") as string;
+					bOK = true;
+					break;
+				case typeMessage.UnlockCodeCanceled:
+					bHeader = this.FindResource("msgUnlockCode") as string;
+					bMessage = this.FindResource("msgUnlockCodeCanceled") as string;
+					bOK = true;
+					break;
 
 			}
 

@@ -258,7 +258,7 @@ namespace DigitDSP.DSPcontrol
         private void ShowEQ_Panel(SyvoRio.lib.kStruct.tag_module_header hdr)
         {
             // EQ requests are dropped until the device has a scene loaded.
-            if (SyvoRio.lib.DSPdata.arrDevice[DeviceID].SceneLoaded == (byte)0)
+            if (SyvoRio.lib.DSPdata.DeviceAr[DeviceID].Response.SceneLoad == 0)
                 return;
             evnDeviceSetting?.Invoke(hdr);
         }
@@ -269,7 +269,7 @@ namespace DigitDSP.DSPcontrol
             // firmware menu instead.
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                SyvoRio.lib.ConnDSP.DeviceIdentity = DeviceID;
+                SyvoRio.lib.DSPtrigger.DeviceIdentity = DeviceID;
             }
             else
             {
@@ -279,16 +279,16 @@ namespace DigitDSP.DSPcontrol
 
         private void labStatus_MouseUp(object? sender, MouseButtonEventArgs e)
         {
-            // 0xff means no device is selected, so the selection lasts only while the button is
+            // -1 means no device is selected, so the selection lasts only while the button is
             // held on the label.
-            SyvoRio.lib.ConnDSP.DeviceIdentity = 0xff; // Unselect
+            SyvoRio.lib.DSPtrigger.DeviceIdentity = -1; // Unselect
         }
 
         private void labStatus_MouseLeave(object? sender, MouseEventArgs e)
         {
             // Leaving the label also clears the selection, so a release outside the label cannot
             // leave the device selected.
-            SyvoRio.lib.ConnDSP.DeviceIdentity = 0xff;
+            SyvoRio.lib.DSPtrigger.DeviceIdentity = -1;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using SyvoRio.lib;
 using static SyvoRio.lib.kStruct;
 
 namespace Digit_DSP_wpf.PGMcontrol

@@ -2,7 +2,6 @@ using static SyvoRio.lib.kStruct;
 
 namespace Digit_DSP_wpf.SideControl
 {
-    using MacAddress = SyvoRio.lib.kStruct.MacAddress;
     using tag_FFTBand = SyvoRio.lib.kStruct.tag_FFTBand;
     using tag_FFTCurve = SyvoRio.lib.kStruct.tag_FFTCurve;
     using tag_signal_parameter = SyvoRio.lib.kStruct.tag_signal_parameter;
