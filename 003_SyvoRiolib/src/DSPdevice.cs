@@ -375,6 +375,10 @@ namespace SyvoRio.lib
             tmpParamData = param;
             tmpParamPreset = PresetNo;
             isSendParam = true;
+            // Set before the first packet goes out: its acknowledgement can be handled before
+            // sendUDPpkt returns.
+            pktTotal = (System.Runtime.InteropServices.Marshal.SizeOf(param) + DataStruct.MSG_DATA_LEN - 1) / DataStruct.MSG_DATA_LEN;
+            pktNo = 0;
 
             // Preset 0 is sent as a scene save and every other number as a preset save. The first
             // packet goes out here and the rest follow one per acknowledgement.
@@ -382,8 +386,6 @@ namespace SyvoRio.lib
                 pktTotal = ConnDSP.sendUDPpkt(DeviceID, DataStruct.MsgType.MSG_SCENE_SAVE_REQ, tmpParamData, tmpParamPreset, 0);
             else
                 pktTotal = ConnDSP.sendUDPpkt(DeviceID, DataStruct.MsgType.MSG_PRESET_SAVE_REQ, tmpParamData, tmpParamPreset, 0);
-
-            pktNo = 0;
         }
 
         public void RES_Scene_Save()

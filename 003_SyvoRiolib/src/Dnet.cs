@@ -168,6 +168,8 @@ namespace SyvoRio.lib
             try
             {
                 mdnsClient = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
+                // The search goes out on the adapter the program uses (ManageNetwork.CurrentAdapter).
+                mdnsClient.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, ManageNetwork.CurrentAdapter.IP.GetAddressBytes());
                 SendQuery();
                 while (true)
                 {

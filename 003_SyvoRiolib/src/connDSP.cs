@@ -357,6 +357,13 @@ public class ConnDSP : DSPdata
     /// </summary>
     public static async void ReciveDSPdata(byte[] buffer, System.Net.IPAddress IPE)
     {
+        // A search clears the device list (ClearDeviceData) while a reply may be in handling with
+        // an index of the old list; that reply is dropped instead of ending the program.
+        try { await ReciveDSPdataTask(buffer, IPE); }
+        catch (Exception ex) { kStruct.UserReport = "ReciveDSPdata Error " + ex.Message; }
+    }
+    private static async Task ReciveDSPdataTask(byte[] buffer, System.Net.IPAddress IPE)
+    {
         DataStruct.MsgType MSGtyp;
         byte msgType;
         string ipString = IPE.ToString(); string devMACstring = ""; int devID = -1;

@@ -12,7 +12,8 @@ namespace SyvoRio.lib.Tests
         [Fact]
         public void ChannelFile_SavedAndLoaded_ShortFileRejected()
         {
-            tag_module_header hdr = new tag_module_header(0, 1, 0, IOside.OUTPUT);
+            int d = Lib.Device();
+            tag_module_header hdr = new tag_module_header(d, 1, 0, IOside.OUTPUT);
             ManageDSP.OUTPUT_GAIN(hdr, -15);
             string file = Lib.TempFile("ch.dco");
             File.WriteAllBytes(file, TConvert.DataCompress(DSPdata.getChannelData(hdr)));
@@ -20,31 +21,32 @@ namespace SyvoRio.lib.Tests
             ManageDSP.OUTPUT_GAIN(hdr, 0);
             byte[] data = TConvert.DataDeCompress(File.ReadAllBytes(file));
             Assert.Equal(kSTATE.Success, DSPdata.setChannelData(hdr, data));
-            Assert.Equal(-15, DSPdata.arrDevice[0].OutputData[1].Gain);
+            Assert.Equal(-15, DSPdata.arrDevice[d].OutputData[1].Gain);
 
             ManageDSP.OUTPUT_GAIN(hdr, 3);
             Assert.Equal(kSTATE.Fail, DSPdata.setChannelData(hdr, data[..100]));
-            Assert.Equal(3, DSPdata.arrDevice[0].OutputData[1].Gain);
+            Assert.Equal(3, DSPdata.arrDevice[d].OutputData[1].Gain);
         }
 
         [Fact]
         public async Task DeviceFile_SavedAndLoaded_OtherFileTypeRejected()
         {
-            tag_module_header hdr = new tag_module_header(0, 0, 0, IOside.INPUT);
-            tag_module_header in1 = new tag_module_header(0, 1, 0, IOside.INPUT);
+            int d = Lib.Device();
+            tag_module_header hdr = new tag_module_header(d, 0, 0, IOside.INPUT);
+            tag_module_header in1 = new tag_module_header(d, 1, 0, IOside.INPUT);
             ManageDSP.GAIN_SEND(in1, -12);
             string file = Lib.TempFile("dev.dsp");
             File.WriteAllBytes(file, TConvert.DataCompress(DSPdata.getDeviceData(hdr, 0)));
 
             ManageDSP.GAIN_SEND(in1, 0);
             Assert.Equal(kSTATE.Success, await DSPdata.setDeviceData(hdr, File.ReadAllBytes(file)));
-            Assert.Equal(-12, DSPdata.arrDevice[0].InputData[1].gain);
+            Assert.Equal(-12, DSPdata.arrDevice[d].InputData[1].gain);
 
             // A channel file is not a device file; a file under 20 bytes is not read at all.
             ManageDSP.GAIN_SEND(in1, 4);
             Assert.Equal(kSTATE.Fail, await DSPdata.setDeviceData(hdr, DSPdata.getChannelData(in1)));
             Assert.Equal(kSTATE.Fail, await DSPdata.setDeviceData(hdr, new byte[10]));
-            Assert.Equal(4, DSPdata.arrDevice[0].InputData[1].gain);
+            Assert.Equal(4, DSPdata.arrDevice[d].InputData[1].gain);
         }
 
         [Fact]

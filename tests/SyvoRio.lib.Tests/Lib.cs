@@ -14,6 +14,7 @@ namespace SyvoRio.lib.Tests
     public static class Lib
     {
         public const byte ModelID = 1;
+        public const string MAC = "02:00:00:00:00:01";
         public static readonly string Dir = Path.Combine(Path.GetTempPath(), "syvorio-tests");
 
         static Lib()
@@ -28,10 +29,20 @@ namespace SyvoRio.lib.Tests
             m.Input_DSP = 2; m.Output_DSP = 2; m.Input_EQ = 1; m.Output_EQ = 1;
             kStruct.DeviceModelLIB = new kStruct.Device_Model[] { new kStruct.Device_Model(), m };
             kStruct.ModelLIBcount = 2;
-            DSPreciver.DrawDeviceList(new DataStruct.tag_dev(ModelID), "02:00:00:00:00:01", "", false);
+            Device();
         }
 
         public static void Init() { }
+
+        /// <summary>
+        /// The test device. It has no address, so nothing in the background writes to it; a device
+        /// search (DeviceTests) clears the list, and then it is added again as a search reply adds it.
+        /// </summary>
+        public static int Device()
+        {
+            int d = DSPdata.SearchIDFromMAC(MAC);
+            return d >= 0 ? d : DSPreciver.DrawDeviceList(new DataStruct.tag_dev(ModelID), MAC, "", false);
+        }
 
         public static string TempFile(string name) => Path.Combine(Dir, name);
     }
