@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
-using DSP.Controls.Meter;
 using SyvoRio.lib;
 using SyvoRio.lib.ViewModels;
 using static SyvoRio.lib.DataStruct;
@@ -23,9 +21,10 @@ namespace DSP.Controls.ControlBlock
         private PortType portType;
         private Port_DATA portData;
 
-        private TextBlock txtName = new TextBlock();
-        private Button btnMute = new Button();
-        private FastVUMeter vuLevel = new FastVUMeter();
+        /// <summary>
+        /// The row itself (name, mute button, level bar) is a ctrVUstatus.
+        /// </summary>
+        private ctrVUstatus vuRow = new ctrVUstatus();
 
         /// <summary>
         /// hdr.IOside is INPUT/OUTPUT for analog ports and DANTEinput/DANTEoutput for digital
@@ -40,39 +39,13 @@ namespace DSP.Controls.ControlBlock
             else if (hdr.IOside == IOside.OUTPUT) portHdr.IOside = IOside.PORT_ANA_OUTPUT;
             portData = new Port_DATA(portHdr);
 
-            Grid grd = new Grid();
-            grd.Height = 20;
-            grd.Margin = new Thickness(2);
-            grd.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(80) });
-            grd.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(24) });
-            grd.ColumnDefinitions.Add(new ColumnDefinition());
-
-            txtName.Foreground = Brushes.White;
-            txtName.VerticalAlignment = VerticalAlignment.Center;
-            txtName.TextTrimming = TextTrimming.CharacterEllipsis;
-
-            btnMute.Content = "M";
-            btnMute.Padding = new Thickness(0);
-            btnMute.Margin = new Thickness(1);
-            btnMute.Click += btnMute_Click;
-
-            vuLevel.vuOrientation = true;
-            vuLevel.BlockNumber = 12;
-            vuLevel.Minimum = 0;
-            vuLevel.Maximum = 96;
-            vuLevel.Margin = new Thickness(2);
-
-            Grid.SetColumn(txtName, 0);
-            Grid.SetColumn(btnMute, 1);
-            Grid.SetColumn(vuLevel, 2);
-            grd.Children.Add(txtName);
-            grd.Children.Add(btnMute);
-            grd.Children.Add(vuLevel);
-            Content = grd;
+            vuRow.Margin = new Thickness(2);
+            vuRow.evnMute += vuRow_evnMute;
+            Content = vuRow;
             UpdateData();
         }
 
-        private void btnMute_Click(object sender, RoutedEventArgs e)
+        private void vuRow_evnMute(int Channel)
         {
             portData.Mute = kMUTE.FLIP;
             UpdateData();
@@ -96,8 +69,8 @@ namespace DSP.Controls.ControlBlock
         public void UpdateData()
         {
             tag_port p = Port;
-            txtName.Text = trimChartoString(p.name);
-            btnMute.Background = (p.mute == (byte)kMUTE.MUTE) ? Brushes.Red : Brushes.DimGray;
+            vuRow.chContent = trimChartoString(p.name);
+            vuRow.Mute = p.mute;
         }
 
         /// <summary>
@@ -113,10 +86,7 @@ namespace DSP.Controls.ControlBlock
         /// </summary>
         public void UpdateVU(sbyte level)
         {
-            double v = level;
-            if (v > 96) v = 96;
-            if (v < 0) v = 0;
-            vuLevel.posvalue = vuLevel.UpdateVisuals(v);
+            vuRow.UpdateDbVU(level);
         }
     }
 }

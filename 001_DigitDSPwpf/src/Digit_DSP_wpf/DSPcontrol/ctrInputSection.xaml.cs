@@ -44,6 +44,38 @@ namespace Digit_DSP_wpf.DSPcontrol
             txtCH.Text = "IN " + (chindex + 1).ToString();
         }
 
+        /// <summary>
+        /// Makes one strip per input of hdr's device (or group) and adds them to panel; each strip
+        /// reports to eq and dataChange. The progress bar moves one step per strip.
+        /// </summary>
+        public static ctrInputSection[] CreateStrips(kStruct.tag_module_header hdr, Panel panel, EQopen eq, ctrDataChange dataChange)
+        {
+            ctrInputSection[] strips = new ctrInputSection[DSPdata.GetInputPort(hdr)];
+            for (int i = 0; i < strips.Length; i++)
+            {
+                strips[i] = new ctrInputSection(hdr, i);
+                strips[i].evnEQ += eq;
+                strips[i].evnDataChange += dataChange;
+                panel.Children.Add(strips[i]);
+                ProcBar.INCtab();
+            }
+            return strips;
+        }
+
+        /// <summary>
+        /// Refreshes the strips of the channels in chl; channels beyond the strip count are skipped.
+        /// </summary>
+        public static void UpdateStrips(ctrInputSection[] strips, int[] chl, kStruct.MODULE_TYPE modType)
+        {
+            for (int i = 0; i < chl.Length; i++)
+            {
+                if (chl[i] < strips.Length)
+                {
+                    strips[chl[i]].UpdateModeule(modType);
+                }
+            }
+        }
+
         public void UpdateModeule(kStruct.MODULE_TYPE modType)
         {
             if (modType == MODULE_TYPE.GAIN)

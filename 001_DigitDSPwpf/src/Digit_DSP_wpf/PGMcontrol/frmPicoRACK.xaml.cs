@@ -77,17 +77,8 @@ namespace Digit_DSP_wpf.PGMcontrol
         private void CreateChannel()
         {
             ProcBar.INCtab();
-            int inputNum = DSPdata.GetInputPort(moddata);
-            Array.Resize(ref ctrInput, inputNum);
-            Array.Resize(ref inputEQfrm, inputNum);
-            for (int i = 0; i < inputNum; i++)
-            {
-                ctrInput[i] = new ctrInputSection(moddata, i);
-                ctrInput[i].evnEQ += ctrInputEQ;
-                ctrInput[i].evnDataChange += ctrInputDataChange;
-                stkInput.Children.Add(ctrInput[i]);
-                ProcBar.INCtab();
-            }
+            ctrInput = ctrInputSection.CreateStrips(moddata, stkInput, ctrInputEQ, ctrInputDataChange);
+            Array.Resize(ref inputEQfrm, ctrInput.Length);
             int outputNum = DSPdata.GetOutputPort(moddata);
             Array.Resize(ref ctrOutput, outputNum);
             for (int i = 0; i < outputNum; i++)
@@ -253,13 +244,7 @@ namespace Digit_DSP_wpf.PGMcontrol
 
         private void ctrInputDataChange(kStruct.tag_module_header hdr, int[] chl, MODULE_TYPE modType)
         {
-            for (int i = 0; i < chl.Length; i++)
-            {
-                if (chl[i] < ctrInput.Length)
-                {
-                    ctrInput[chl[i]].UpdateModeule(modType);
-                }
-            }
+            ctrInputSection.UpdateStrips(ctrInput, chl, modType);
         }
 
         private void ctrInputEQ(kStruct.tag_module_header hdr)
