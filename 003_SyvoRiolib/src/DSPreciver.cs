@@ -172,7 +172,10 @@ namespace SyvoRio.lib
             ManageGroup.GroupMemberReset();
             ConnServer.SaveDSPtoServer();
 
+            // A new device is handed on to the screen, which makes its tile and meter and then
+            // sets CreateDeviceModule again.
             if (newDEVid < 0) CreateDeviceModule = true;
+            else CtrRES = Ctr_Responce.DEVICE_CREATED;
         }
 
         private static void DEV_CONN_RES(int devID, byte resHeader, byte[] data)

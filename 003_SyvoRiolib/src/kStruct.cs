@@ -229,10 +229,14 @@ namespace SyvoRio.lib
             SWtype = swType;
             ClosedStart = false;
             DSPdata.InitializeData();
+            ConnDSP.SetTimer();
+            // The local data files load once the network is up; their check ends in the server
+            // check (ConnServer.ServCheckData).
             Task.Run(async () =>
             {
                 await ManageNetwork.InitializeNetwork();
                 await ManageNetwork.StartNetworkConnection();
+                await ConnServer.FileCheckDataAsync();
             }).GetAwaiter().GetResult();
             Task.Run(() => DSPtrigger.StartTimmer());
         }

@@ -7,7 +7,9 @@ namespace DeviceStandIn
     /// <summary>
     /// A stand-in for one DSP device, for running the library and the program on this machine.
     /// It is not a device: it keeps the device's settings in memory and answers the library's
-    /// requests on a loopback address, and processes no audio.
+    /// requests on a loopback address, and processes no audio. It answers a search request after
+    /// about 2 s, once the program's search progress bar has finished (the program drops search
+    /// answers while the bar steps).
     ///
     /// Usage: DeviceStandIn [address] [--model N] [--name TEXT] [--serial TEXT]
     ///                      [--inputs N] [--outputs N] [--presets N] [--new-levels] [--no-push-levels]

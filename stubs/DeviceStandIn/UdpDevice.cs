@@ -25,6 +25,8 @@ namespace DeviceStandIn
         /// <summary>Levels go out with every handshake reply, as the library expects: it never asks for them (no MSG_LEVEL_GET_REQ sender) and counts level replies per alive tick.</summary>
         public bool PushLevels = true;
         public Action<string> Log = Console.WriteLine;
+        /// <summary>A search request is answered after this pause (ms), long enough for the search progress bar to finish.</summary>
+        public int SearchReplyDelay = 2000;
 
         UdpClient udp;
         UdpClient mcast;
@@ -206,7 +208,9 @@ namespace DeviceStandIn
             // ---- search, connection, keep-alive
             if (Is(t, MsgType.MSG_DEV_SEARCH_REQ))
             {
-                Send(MsgType.MSG_DEV_SEARCH_RES, Bytes(S.BuildDev()), 0, from);
+                // Answered after SearchReplyDelay: the library drops search answers while the
+                // search progress bar still steps (DSPreciver.CheckSearchRES).
+                Task.Delay(SearchReplyDelay).ContinueWith(_ => { if (!cts.IsCancellationRequested) Send(MsgType.MSG_DEV_SEARCH_RES, Bytes(S.BuildDev()), 0, from); });
             }
             else if (Is(t, MsgType.MSG_PING_REQ, MsgType.MSG_DEV_CONN_REQ))
             {

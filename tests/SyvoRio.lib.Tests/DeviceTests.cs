@@ -6,47 +6,25 @@ using static SyvoRio.lib.kStruct;
 namespace SyvoRio.lib.Tests
 {
     /// <summary>
-    /// The library against the device stand-in (stubs/DeviceStandIn), run in this process on
-    /// 127.0.0.2. The network is chosen as the program does it: the interface setting names the
-    /// loopback adapter, then ManageNetwork starts the sockets and DSPtrigger the alive tick.
-    /// The serial table the server would give holds the stand-in's entry (the test's own call);
-    /// the serial checks themselves run as they are.
+    /// The library (started by Lib as MainWindow starts it) against two device stand-ins
+    /// (stubs/DeviceStandIn) that run in this process on 127.0.0.2 and 127.0.0.200, both in the
+    /// serial table; the serial checks themselves run as they are.
     /// </summary>
     public static class Stand
     {
         public const string IP = "127.0.0.2";
         public static readonly DeviceState S = new DeviceState(IP, Lib.ModelID, "Stand", null, 2, 2, 7);
-        public static readonly DeviceState Silent = new DeviceState("127.0.0.3", Lib.ModelID, "Silent", null, 2, 2, 7);
-        static readonly UdpDevice silentDev;
+        public static readonly DeviceState S2 = new DeviceState("127.0.0.200", Lib.ModelID, "Stand 2", null, 2, 2, 7);
 
         static Stand()
         {
             Lib.Init();
-            ConfigService.SetValue(ConfigKey.InterfaceMAC, DefaultMAC);
-            ManageNetwork.InitializeNetwork().GetAwaiter().GetResult();
-            ManageNetwork.StartNetworkConnection().GetAwaiter().GetResult();
-            DeviceModelLIB[Lib.ModelID].ModelStatus = 1;
-            DeviceModelLIB[Lib.ModelID].PresetNum = 7;
-            DeviceModelLIB[Lib.ModelID].Output_EQ = 8;
-            DeviceModelLIB[Lib.ModelID].Output_FIR = DataStruct.FIR_TAPS;
-            DSPmodelRDY = true;
-            ConnPC.MyPCdata.pcMode = PC_MODE.MASTER;
-            DSPdata.DSPtask.StartupSuccess();
-            ConnDSP.SetTimer();
-            DSPtrigger.StartTimmer();
-            dspTable = new[] { Entry(S), Entry(Silent) };
             new UdpDevice(S) { Log = _ => { } }.Start();
             new OtaListener(S, _ => { }).Start();
-            silentDev = new UdpDevice(Silent) { Log = _ => { } };
-            silentDev.Start();
+            new UdpDevice(S2) { Log = _ => { } }.Start();
         }
 
-        static tag_DSP_SN Entry(DeviceState s) =>
-            new tag_DSP_SN { ID = 1, dsp_MAC = trimBytetoString(s.MAC), dsp_SN = s.Serial, dsp_Model = s.ModelID };
-
         public static void Init() { }
-
-        public static void StopSilent() => silentDev.Stop();
 
         public static bool Wait(Func<bool> ok, int ms = 3000)
         {
@@ -67,8 +45,7 @@ namespace SyvoRio.lib.Tests
             if (Index(ip) < 0)
             {
                 ConnDSP.SearchDevice(ip);
-                Assert.True(Wait(() => Index(ip) >= 0), "not found: " + ip);
-                ConnDSP.CreateDeviceModule = true;   // MainWindow does this once the tile exists
+                Assert.True(Wait(() => Index(ip) >= 0, 6000), "not found: " + ip);
             }
             int d = Index(ip);
             Assert.True(Wait(() => DSPdata.arrDevice[d].dev_Mode == DEV_MODE.CONNECTED), "not connected: " + DSPdata.arrDevice[d].dev_Mode);
@@ -83,30 +60,43 @@ namespace SyvoRio.lib.Tests
         public DeviceTests() { Stand.Init(); }
 
         [Fact]
-        public void Find_ByAddressAndBySweep_OnLoopbackOnly_SerialChecked()
+        public void Find_ByAddress_OnLoopbackOnly_SerialChecked()
         {
             Assert.Equal(Interface_Type.Loopback, ManageNetwork.CurrentAdapter.iType);
             Assert.Equal("127.0.0.1", ManageNetwork.CurrentAdapter.ipString);
 
             int d = Stand.Device();
             Assert.Equal(S.Name, DSPdata.arrDevice[d].devName);
-            Assert.True(Stand.Wait(() => DSPdata.arrDetail[d].SNpass == kSTATE.CTrue), "serial not checked");
+            Assert.True(Stand.Wait(() => DSPdata.arrDetail[d].SNpass == kSTATE.CTrue, 6000), "serial not checked");
             Assert.Equal(S.Serial, DSPdata.arrDevice[d].DSPsn);
+        }
 
-            // A device whose MAC the serial table does not hold is not listed.
-            var other = new DeviceState("127.0.0.4", Lib.ModelID, "Unlisted", null, 2, 2, 7);
-            var dev = new UdpDevice(other) { Log = _ => { } };
+        [Fact]
+        public void Sweep_AsTheSearchButton_FindsListedDevices_AndHandsThemOn()
+        {
+            // Found only because the start loaded the model list and serial table files.
+            Assert.Equal("T22", DeviceModelLIB[Lib.ModelID].ModelName);
+            Assert.True(dspTable.Length == Lib.Listed.Length && DSPmodelRDY && DSPserialRDY);
+
+            // The sweep asks .1 to .254 2 ms apart and the library takes one new device at a time
+            // (ConnDSP.CreateDeviceModule), so the stand-ins' answers come well apart.
+            var dev = new UdpDevice(new DeviceState("127.0.0.100", Lib.ModelID, "Unlisted", null, 2, 2, 7)) { Log = _ => { } };
             dev.Start();
             try
             {
+                int made = Lib.TilesMade;
+                // As the Search button: ShowFrmPSB starts the bar, then the sweep.
+                ProcBar.Start();
+                ProcBar.Header = "Search Device.......";
+                ShowPSB = true;
                 ConnDSP.SearchDevice();
-                Assert.True(Stand.Wait(() => ConnDSP.BoardcastSend && Stand.Index() >= 0, 5000), "sweep did not find the stand-in");
-                ConnDSP.CreateDeviceModule = true;
-                Thread.Sleep(200);
-                Assert.True(Stand.Index("127.0.0.4") < 0);
+                Assert.True(Stand.Wait(() => Stand.Index() >= 0 && Stand.Index(Stand.S2.IP) >= 0, 8000), "sweep found " + DSPdata.devCount);
+                Assert.True(Stand.Wait(() => Lib.TilesMade == made + 2), "handed on " + (Lib.TilesMade - made));
+                Thread.Sleep(500);
+                Assert.True(Stand.Index("127.0.0.100") < 0);
+                Assert.Equal(2, DSPdata.devCount);
             }
-            finally { dev.Stop(); }
-            Stand.Device();
+            finally { dev.Stop(); ShowPSB = false; }
         }
 
         static tag_module_header In(int d, int ch) => new tag_module_header(d, ch, 0, IOside.INPUT);
@@ -214,11 +204,13 @@ namespace SyvoRio.lib.Tests
         [Fact]
         public void DeviceNotAnswering_NotFound_AndDisconnected()
         {
+            var gone = new UdpDevice(new DeviceState("127.0.0.5", Lib.ModelID, "Gone", null, 2, 2, 7)) { Log = _ => { } };
+            gone.Start();
             ConnDSP.SearchDevice("127.0.0.9");
-            int d = Stand.Device(Stand.Silent.IP);
+            Stand.Device("127.0.0.5");
             Assert.True(Stand.Index("127.0.0.9") < 0);
-            Stand.StopSilent();
-            Assert.True(Stand.Wait(() => DSPdata.arrDevice[Stand.Index(Stand.Silent.IP)].dev_Mode == DEV_MODE.DIS_CONNETC, 10000));
+            gone.Stop();
+            Assert.True(Stand.Wait(() => DSPdata.arrDevice[Stand.Index("127.0.0.5")].dev_Mode == DEV_MODE.DIS_CONNETC, 10000));
         }
     }
 }

@@ -7,12 +7,12 @@ namespace SyvoRio.lib.Tests
     /// <summary>Save and load of channel, device and group files, as MainWindow does them.</summary>
     public class FileTests
     {
-        public FileTests() { Lib.Init(); }
+        public FileTests() { Stand.Init(); }
 
         [Fact]
         public void ChannelFile_SavedAndLoaded_ShortFileRejected()
         {
-            int d = Lib.Device();
+            int d = Stand.Device();
             tag_module_header hdr = new tag_module_header(d, 1, 0, IOside.OUTPUT);
             ManageDSP.OUTPUT_GAIN(hdr, -15);
             string file = Lib.TempFile("ch.dco");
@@ -31,7 +31,7 @@ namespace SyvoRio.lib.Tests
         [Fact]
         public async Task DeviceFile_SavedAndLoaded_OtherFileTypeRejected()
         {
-            int d = Lib.Device();
+            int d = Stand.Device();
             tag_module_header hdr = new tag_module_header(d, 0, 0, IOside.INPUT);
             tag_module_header in1 = new tag_module_header(d, 1, 0, IOside.INPUT);
             ManageDSP.GAIN_SEND(in1, -12);

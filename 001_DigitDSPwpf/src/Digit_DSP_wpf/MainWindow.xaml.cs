@@ -290,10 +290,11 @@ namespace Digit_DSP_wpf
             ProcBar.Detail = "Start DLL Lib";
 
             ProcBar.INCtab();
+            // StartDLLlib loads the local data files, then starts the server check
+            // (ConnServer.FileCheckDataAsync ends in ServCheckData).
             StartDLLlib(SoftwareType.DSPICO);
 
             ProcBar.INCtab();
-            ConnServer.ServCheckData();//start connection DSP server
             ProcBar.Detail = "Start DLL Events";
             ProcBar.INCtab();
             ConnDSP.evnStatus += DSPstatus;
@@ -394,7 +395,7 @@ namespace Digit_DSP_wpf
             {
                 ProcBar.Detail = "Network Ready Waiting For Response";
                 ProcBar.INCtab();
-                if (kStruct.pgmConfig.VUtype == 1)
+                if (kStruct.pgmConfig.VUtype == 0)
                 {
                     radSettingdbfs.IsChecked = true;
                 }
