@@ -306,7 +306,8 @@ namespace SyvoRio.lib
         public static async void TAG_NEW_INPUT_SEND(kStruct.tag_module_header hdr, DataStruct.tag_new_input data)
         {
             // The whole input struct is serialized and sent as one save request to the device
-            // selected by DeviceID.
+            // selected by DeviceID; the device stores it on the channel chID names.
+            data.chID = (byte)hdr.chindex;
             byte[] DSPTxData = TConvert.StructToBytes(data);
             await sendUDPwait(hdr.DeviceID, DataStruct.MsgType.MSG_INPUT_SAVE_REQ, DSPTxData, 0);
         }
@@ -318,6 +319,7 @@ namespace SyvoRio.lib
         /// <param name="data">New struct output struct</param>
         public static async void TAG_NEW_OUTPUT_SEND(kStruct.tag_module_header hdr, DataStruct.tag_new_output data)
         {
+            data.chID = (byte)hdr.chindex;
             byte[] DSPTxData = TConvert.StructToBytes(data);
             await sendUDPwait(hdr.DeviceID, DataStruct.MsgType.MSG_OUTPUT_SAVE_REQ, DSPTxData, 0);
         }

@@ -1850,6 +1850,8 @@ public class ConnDSP : DSPdata
     ///// Firmware update by .net Socket UDP updater
     public static void UpdateFirmwareOTA()
     {
+        // Taken off first, so the handler is added once however many updates run.
+        updater.evnStatusData -= OTAresComplete;
         updater.evnStatusData += OTAresComplete;
 
         DSPtask.SetWork(WorkType.Firmware, FirmwareUpdateDEVid);
@@ -1863,13 +1865,13 @@ public class ConnDSP : DSPdata
         tIP.Start();
     }
     /// <summary>
-    /// Shows the updater's detail text. Value and finish are set only inside the format-error
-    /// branch.
+    /// Shows the updater's detail text; the value follows the upload (SENDING). SendUPD finishes
+    /// the bar when the updater returns.
     /// </summary>
     private static void OTAresComplete(string Detail, byte StatePass, double complete)
     {
         kStruct.ProcBar.Content = Detail;
-        if (StatePass == (byte)updater.Status.FORMAT_ERROR)
+        if (StatePass == (byte)updater.Status.SENDING)
         {
             kStruct.ProcBar.Value = complete;
             if (StatePass == (byte)updater.Status.ERROR)

@@ -39,7 +39,10 @@ namespace SyvoRio.lib.Tests
             return -1;
         }
 
-        /// <summary>The stand-in listed (found by its address when not yet) and connected.</summary>
+        /// <summary>
+        /// The stand-in listed (found by its address when not yet), connected, and its scene read,
+        /// so that the program's copy of its settings is no longer overwritten by that read.
+        /// </summary>
         public static int Device(string ip = IP)
         {
             if (Index(ip) < 0)
@@ -49,6 +52,7 @@ namespace SyvoRio.lib.Tests
             }
             int d = Index(ip);
             Assert.True(Wait(() => DSPdata.arrDevice[d].dev_Mode == DEV_MODE.CONNECTED), "not connected: " + DSPdata.arrDevice[d].dev_Mode);
+            Assert.True(Wait(() => DSPdata.arrDetail[d].DSP_Detail_State[(byte)kDetail.SCENE].state == kSTATE.Success, 8000), "scene not read");
             return d;
         }
     }
@@ -174,6 +178,9 @@ namespace SyvoRio.lib.Tests
             Assert.True(Stand.Wait(() => S.CurrentPreset == 3 && S.In[1].gain == -20), "not recalled");
             // The recall reply arms the scene read-back, which the alive tick sends later.
             Assert.True(Stand.Wait(() => DSPdata.DeviceAr[d].SceneLoadState == kSTATE.Loading), "recall reply not taken");
+            // Later sends to any device carry the recalled number (ConnDSP.LoadPreset), so go back
+            // to the current scene.
+            ConnDSP.LoadPreset(new tag_module_header(d, 0), 0);
         }
 
         static byte[] FirmwareFile(ushort model, byte[] bin)

@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using SyvoRio.lib;
 using Xunit;
 using static SyvoRio.lib.kStruct;
@@ -47,6 +48,47 @@ namespace SyvoRio.lib.Tests
             Assert.Equal(kSTATE.Fail, await DSPdata.setDeviceData(hdr, DSPdata.getChannelData(in1)));
             Assert.Equal(kSTATE.Fail, await DSPdata.setDeviceData(hdr, new byte[10]));
             Assert.Equal(4, DSPdata.arrDevice[d].InputData[1].gain);
+        }
+
+        [Fact]
+        public async Task DeviceFile_FromOneStandIn_LoadedOntoAnother_GainAndDelayArrive()
+        {
+            int a = Stand.Device(), b = Stand.Device(Stand.S2.IP);
+            ManageDSP.GAIN_SEND(new tag_module_header(a, 1, 0, IOside.INPUT), -120);
+            ManageDSP.OUTPUT_DELAY(a, 0, 0, 480);
+            Assert.True(Stand.Wait(() => Stand.S.In[1].gain == -120 && Stand.S.Out[0].Delay.ms == 480));
+            byte[] file = TConvert.DataCompress(DSPdata.getDeviceData(new tag_module_header(a, 0, 0, IOside.INPUT), 0));
+
+            ManageDSP.OUTPUT_DELAY(b, 0, 0, 0);
+            Assert.True(Stand.Wait(() => Stand.S2.Out[0].Delay.ms == 0));
+            Assert.Equal(kSTATE.Success, await DSPdata.setDeviceData(new tag_module_header(b, 0, 0, IOside.INPUT), file));
+            Assert.True(Stand.Wait(() => Stand.S2.In[1].gain == -120), "gain");
+            // Each whole channel lands on its own channel, so output 1 does not overwrite output 0.
+            Assert.True(Stand.Wait(() => Stand.S2.Out[0].Delay.ms == 480), "delay " + Stand.S2.Out[0].Delay.ms);
+        }
+
+        [Fact]
+        public async Task ChannelFileOfAnotherModel_AndDeviceFileCutShort_Refused()
+        {
+            int a = Stand.Device(), b = Stand.Device(Stand.S2.IP);
+            tag_module_header outB = new tag_module_header(b, 1, 0, IOside.OUTPUT);
+            ManageDSP.OUTPUT_DELAY(a, 0, 0, 300);
+            byte[] chFile = TConvert.ConvertCHdataFile(new tag_module_header(a, 0, 0, IOside.OUTPUT));
+            ManageDSP.OUTPUT_DELAY(b, 1, 0, 7);
+            Assert.True(Stand.Wait(() => Stand.S2.Out[1].Delay.ms == 7));
+
+            // The same channel file with another model in its model field (1: model does not match).
+            byte[] other = (byte[])chFile.Clone();
+            other[Marshal.OffsetOf<tag_ChData_File>("ModelID").ToInt32()] = Lib.ModelID + 1;
+            Assert.Equal(1, TConvert.ConvertFileCHdata(outB, other));
+            // A device file cut short after 1000 bytes. Neither one sends anything.
+            byte[] dev = DSPdata.getDeviceData(new tag_module_header(a, 0, 0, IOside.INPUT), 0);
+            Assert.Equal(kSTATE.Fail, await DSPdata.setDeviceData(new tag_module_header(b, 0, 0, IOside.INPUT), dev[..1000]));
+            Thread.Sleep(200);
+            Assert.Equal(7, Stand.S2.Out[1].Delay.ms);
+
+            Assert.Equal(0, TConvert.ConvertFileCHdata(outB, chFile));
+            Assert.True(Stand.Wait(() => Stand.S2.Out[1].Delay.ms == 300), "delay " + Stand.S2.Out[1].Delay.ms);
         }
 
         [Fact]

@@ -96,7 +96,6 @@ namespace Digit_DSP_wpf
             // The bindings in the XAML resolve against this window's own properties.
             DataContext = this;
             Title = "Zentavex";
-            DanteEnable = true;
             // The window stays invisible until the startup fade raises Opacity.
             this.Opacity = 0;
             ProcBar.StartWithTabNumber(66);
@@ -284,6 +283,8 @@ namespace Digit_DSP_wpf
             }
             ProcBar.INCtab();
             mwBundle.LoadConfig();
+            // The network map (Dnet) follows the Setting tab's checkbox, kept in Spare[82].
+            DanteEnable = kStruct.pgmConfig.Spare[82] == 1;
             // MultiDevice comes from the stored config. LoadingCounter uses it to decide whether
             // more than one PC is allowed.
             kStruct.MultiDevice = ConnPC.CheckPCconfig(PGMconfigType.MULTI_PC);
@@ -851,6 +852,11 @@ namespace Digit_DSP_wpf
             }
             if (!DSPdata.DSPtask.VUenable)
                 return;
+            // The SAM windows run on this thread and take the levels at the VU rate.
+            for (int n = 0; n < frmSamControl.Length; n++)
+            {
+                frmSamControl[n]?.UPdateVU();
+            }
             // Only the visible tab is refreshed. Meters and device modules are skipped while
             // VUupdate is false during a list rebuild.
             if (tabVU.IsSelected && VUupdate)
@@ -946,7 +952,7 @@ namespace Digit_DSP_wpf
         {
             // Panel EQ responses go to the panel EQ window while it is open, otherwise to the
             // popup EQ. Responses for other sides are ignored.
-            if (side == SyvoRio.lib.kStruct.IOside.PANELEQ)
+            if (side == SyvoRio.lib.kStruct.IOside.EQ_TONE)
             {
                 if(panelEQ!=null)
                 {
@@ -1044,6 +1050,7 @@ namespace Digit_DSP_wpf
                         if (frmBlueArtEdit[Param_RES.modData.DeviceID] != null)
                             BlueArtUpdateParam_Res(tmpParamRes);
                 }
+                OtherUpdateParam_Res(tmpParamRes);
                 ConnDSP.paramRES = Ctr_Responce.NONE;
             }
             else if (ConnDSP.frmRes != Frm_Responce.NONE)
@@ -1197,6 +1204,7 @@ namespace Digit_DSP_wpf
                 case Frm_Responce.U_device_all:
                     UpdateDeviceMeterStatus();
                     break;
+                case Frm_Responce.UPDATE_USER_DATA:
                 case Frm_Responce.User_Login:
                     ShowUserLogon();
                     break;
@@ -1269,6 +1277,20 @@ namespace Digit_DSP_wpf
 
             
         }
+        /// <summary>
+        /// The audio interface and SAM windows take a reply as the PicoRack window does.
+        /// </summary>
+        private void OtherUpdateParam_Res(tag_Param_RES ParamRES)
+        {
+            int id = ParamRES.modData.DeviceID;
+            MODULE_TYPE tmpModule = kStruct.ModuleTypeConverter(ParamRES.cmdRes);
+            if (tmpModule == MODULE_TYPE.NONE)
+                return;
+            if (frmAudioInterfaceEdit.Length > id && frmAudioInterfaceEdit[id] != null)
+                frmAudioInterfaceEdit[id].cmdUpdate(tmpModule, kStruct.IOsideModuleConverter(ParamRES.cmdRes));
+            if (frmSamControl.Length > id && frmSamControl[id] != null)
+                frmSamControl[id].UpdateFrm(tmpModule);
+        }
         private void PicoUpdateParam_Res(tag_Param_RES ParamRES)
         {
             SyvoRio.lib.kStruct.IOside tmpSide = kStruct.IOsideModuleConverter(ParamRES.cmdRes);
@@ -1319,6 +1341,8 @@ namespace Digit_DSP_wpf
                 case PC_Responce.RECIVE_SCENE_COMPLETE:
                     ShowFrmPSB("Recive Scene From " + ConnPC.PCdata[ConnPC.tmpPCid].Name);
                     break;
+                case PC_Responce.GROUP_DISPLAY:
+                case PC_Responce.LOAD_GROUP_SUCCESS:
                 case PC_Responce.SEND_GROUP_DATA:
                     ShowGroup();
                     UpdateDeviceList();
@@ -1327,11 +1351,14 @@ namespace Digit_DSP_wpf
                     UpdateDeviceList();
                     ShowDeviceMeter();
                     break;
+                case PC_Responce.DSP_DISPLAY:
                 case PC_Responce.UPDATE_DEVICE_STATUS:
                     UpdateDeviceList();
                     ShowDeviceMeter();
                     UpdateDeviceMeterContent();
                     break;
+                case PC_Responce.ADD_PC_DATA:
+                case PC_Responce.PC_GRID_UPDATE_DATA:
                 case PC_Responce.UPDATE_PC_DATA:
                     UpdatePCtable();
                     break;
@@ -1412,25 +1439,25 @@ namespace Digit_DSP_wpf
                     ManageDSP.PasteParam(hdr, MODULE_TYPE.EQ_PARA);
                     ManageDSP.SEND_EQ_ALL(hdr);
                 }
-                else  if (mod == MODULE_TYPE.XOVER)
+                else  if (mod == MODULE_TYPE.LPF)
                 {
-                    // Crossover paste sends edit, low and high in that order, with ResWaitLoop
-                    // between the sends.
+                    // Crossover paste (XoverFilter raises HPF or LPF) sends type, frequency and
+                    // bypass in that order, with ResWaitLoop between the sends.
                     ManageDSP.PasteParam(hdr, mod);
-                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.XOVER_EDIT);
+                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.LP_TYPE);
                     ManageDSP.ResWaitLoop(hdr);
-                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.XOVER_LOW);
+                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.LP_FREQ);
                     ManageDSP.ResWaitLoop(hdr);
-                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.XOVER_HIGH);
+                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.LP_BYPASS);
                 }
-                else  if (mod == MODULE_TYPE.XOVER_HP)
+                else  if (mod == MODULE_TYPE.HPF)
                 {
                     ManageDSP.PasteParam(hdr, mod);
-                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.XOVER_HP_EDIT);
+                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.HP_TYPE);
                     ManageDSP.ResWaitLoop(hdr);
-                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.XOVER_HP_LOW);
+                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.HP_FREQ);
                     ManageDSP.ResWaitLoop(hdr);
-                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.XOVER_HP_HIGH);
+                    ManageDSP.OUTPUT_XOVER(hdr, EQ_CMD.HP_BYPASS);
                 }
                 else
                 switch (mod)
@@ -1465,6 +1492,7 @@ namespace Digit_DSP_wpf
                             break;
                         case MODULE_TYPE.GATEcomp:
                             break;
+                        case MODULE_TYPE.presetfile:
                         case MODULE_TYPE.DeviceSelect:
                             SaveDSPfile(hdr);
                             break;
@@ -1496,6 +1524,7 @@ namespace Digit_DSP_wpf
                             break;
                         case MODULE_TYPE.GATEcomp:
                             break;
+                        case MODULE_TYPE.presetfile:
                         case MODULE_TYPE.DeviceSelect:
                             LoadDSPfile(hdr);
                             break;
@@ -1739,24 +1768,24 @@ namespace Digit_DSP_wpf
                 if (side == SyvoRio.lib.kStruct.IOside.INPUT)
                 {
                     int[] tmpCHlink = ManageDSP.GetChannelLink(hdr);
-                    ManageGroup.arrGroupDevice[DeviceID].InputData[chindex].EQ = tmpData;
+                    ManageGroup.arrGroupDevice[mGroupID].InputData[chindex].EQ = tmpData;
                     if (tmpCHlink.Length > 0)
                     {
                         for (int n = 0; n < tmpCHlink.Length; n++)
                         {
-                            ManageGroup.arrGroupDevice[DeviceID].InputData[tmpCHlink[n]].EQ = tmpData;
+                            ManageGroup.arrGroupDevice[mGroupID].InputData[tmpCHlink[n]].EQ = tmpData;
                         }
                     }
                 }
                 else if (side == SyvoRio.lib.kStruct.IOside.OUTPUT)
                 {
                     int[] tmpCHlink = ManageDSP.GetChannelLink(hdr);
-                    ManageGroup.arrGroupDevice[DeviceID].OutputData[chindex].EQ = tmpData;
+                    ManageGroup.arrGroupDevice[mGroupID].OutputData[chindex].EQ = tmpData;
                     if (tmpCHlink.Length > 0)
                     {
                         for (int n = 0; n < tmpCHlink.Length; n++)
                         {
-                            ManageGroup.arrGroupDevice[DeviceID].OutputData[tmpCHlink[n]].EQ = tmpData;
+                            ManageGroup.arrGroupDevice[mGroupID].OutputData[tmpCHlink[n]].EQ = tmpData;
                         }
                     }
                 }
@@ -1823,12 +1852,12 @@ namespace Digit_DSP_wpf
             DataStruct.tag_eq tmpData = new DataStruct.tag_eq();
             if (side == SyvoRio.lib.kStruct.IOside.INPUT)
             {
-                tmpData = DSPdata.arrDevice[DeviceID].InputData[chindex].EQ;
+                tmpData = hdr.GroupID > 0 ? ManageGroup.arrGroupDevice[hdr.GroupID].InputData[chindex].EQ : DSPdata.arrDevice[DeviceID].InputData[chindex].EQ;
 
             }
             else if (side == SyvoRio.lib.kStruct.IOside.OUTPUT)
             {
-                tmpData = DSPdata.arrDevice[DeviceID].OutputData[chindex].EQ;
+                tmpData = hdr.GroupID > 0 ? ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[chindex].EQ : DSPdata.arrDevice[DeviceID].OutputData[chindex].EQ;
 
             }
             else if (side == SyvoRio.lib.kStruct.IOside.OUTPUTEQH)
@@ -2003,8 +2032,8 @@ namespace Digit_DSP_wpf
                 return;
             }
             // .dci and .dco hold compressed data from SaveChannelFile and go through
-            // setChannelData. .dpi and .dpo are passed raw to ConvertFileCHdata, and a return of 1
-            // shows the restart notice. The comparison is case-sensitive, so ".DCO" matches
+            // setChannelData. .dpi and .dpo are passed raw to ConvertFileCHdata, and a return of 0
+            // (loaded) shows the restart notice. The comparison is case-sensitive, so ".DCO" matches
             // neither branch and nothing is loaded.
             string fileExt = Path.GetExtension(nfile);
             if (fileExt == ".dci" || fileExt == ".dco")
@@ -2024,7 +2053,7 @@ namespace Digit_DSP_wpf
 
                 byte tmpBool = TConvert.ConvertFileCHdata(hdr, tmpPicoFile);
                 kStruct.ProcBar.Finish();
-                if(tmpBool==1)
+                if(tmpBool==0)
                 {
                     frmMessageBox frm =  new frmMessageBox();
                     frm.showMessage(typeMessage.LoadcompleteProcessing_restart);
@@ -2077,7 +2106,7 @@ namespace Digit_DSP_wpf
             StatusBarShow("Sending DSP data ...........", "",tmpWait);
             byte tmpBool = TConvert.ConvertFileCHdata(hdr, System.IO.File.ReadAllBytes(opf.FileName));
             kStruct.ProcBar.Finish();
-            if (tmpBool == 1)
+            if (tmpBool == 0)
             {
                 frmMessageBox frm = new frmMessageBox();
                 frm.showMessage(typeMessage.LoadcompleteProcessing_restart);
@@ -2536,6 +2565,7 @@ namespace Digit_DSP_wpf
 
 
             frmAudioInterfaceEdit[DeviceID] = new frmAudioInterface(new tag_module_header(DeviceID, 0));
+            frmAudioInterfaceEdit[DeviceID].evnTools += CMDtools;
 
             frmAudioInterfaceEdit[DeviceID].Closed += delegate (object sen, EventArgs args)
             {
@@ -2805,11 +2835,11 @@ namespace Digit_DSP_wpf
             tmpFrame.ShowDialog();
             ShowGroup();
             UpdateDeviceList();
-            // Every PC from index 1 on is signalled, 10 ms apart.
+            // The edited group is sent to every PC from index 1 on, 10 ms apart.
             for (int n = 1; n < ConnPC.PCCount; n++)
             {
                 tmpIPfeedback = ConnPC.PCdata[n].ipString;
-                ConnPC.PCRes = PC_Responce.UPDATE_GROUP;
+                ConnPC.SendGroupDataToPC(tmpIPfeedback, id);
                 System.Threading.Thread.Sleep(10);
             }
             SaveGroupDataFile();
@@ -3139,8 +3169,9 @@ namespace Digit_DSP_wpf
         #region << DSP Group Save/Load >>
         private void SaveGroupDataFile()
         {
-            // Auto-save runs only with at most one PC; with several PCs nothing is written.
-            if (ConnPC.PCCount > 1)
+            // Auto-save runs only while it is on and with at most one PC; otherwise nothing is
+            // written.
+            if (ConnPC.PCCount > 1 || kStruct.pgmConfig.AutoSaveGroup == 0)
                 return;
             SaveDataFile(pgmDataFile);
         }
@@ -3218,6 +3249,7 @@ namespace Digit_DSP_wpf
             if (opf.ShowDialog() == true)
             {
                 LoadDataFile(opf.FileName);
+                ConnDSP.frmRes = Frm_Responce.U_GROUP;
             }
         }
         #endregion Saveload
@@ -3425,6 +3457,7 @@ namespace Digit_DSP_wpf
                 };
                 inputEQfrm[hdr.chindex].EvnChangeEQvalue += InputEQchange;
                 inputEQfrm[hdr.chindex].evnTools += CMDtools;
+                inputEQfrm[hdr.chindex].evnEQFile += (h, c) => CMDtools(h, MODULE_TYPE.EQ_PARA, c == EQ_CMD.Load ? kCOMMAND.TOOL_LOAD : kCOMMAND.TOOL_SAVE);
                 inputEQfrm[hdr.chindex].UpdateLink();
                 inputEQfrm[hdr.chindex].Show();
             }
@@ -3508,7 +3541,8 @@ namespace Digit_DSP_wpf
 
         private void cmdDelAutoSave_Click(object sender, RoutedEventArgs e)
         {
-            // Deletes this edition's group auto-save file; closing the program writes it again.
+            // Deletes this edition's group auto-save file; closing the program writes it again
+            // while auto-save is on.
             if (System.IO.File.Exists(pgmDataFile))
             {
                 System.IO.File.Delete(pgmDataFile);
@@ -3670,8 +3704,8 @@ namespace Digit_DSP_wpf
                     }
                     cboInterface.Items.Add(kStruct.InterfaceList[n].AdapterName + " " + tmpType);
                 }
-                // The saved interface index picks the entry and must be below InterfaceCount.
-                byte InterfaceID = kStruct.pgmConfig.Interface;
+                // The adapter in use (ManageNetwork chose it by the saved InterfaceMAC) is selected.
+                int InterfaceID = kStruct.SelectedNetworkInterface;
                 cboInterface.SelectedIndex = InterfaceID;
             }
         }
@@ -3940,20 +3974,20 @@ namespace Digit_DSP_wpf
 
         void UpdateFirmwarePreStart(string ip, string firmwarepath, int dspID)
         {
-            // The whole file is read and checked by InitialFirmware first. A MAC mismatch or an
-            // older version stops the update before any prompt.
+            // The whole file is read and checked by InitialFirmware first. A file for another
+            // model or of the wrong size stops the update before any prompt.
             kSTATE tmpState = ConnDSP.InitialFirmware(File.ReadAllBytes(firmwarepath), dspID);
-            if (tmpState == kSTATE.INVAILD_FIRMWARE_MAC)
+            if (tmpState == kSTATE.Model_not_match)
             {
                 frmMessageBox frm = new frmMessageBox();
                 frm.showMessage(typeMessage.InvaildFirmwareMAC);
                 frm.ShowDialog();
                 return;
             }
-            else if (tmpState == kSTATE.OLD_FIRMWARE)
+            else if (tmpState == kSTATE.File_Size_not_match)
             {
                 frmMessageBox frm = new frmMessageBox();
-                frm.showMessage(typeMessage.OldFirmware);
+                frm.showMessage(typeMessage.InvaildFirmware);
                 frm.ShowDialog();
                 return;
             }

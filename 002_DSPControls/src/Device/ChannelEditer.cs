@@ -234,6 +234,8 @@ namespace DSP.Controls.Device
         #region Xover
         private void XoverTick()
         {
+            blkXover.UpdateButton();
+            frmXover?.UpdateData();
         }
         subFrmXover? frmXover = null;
         private void XoverShow()
@@ -241,10 +243,14 @@ namespace DSP.Controls.Device
             if (frmXover == null)
             {
                 frmXover = new subFrmXover();
+                frmXover.evnValueChanged += BlockEvn;
+                frmXover.evnValueChanged += (h, m) => blkXover.UpdateButton();
+                frmXover.evnTools += cmd_evnTools;
                 // Clearing the field on close lets the next request open a new window instead of
                 // focusing a closed one.
                 frmXover.Closed += (s, e) => { frmXover = null; };
                 frmXover.Show();
+                frmXover.InitialData(modData);
             }
             else
             {
@@ -356,7 +362,8 @@ namespace DSP.Controls.Device
         #region Limiter
         private void UpdateLimiter()
         {
-
+            blkLimiter.UpdateData();
+            frmLimiter?.UpdateData();
         }
         subFrmLimiter? frmLimiter = null;
         private void LimiterShow()
@@ -364,8 +371,11 @@ namespace DSP.Controls.Device
             if (frmLimiter == null)
             {
                 frmLimiter = new subFrmLimiter();
+                frmLimiter.evnValueChanged += BlockEvn;
+                frmLimiter.evnValueChanged += (h, m) => blkLimiter.UpdateData();
                 frmLimiter.Closed += (s, e) => { frmLimiter = null; };
                 frmLimiter.Show();
+                frmLimiter.InitialData(modData);
             }
             else
             {
@@ -403,9 +413,9 @@ namespace DSP.Controls.Device
                 // Section 0 is passed here. EQupdate does nothing when the EQ window is closed.
                 EQupdate(kStruct.EQ_CMD.UPDATEpara, 0);
             }
-            else if (modType == kStruct.MODULE_TYPE.XVR_FREQ)
+            else if (modType == kStruct.MODULE_TYPE.XVR_FREQ || modType == kStruct.MODULE_TYPE.HPF || modType == kStruct.MODULE_TYPE.LPF)
             {
-                blkXover.UpdateButton();
+                XoverTick();
             }
             else if (modType == kStruct.MODULE_TYPE.DELAY)
             {
@@ -420,9 +430,9 @@ namespace DSP.Controls.Device
             {
                 blkMatrix.UpdateData();
             }
-            else if (modType == kStruct.MODULE_TYPE.LIMITER_ONOFF)
+            else if (modType == kStruct.MODULE_TYPE.LIMITER_ONOFF || modType == kStruct.MODULE_TYPE.PEAK_LIMIT || modType == kStruct.MODULE_TYPE.RMS_LIMIT)
             {
-                blkLimiter.UpdateData();
+                UpdateLimiter();
             }
             else if (modType == kStruct.MODULE_TYPE.FIR_MASTER_BYPASS)
             {
@@ -466,9 +476,9 @@ namespace DSP.Controls.Device
         private void UpdateAll()
         {
             UpdateFIR();
-            blkLimiter.UpdateData();
+            UpdateLimiter();
             UpdateEQ();
-            blkXover.UpdateButton();
+            XoverTick();
             blkMatrix.UpdateData();
             UpdateMute();
             UpdatePhase();

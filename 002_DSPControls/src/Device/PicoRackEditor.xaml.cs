@@ -554,7 +554,7 @@ namespace DSP.Controls.Device
         /// </summary>
         public void UpdateData(MODULE_TYPE mtype)
         {
-            if (mtype == MODULE_TYPE.XO_TYPE)
+            if (mtype == MODULE_TYPE.EQ || mtype == MODULE_TYPE.XO_TYPE)
             {
                 if (ctrEQ != null) { ctrEQ.UpdateEQ(); }
                 if (ctrGEQ != null) { ctrGEQ.UpdateEQ(); }
@@ -592,7 +592,7 @@ namespace DSP.Controls.Device
             {
                 UpdateDelay();
             }
-            else if (mtype == MODULE_TYPE.PEAK_LIMITER)
+            else if (mtype == MODULE_TYPE.PEAK_LIMITER || mtype == MODULE_TYPE.RMS_LIMIT || mtype == MODULE_TYPE.LIMITER_ONOFF)
             {
                 UpdateLimit();
             }

@@ -54,7 +54,7 @@ namespace DSP.Controls.DeviceGroup
             tbxModel.Text = ManageGroup.arrGroupDevice[GroupID].ModelData.ModelName; 
             tbxMemberNum.Text = ManageGroup.arrGroupDevice[GroupID].MemberCount.ToString();
             tbxStatus.Text = ManageGroup.arrGroupDevice[GroupID].Status.ToString();
-            if (ManageGroup.arrGroupDevice[GroupID].sys_mute == 0)
+            if (ManageGroup.arrGroupDevice[GroupID].Parameter.sys_mute == kStruct.kMUTE.MUTE)
                 cmdMute.Tag = "mute"; else
                 cmdMute.Tag = "un_mute";
         }

@@ -124,7 +124,7 @@ namespace DSP.Controls.EQ
             {
                 FirstUpdate = false;
                 moddata.DeviceID = updateCMD.DeviceID;
-                moddata.IOside = IOside.LINEOUT;
+                moddata.IOside = IOside.EQ_TONE;
                 CreateNewDevice();
                 UpdateEQ();
                 

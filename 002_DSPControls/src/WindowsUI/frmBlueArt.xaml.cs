@@ -596,7 +596,7 @@ namespace DSP.Controls.WindowsUI
                 }
 
             }
-            else if (IO == IOside.DSP)
+            else if (IO == IOside.OUTPUT)
             {
                 // In mono mode the response channel is the editor index. In stereo mode the
                 // non-PRO editors are matched by their CHidx, and the first match ends the search.
@@ -747,11 +747,11 @@ namespace DSP.Controls.WindowsUI
                 {
                     UpdateData(IOside.INPUT, mod);
                 }
-                else if (hdr.IOside == IOside.DSP)
+                else if (hdr.IOside == IOside.OUTPUT)
                 {
                     if (dev_type_sub == Device_TYPE_sub.BlueArtPRO)
                     {
-                        // Solo on the DSP side uses hdr.chindex directly as the output editor
+                        // Solo on the output side uses hdr.chindex directly as the output editor
                         // index.
                         ctrProOutput[hdr.chindex].UpdateData(mod);
                     }
@@ -778,7 +778,7 @@ namespace DSP.Controls.WindowsUI
                 {
                     if (dev_type_sub == Device_TYPE_sub.BlueArtPRO)
                     {
-                        var linkHdr = new tag_module_header(moddata.DeviceID, 0, 0, IOside.DSP);
+                        var linkHdr = new tag_module_header(moddata.DeviceID, 0, 0, IOside.OUTPUT);
                         byte linkID = 0;
                         for (byte x = 0; x < devSubModel.Output_DSP; x += 2)
                         {
@@ -797,7 +797,7 @@ namespace DSP.Controls.WindowsUI
                     }
                     else
                     {
-                        var linkHdr = new tag_module_header(moddata.DeviceID, 0, 0, IOside.DSP);
+                        var linkHdr = new tag_module_header(moddata.DeviceID, 0, 0, IOside.OUTPUT);
                         byte linkID = 0;
                         for (byte x = 0; x < subModel.OutputPort; x += 2)
                         {
@@ -817,7 +817,7 @@ namespace DSP.Controls.WindowsUI
                 {
                     if (dev_type_sub == Device_TYPE_sub.BlueArtPRO)
                     {
-                        var linkHdr = new tag_module_header(moddata.DeviceID, 0, 0, IOside.DSP);
+                        var linkHdr = new tag_module_header(moddata.DeviceID, 0, 0, IOside.OUTPUT);
                         for (byte x = 0; x < devSubModel.Output_DSP; x++)
                         {
                             linkHdr.chindex = x;
@@ -828,7 +828,7 @@ namespace DSP.Controls.WindowsUI
                     }
                     else
                     {
-                        var linkHdr = new tag_module_header(moddata.DeviceID, 0, 0, IOside.DSP);
+                        var linkHdr = new tag_module_header(moddata.DeviceID, 0, 0, IOside.OUTPUT);
                         for (byte x = 0; x < subModel.OutputPort; x++)
                         {
                             linkHdr.chindex = x;

@@ -34,8 +34,8 @@ namespace DSP.Controls.WindowsUI
         public event SaveEQdata evnSaveCloud;
         public event SaveEQdata evnLoadCloud;
         /// <summary>
-        /// modData addresses the output EQ and modDataInput the input EQ of the same device; both
-        /// are set from one header in CtrSetup.
+        /// modData addresses the output EQH and modDataInput the input EQH of the same device;
+        /// both are set from one header in CtrSetup.
         /// </summary>
         tag_module_header modData = new tag_module_header(0);
         tag_module_header modDataInput = new tag_module_header(0);
@@ -93,9 +93,9 @@ namespace DSP.Controls.WindowsUI
         public void CtrSetup(tag_module_header hdr)
         {
             modData = hdr;
-            modData.IOside = IOside.OUTPUT;
+            modData.IOside = IOside.EQH;
             modDataInput = hdr;
-            modDataInput.IOside = IOside.INPUT;
+            modDataInput.IOside = IOside.EQHin;
             bButtonSaveFile = true;
             bButtonLoadFile = true;
             // A side the model has no EQH for is hidden and gets no change handler, so it never
@@ -202,7 +202,7 @@ namespace DSP.Controls.WindowsUI
         {
             if (evnLoadFile != null)
             {
-                evnLoadFile(this.DeviceID, IOside.OUTPUT);
+                evnLoadFile(this.DeviceID, IOside.OUTPUTEQH);
             }
             this.outEQH.UpdateEQ();
         }
@@ -211,7 +211,7 @@ namespace DSP.Controls.WindowsUI
         {
             if (evnSaveFile != null)
             {
-                evnSaveFile(this.DeviceID, IOside.OUTPUT);
+                evnSaveFile(this.DeviceID, IOside.OUTPUTEQH);
             }
         }
 
@@ -219,7 +219,7 @@ namespace DSP.Controls.WindowsUI
         {
             if (evnSaveFile != null)
             {
-                evnSaveFile(this.DeviceID, IOside.INPUT);
+                evnSaveFile(this.DeviceID, IOside.INPUTEQH);
             }
         }
 
@@ -227,7 +227,7 @@ namespace DSP.Controls.WindowsUI
         {
             if (evnLoadFile != null)
             {
-                evnLoadFile(this.DeviceID, IOside.INPUT);
+                evnLoadFile(this.DeviceID, IOside.INPUTEQH);
             }
             this.inEQH.UpdateEQ();
         }

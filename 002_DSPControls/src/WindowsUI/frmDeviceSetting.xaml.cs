@@ -190,7 +190,8 @@ namespace DSP.Controls.WindowsUI
                 txtIPEnable(false);
             }
             // 0xff means the color is enabled and any other value means disabled. SaveDevice
-            // writes back either 0xff or 0.
+            // writes back either 0xff or 0, and the colour from selColor.
+            selColor = Color.FromRgb(DSPdata.arrDevice[DeviceID].devColor.R, DSPdata.arrDevice[DeviceID].devColor.G, DSPdata.arrDevice[DeviceID].devColor.B);
             if (DSPdata.arrDevice[DeviceID].devColor.enable == 0xff)
             {
                 this.chkColor.IsChecked = true;
@@ -829,6 +830,7 @@ namespace DSP.Controls.WindowsUI
             }
             else
                 bShowBright = false;
+            OnPropertyChanged("bShowBright");
             if (Modeldata.DeviceTYPE == Device_TYPE.VBRICK4MD)
             {
                 if (VUrateRDY == 24)

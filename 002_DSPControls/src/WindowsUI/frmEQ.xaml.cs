@@ -432,7 +432,7 @@ namespace DSP.Controls.WindowsUI
         {
             if (evnTools != null)
             {
-                evnTools(modData, MODULE_TYPE.EQ, kCOMMAND.EQ_INIT);
+                evnTools(modData, MODULE_TYPE.EQ, kCOMMAND.TOOL_RESET);
             }
             UpdateEQ();
         }

@@ -28,8 +28,9 @@ namespace DSP.Controls.WindowsUI
 
 			this.InitializeComponent();
 
-			// The stored header is set to the master side before the EQ control is built from it.
-			this.modData.IOside = SyvoRio.lib.kStruct.IOside.MASTER;
+			// The stored header is set to the panel (tone) side before the EQ control is built from
+			// it; SEND_EQ and the replies use the same side.
+			this.modData.IOside = SyvoRio.lib.kStruct.IOside.EQ_TONE;
 			ResTimmer.Tick += ResUpdate;
 
 			this.ResTimmer.Interval = SyvoRio.lib.ConfigService.FloodTime; //object EQ all channel display update
@@ -73,7 +74,7 @@ namespace DSP.Controls.WindowsUI
 		}
 		public void ResponseUpdateEQ()
 		{
-
+			this.Dispatcher.Invoke(new Action(() => { this.ResTimmer.Start(); }));
 		}
 		public void UpdateEQ()
 		{

@@ -759,7 +759,7 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
     /// <summary>
     /// With no preset selected the loop finds no match and nothing is sent.
     /// </summary>
-    private void cmdLoadDevicePreset(object sender, RoutedEventArgs e)
+    private async void cmdLoadDevicePreset(object sender, RoutedEventArgs e)
     {
         for (int i = 0; i < SyvoRio.lib.kStruct.DevicePreset.Length; i++)
         {
@@ -780,12 +780,13 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
                 SyvoRio.lib.kStruct.ProcBar.Header = "Sending Data To DSP";
                 SyvoRio.lib.kStruct.ProcBar.Content = "Sending Data To DSP";
 
-                SyvoRio.lib.DSPdata.setDeviceData(moddata, SyvoRio.lib.kStruct.DevicePreset[i].cPreset_data);
+                kSTATE res = await SyvoRio.lib.DSPdata.setDeviceData(moddata, SyvoRio.lib.kStruct.DevicePreset[i].cPreset_data);
 
-                if (evnPresetLoaded != null) evnPresetLoaded.Invoke();
+                if (res == kSTATE.Success && evnPresetLoaded != null) evnPresetLoaded.Invoke();
                 SyvoRio.lib.kStruct.ProcBar.Finish();
                 frmMessageBox frm = new frmMessageBox();
-                frm.showMessage("Preset Loaded", "Load Preset Complete");
+                if (res == kSTATE.Success) frm.showMessage("Preset Loaded", "Load Preset Complete");
+                else frm.showMessage(typeMessage.LoadPresetFail);
                 frm.ShowDialog();
                 return;
             }

@@ -17,11 +17,13 @@ namespace Digit_DSP_wpf.PGMcontrol
     /// </summary>
     public partial class frmAudioInterface : Window
     {
+        public event ToolsCommand evnTools;
         private kStruct.tag_module_header moddata;
         private ctrInputSection[] ctrInput = new ctrInputSection[0];
         private frmEQ[] inputEQfrm = new frmEQ[0];
         private DispatcherTimer UpdateCtrVU = new DispatcherTimer();
         private MODULE_TYPE DSP_MODULE = MODULE_TYPE.NONE;
+        private IOside DSP_IOSIDE = IOside.OUTPUT;
         private int CurrentScene = 0;
 
         public frmAudioInterface(kStruct.tag_module_header hdr)
@@ -49,6 +51,7 @@ namespace Digit_DSP_wpf.PGMcontrol
             ctrInput = ctrInputSection.CreateStrips(moddata, stkInput, ctrInputEQ, ctrInputDataChange);
             Array.Resize(ref inputEQfrm, ctrInput.Length);
             panelOutput.SetDevicePanel(new kStruct.tag_module_header(moddata.DeviceID, 0, 0, IOside.OUTPUT));
+            panelOutput.evnTools += cmd_evnTools;
             UpdateFRM();
             ProcBar.Finish();
             UpdateCtrVU.Start();
@@ -85,7 +88,9 @@ namespace Digit_DSP_wpf.PGMcontrol
             }
 
             MODULE_TYPE tmpModule = DSP_MODULE;
+            IOside tmpSide = DSP_IOSIDE;
             DSP_MODULE = MODULE_TYPE.NONE;
+            DSP_IOSIDE = IOside.OUTPUT;
             if (tmpModule == MODULE_TYPE.CLOSE)
             {
                 UpdateCtrVU.Stop();
@@ -103,6 +108,18 @@ namespace Digit_DSP_wpf.PGMcontrol
             {
                 UpdateFRM();
             }
+            // A device reply, handed on by the main window as to frmPicoRACK.
+            else if (tmpModule != MODULE_TYPE.NONE && tmpSide == IOside.INPUT)
+            {
+                for (int i = 0; i < ctrInput.Length; i++)
+                {
+                    ctrInput[i].UpdateModeule(tmpModule);
+                }
+            }
+            else if (tmpModule != MODULE_TYPE.NONE)
+            {
+                panelOutput.UpdateBlockModule(tmpModule);
+            }
         }
 
         /// <summary>
@@ -110,6 +127,12 @@ namespace Digit_DSP_wpf.PGMcontrol
         /// </summary>
         public void cmdUpdate(MODULE_TYPE modType)
         {
+            DSP_MODULE = modType;
+        }
+
+        public void cmdUpdate(MODULE_TYPE modType, IOside IO)
+        {
+            DSP_IOSIDE = IO;
             DSP_MODULE = modType;
         }
 
@@ -128,6 +151,9 @@ namespace Digit_DSP_wpf.PGMcontrol
                 {
                     inputEQfrm[hdr.chindex] = null;
                 };
+                inputEQfrm[hdr.chindex].EvnChangeEQvalue += InputEQchange;
+                inputEQfrm[hdr.chindex].evnTools += cmd_evnTools;
+                inputEQfrm[hdr.chindex].evnEQFile += (h, c) => cmd_evnTools(h, MODULE_TYPE.EQ_PARA, c == EQ_CMD.Load ? kCOMMAND.TOOL_LOAD : kCOMMAND.TOOL_SAVE);
                 inputEQfrm[hdr.chindex].UpdateLink();
                 inputEQfrm[hdr.chindex].Show();
             }
@@ -135,6 +161,22 @@ namespace Digit_DSP_wpf.PGMcontrol
             {
                 inputEQfrm[hdr.chindex].Focus();
             }
+        }
+
+        private void InputEQchange(kStruct.tag_module_header hdr, int[] chl, int band, EQ_CMD paraChange)
+        {
+            for (int i = 0; i < chl.Length; i++)
+            {
+                if (chl[i] < inputEQfrm.Length && inputEQfrm[chl[i]] != null)
+                {
+                    inputEQfrm[chl[i]].UpdateEQ(band);
+                }
+            }
+        }
+
+        private void cmd_evnTools(kStruct.tag_module_header hdr, MODULE_TYPE mod, kCOMMAND cmd)
+        {
+            evnTools?.Invoke(hdr, mod, cmd);
         }
 
         #region Header

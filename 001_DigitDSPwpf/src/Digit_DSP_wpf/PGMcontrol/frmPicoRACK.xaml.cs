@@ -259,6 +259,7 @@ namespace Digit_DSP_wpf.PGMcontrol
                 };
                 inputEQfrm[hdr.chindex].EvnChangeEQvalue += InputEQchange;
                 inputEQfrm[hdr.chindex].evnTools += cmd_evnTools;
+                inputEQfrm[hdr.chindex].evnEQFile += (h, c) => cmd_evnTools(h, MODULE_TYPE.EQ_PARA, c == EQ_CMD.Load ? kCOMMAND.TOOL_LOAD : kCOMMAND.TOOL_SAVE);
                 inputEQfrm[hdr.chindex].UpdateLink();
                 inputEQfrm[hdr.chindex].Show();
             }

@@ -260,9 +260,12 @@ namespace DSP.Controls.ChannelControl.DSPwindows
         }
         private void cmdLoadEQ(object sender, RoutedEventArgs e)
         {
+            if (evnTools != null) evnTools(modData, MODULE_TYPE.EQ_Band, kCOMMAND.LOAD);
+            UpdateEQdata();
         }
         private void cmdSaveEQ(object sender, RoutedEventArgs e)
         {
+            if (evnTools != null) evnTools(modData, MODULE_TYPE.EQ_Band, kCOMMAND.SAVE);
         }
         private void cmdCopyEQ(object sender, RoutedEventArgs e)
         {
@@ -270,6 +273,8 @@ namespace DSP.Controls.ChannelControl.DSPwindows
         }
         private void cmdPasteEQ(object sender, RoutedEventArgs e)
         {
+            if (evnTools != null) evnTools(modData, MODULE_TYPE.EQ_Band, kCOMMAND.PASTE);
+            UpdateEQdata();
         }
         #endregion
 

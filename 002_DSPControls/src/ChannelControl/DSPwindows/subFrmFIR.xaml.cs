@@ -124,7 +124,8 @@ namespace DSP.Controls.ChannelControl.DSPwindows
         }
         private void cmdUploadDSP_Click(object sender, RoutedEventArgs e)
         {
-
+            // Sends the FIR loaded by Import; before an import there is nothing to send.
+            if (firData != null) ManageDSP.OUTPUT_FIR_SEND(modData, firData);
         }
     }
 }

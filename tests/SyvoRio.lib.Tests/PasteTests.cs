@@ -1,0 +1,51 @@
+using DeviceStandIn;
+using Xunit;
+using static SyvoRio.lib.kStruct;
+
+namespace SyvoRio.lib.Tests
+{
+    /// <summary>Jobs 6 and 17: a pasted crossover part and a Panel EQ send reach the device.</summary>
+    public class PasteTests
+    {
+        static readonly DeviceState S = Stand.S;
+
+        public PasteTests() { Stand.Init(); }
+
+        [Fact]
+        public void Crossover_LowPassCopiedAndPasted_ReachesDevice()
+        {
+            int d = Stand.Device();
+            var from = new tag_module_header(d, 0, 0, IOside.OUTPUT);
+            var to = new tag_module_header(d, 1, 0, IOside.OUTPUT);
+            DSPdata.arrDevice[d].OutputData[0].XOVER.lowpass.freq = 171;
+            DSPdata.arrDevice[d].OutputData[0].XOVER.lowpass.type = 3;
+            DSPdata.arrDevice[d].OutputData[0].XOVER.lowpass.bypass = 0;
+            DSPdata.arrDevice[d].OutputData[1].XOVER.lowpass.bypass = 1;
+
+            // As MainWindow.CMDtools on XoverFilter's (LPF, PASTE).
+            ManageDSP.CopyParam(from, MODULE_TYPE.LPF);
+            ManageDSP.PasteParam(to, MODULE_TYPE.LPF);
+            ManageDSP.OUTPUT_XOVER(to, EQ_CMD.LP_TYPE);
+            ManageDSP.OUTPUT_XOVER(to, EQ_CMD.LP_FREQ);
+            ManageDSP.OUTPUT_XOVER(to, EQ_CMD.LP_BYPASS);
+
+            Assert.True(Stand.Wait(() => S.Out[1].XOVER.lowpass.freq == 171 && S.Out[1].XOVER.lowpass.type == 3
+                && S.Out[1].XOVER.lowpass.bypass == 0), "crossover paste");
+        }
+
+        [Fact]
+        public void PanelEQ_Send_ReachesDeviceUnderPanelSide()
+        {
+            int d = Stand.Device();
+            // The side frmPanelEQ puts on its header; the tone bands sit at Input_EQH onward.
+            var panel = new tag_module_header(d, 0, 0, IOside.EQ_TONE);
+            int first = DSPdata.arrDevice[d].ModelData.Input_EQH;
+            DSPdata.arrDevice[d].InputData[0].EQH.eqSection[first + 1].gain = -42;
+
+            ManageDSP.SEND_EQ(panel, 1, EQ_CMD.GAIN);
+
+            Assert.True(Stand.Wait(() => S.ParamTable.TryGetValue(((byte)DataStruct.ProcID.ID_EQ, (byte)DataStruct.PeqCmd.EQ_GAIN,
+                (short)IOside.EQ_TONE, 0, 1), out var c) && c.val[3] == -42), "panel EQ send");
+        }
+    }
+}
