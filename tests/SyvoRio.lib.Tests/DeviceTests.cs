@@ -183,7 +183,7 @@ namespace SyvoRio.lib.Tests
             ConnDSP.LoadPreset(new tag_module_header(d, 0), 0);
         }
 
-        static byte[] FirmwareFile(ushort model, byte[] bin)
+        internal static byte[] FirmwareFile(ushort model, byte[] bin)
         {
             tag_Firmware fw = new tag_Firmware();
             fw.ModelType = model; fw.ver = trimStringtoChar("2.1.7", 8); fw.binSize = bin.Length;

@@ -37,22 +37,12 @@ namespace SyvoRio.lib.Tests
             ManageGroup.editDeviceGroupSelect(mac1, 0, Transfer_TYPE.OFF);
         }
 
-        static byte[] FirmwareFile(ushort model, byte[] bin)
-        {
-            tag_Firmware fw = new tag_Firmware();
-            fw.ModelType = model; fw.ver = trimStringtoChar("2.2.0", 8); fw.binSize = bin.Length;
-            fw.data = new byte[FirmwareDataSize];
-            Array.Copy(bin, fw.data, bin.Length);
-            fw.data = enCodeFileByte(fw.data);
-            return enCodeFileByte(TConvert.StructToBytes(fw));
-        }
-
         [Fact]
         public void FirmwareOTA_BarFollowsUpload_HandlerAddedOnce()
         {
             int d = Stand.Device();
             byte[] bin = new byte[16 * 1024]; new Random(5).NextBytes(bin);
-            Assert.Equal(kSTATE.Ready, ConnDSP.InitialFirmware(FirmwareFile(Lib.ModelID, bin), d));
+            Assert.Equal(kSTATE.Ready, ConnDSP.InitialFirmware(DeviceTests.FirmwareFile(Lib.ModelID, bin), d));
 
             // The bar as seen while blocks are still going out.
             double shown = 0;

@@ -3457,7 +3457,7 @@ namespace Digit_DSP_wpf
                 };
                 inputEQfrm[hdr.chindex].EvnChangeEQvalue += InputEQchange;
                 inputEQfrm[hdr.chindex].evnTools += CMDtools;
-                inputEQfrm[hdr.chindex].evnEQFile += (h, c) => CMDtools(h, MODULE_TYPE.EQ_PARA, c == EQ_CMD.Load ? kCOMMAND.TOOL_LOAD : kCOMMAND.TOOL_SAVE);
+                inputEQfrm[hdr.chindex].evnEQFile += ctrInputSection.EQfile(CMDtools);
                 inputEQfrm[hdr.chindex].UpdateLink();
                 inputEQfrm[hdr.chindex].Show();
             }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using DSP.Controls.WindowsUI;
 using SyvoRio.lib;
 using static SyvoRio.lib.kStruct;
 
@@ -72,6 +73,50 @@ namespace Digit_DSP_wpf.DSPcontrol
                 if (chl[i] < strips.Length)
                 {
                     strips[chl[i]].UpdateModeule(modType);
+                }
+            }
+        }
+
+        /// <summary>
+        /// An input EQ window's file Load/Save as the tools command that loads or saves its EQ.
+        /// </summary>
+        public static frmEQ.SaveEQdata EQfile(ToolsCommand tools)
+        {
+            return (h, c) => tools(h, MODULE_TYPE.EQ_PARA, c == EQ_CMD.Load ? kCOMMAND.TOOL_LOAD : kCOMMAND.TOOL_SAVE);
+        }
+
+        /// <summary>
+        /// Opens the input EQ window of hdr's channel in windows (or brings it forward); its
+        /// tools and file commands go to tools, its band changes to bandChange.
+        /// </summary>
+        public static void OpenEQ(frmEQ[] windows, kStruct.tag_module_header hdr, Window owner, ToolsCommand tools, frmEQ.EQbandChange bandChange)
+        {
+            int ch = hdr.chindex;
+            if (windows[ch] != null)
+            {
+                windows[ch].Focus();
+                return;
+            }
+            windows[ch] = new frmEQ(hdr);
+            windows[ch].Owner = owner;
+            windows[ch].Closed += delegate { windows[ch] = null; };
+            windows[ch].EvnChangeEQvalue += bandChange;
+            windows[ch].evnTools += tools;
+            windows[ch].evnEQFile += EQfile(tools);
+            windows[ch].UpdateLink();
+            windows[ch].Show();
+        }
+
+        /// <summary>
+        /// Redraws band in the open EQ windows of the channels in chl.
+        /// </summary>
+        public static void UpdateEQwindows(frmEQ[] windows, int[] chl, int band)
+        {
+            for (int i = 0; i < chl.Length; i++)
+            {
+                if (chl[i] < windows.Length && windows[chl[i]] != null)
+                {
+                    windows[chl[i]].UpdateEQ(band);
                 }
             }
         }

@@ -249,35 +249,12 @@ namespace Digit_DSP_wpf.PGMcontrol
 
         private void ctrInputEQ(kStruct.tag_module_header hdr)
         {
-            if (inputEQfrm[hdr.chindex] == null)
-            {
-                inputEQfrm[hdr.chindex] = new frmEQ(hdr);
-                inputEQfrm[hdr.chindex].Owner = this;
-                inputEQfrm[hdr.chindex].Closed += delegate (object sen, EventArgs args)
-                {
-                    inputEQfrm[hdr.chindex] = null;
-                };
-                inputEQfrm[hdr.chindex].EvnChangeEQvalue += InputEQchange;
-                inputEQfrm[hdr.chindex].evnTools += cmd_evnTools;
-                inputEQfrm[hdr.chindex].evnEQFile += (h, c) => cmd_evnTools(h, MODULE_TYPE.EQ_PARA, c == EQ_CMD.Load ? kCOMMAND.TOOL_LOAD : kCOMMAND.TOOL_SAVE);
-                inputEQfrm[hdr.chindex].UpdateLink();
-                inputEQfrm[hdr.chindex].Show();
-            }
-            else
-            {
-                inputEQfrm[hdr.chindex].Focus();
-            }
+            ctrInputSection.OpenEQ(inputEQfrm, hdr, this, cmd_evnTools, InputEQchange);
         }
 
         private void InputEQchange(kStruct.tag_module_header hdr, int[] chl, int band, EQ_CMD paraChange)
         {
-            for (int i = 0; i < chl.Length; i++)
-            {
-                if (chl[i] < inputEQfrm.Length && inputEQfrm[chl[i]] != null)
-                {
-                    inputEQfrm[chl[i]].UpdateEQ(band);
-                }
-            }
+            ctrInputSection.UpdateEQwindows(inputEQfrm, chl, band);
         }
 
         private void cmd_evnTools(kStruct.tag_module_header hdr, MODULE_TYPE mod, kCOMMAND cmd)
