@@ -638,9 +638,9 @@ namespace SyvoRio.lib
                         ManageDSP.SYS_MUTE(DevID, kMUTE.UNMUTE);
                         System.Threading.Thread.Sleep(100);
                         if ((byte)DSPdata.DeviceAr[DevID].TMPsysMute == 0)
-                            ManageDSP.SYS_MUTE(DevID, kMUTE.UNMUTE);
-                        else
                             ManageDSP.SYS_MUTE(DevID, kMUTE.MUTE);
+                        else
+                            ManageDSP.SYS_MUTE(DevID, kMUTE.UNMUTE);
                         DSPdata.DeviceAr[DevID].LoadScene(false);
                     }
                     else

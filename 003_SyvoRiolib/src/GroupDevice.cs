@@ -564,10 +564,6 @@ public class GroupDevice
                                 false);
             }
         }
-
-        // Decremented once per call. The status is set to DELETED without checking the earlier
-        // status.
-        ManageGroup.groupCount--;
     }
 
     /// <summary>

@@ -160,10 +160,10 @@ namespace SyvoRio.lib
             kStruct.tag_module_header hdr = new kStruct.tag_module_header(DeviceID, chindex, GroupID, (IOside)(byte)IOside.OUTPUT);
             if (GroupID > 0)
             {
-                ManageGroup.arrGroupDevice[DeviceID].OutputData[chindex].Delay.bypass = Bypass;
+                ManageGroup.arrGroupDevice[GroupID].OutputData[chindex].Delay.bypass = Bypass;
                 for (int i = 0; i < DSPdata.GroupAr[GroupID].MemberCount; i++)
                 {
-                    OUTPUT_DELAY_BYPASS(DSPdata.GroupAr[GroupID].MemberIP[i], false, chindex, ManageGroup.arrGroupDevice[DeviceID].OutputData[chindex].Delay.bypass, hdr);
+                    OUTPUT_DELAY_BYPASS(DSPdata.GroupAr[GroupID].MemberIP[i], false, chindex, ManageGroup.arrGroupDevice[GroupID].OutputData[chindex].Delay.bypass, hdr);
                 }
             }
             else

@@ -495,7 +495,9 @@ public partial class ManageDSP : ConnDSP
                     a = DSPdata.arrDevice[hdr.DeviceID].ModelData.Input_EQH;
                     eqdata = DSPdata.arrDevice[hdr.DeviceID].InputData[hdr.chindex].EQH;
                     // Tone EQ is always sent with master bypass off, and its three sections are
-                    // taken from EQH sections a, a + 1 and a + 2 and placed into slots 0 to 2.
+                    // taken from EQH sections a, a + 1 and a + 2 and placed into slots 0 to 2 of
+                    // a band array of its own, so the stored EQH keeps its bands.
+                    eqdata.eqSection = new DataStruct.tag_eq.eq_attr[8];
                     eqdata.bypass = (int)kSwitch.OFF;
                     eqdata.eqSection[0] = DSPdata.arrDevice[hdr.DeviceID].InputData[hdr.chindex].EQH.eqSection[a];
                     eqdata.eqSection[1] = DSPdata.arrDevice[hdr.DeviceID].InputData[hdr.chindex].EQH.eqSection[a + 1];

@@ -56,14 +56,14 @@ namespace SyvoRio.lib
 								0
 							};
 			// The toggle reads the device-reported DSPstatus but writes Parameter. A stored 0
-			// sends MUTE, anything else sends UNMUTE.
+			// (MUTE) sends UNMUTE, anything else sends MUTE.
 			if((int)DSPdata.arrDevice[dspID].DSPstatus.sys_mute == 0)
 			{
-				values[2] = (byte)kMUTE.MUTE;
+				values[2] = (byte)kMUTE.UNMUTE;
 			}
 			else
 			{
-				values[2] = (byte)kMUTE.UNMUTE;
+				values[2] = (byte)kMUTE.MUTE;
 			}
 			// The cached value is set before sending, so it reflects the request even if the
 			// device never answers.

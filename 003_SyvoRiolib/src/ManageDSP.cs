@@ -64,14 +64,14 @@ public partial class ManageDSP : ConnDSP
                 if(hdr.IOside == IOside.INPUT)
                 {
                     tag_crossover Crossover = new();
-                    Crossover.highpass = ManageGroup.arrGroupDevice[hdr.DeviceID].InputData[hdr.chindex].HPF.highpass;
+                    Crossover.highpass = ManageGroup.arrGroupDevice[hdr.GroupID].InputData[hdr.chindex].HPF.highpass;
                     tmp_DSP_Param.HPF = Crossover;
                     tmp_DSP_Param.HPF_enable = true;
                 }
                 else if(hdr.IOside == IOside.OUTPUT)
                 {
                     tag_crossover Crossover = new();
-                    Crossover.highpass = ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].XOVER.highpass;
+                    Crossover.highpass = ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].XOVER.highpass;
                     tmp_DSP_Param.HPF = Crossover;
                     tmp_DSP_Param.HPF_enable = true;
                 }
@@ -103,7 +103,7 @@ public partial class ManageDSP : ConnDSP
                 if(hdr.IOside == IOside.OUTPUT)
                 {
                     tag_crossover Crossover = new();
-                    Crossover.lowpass = ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].XOVER.lowpass;
+                    Crossover.lowpass = ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].XOVER.lowpass;
                     tmp_DSP_Param.LPF = Crossover;
                     tmp_DSP_Param.LPF_enable = true;
                 }
@@ -127,7 +127,7 @@ public partial class ManageDSP : ConnDSP
                 if(hdr.IOside == IOside.OUTPUT)
                 {
                     tag_dynamic Dynamic = new();
-                    Dynamic = ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].peak_limit;
+                    Dynamic = ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].peak_limit;
                     tmp_DSP_Param.PEAK_limit = Dynamic;
                     tmp_DSP_Param.PEAK_enable = true;
                 }
@@ -150,7 +150,7 @@ public partial class ManageDSP : ConnDSP
                 if(hdr.IOside == IOside.OUTPUT)
                 {
                     tag_dynamic Dynamic = new();
-                    Dynamic = ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].rms_limit;
+                    Dynamic = ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].rms_limit;
                     tmp_DSP_Param.RMS_limit = Dynamic;
                     tmp_DSP_Param.RMS_enable = true;
                 }
@@ -206,12 +206,12 @@ public partial class ManageDSP : ConnDSP
             {
                 if(hdr.IOside == IOside.INPUT)
                 {
-                    tmp_DSP_Param.delay = copyDelay(ManageGroup.arrGroupDevice[hdr.DeviceID].InputData[hdr.chindex].Delay);
+                    tmp_DSP_Param.delay = copyDelay(ManageGroup.arrGroupDevice[hdr.GroupID].InputData[hdr.chindex].Delay);
                     tmp_DSP_Param.Delay_enable = true;
                 }
                 else if(hdr.IOside == IOside.OUTPUT)
                 {
-                    tmp_DSP_Param.delay = copyDelay(ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].Delay);
+                    tmp_DSP_Param.delay = copyDelay(ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].Delay);
                     tmp_DSP_Param.Delay_enable = true;
                 }
             }
@@ -284,17 +284,17 @@ public partial class ManageDSP : ConnDSP
             {
                 if(hdr.IOside == IOside.INPUT)
                 {
-                    ManageGroup.arrGroupDevice[hdr.DeviceID].InputData[hdr.chindex].HPF = copyXover(tmp_DSP_Param.HPF);
+                    ManageGroup.arrGroupDevice[hdr.GroupID].InputData[hdr.chindex].HPF = copyXover(tmp_DSP_Param.HPF);
                     for(int i = 0; i < chanells.Length; i++)
-                        ManageGroup.arrGroupDevice[hdr.DeviceID].InputData[chanells[i]].HPF = copyXover(tmp_DSP_Param.HPF);
+                        ManageGroup.arrGroupDevice[hdr.GroupID].InputData[chanells[i]].HPF = copyXover(tmp_DSP_Param.HPF);
                 }
                 else if(hdr.IOside == IOside.OUTPUT)
                 {
                     // On outputs only XOVER.highpass is replaced, so the channel's existing
                     // low-pass stays.
-                    ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].XOVER.highpass = copyXover(tmp_DSP_Param.HPF).highpass;
+                    ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].XOVER.highpass = copyXover(tmp_DSP_Param.HPF).highpass;
                     for(int i = 0; i < chanells.Length; i++)
-                        ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[chanells[i]].XOVER.highpass = copyXover(tmp_DSP_Param.HPF).highpass;
+                        ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[chanells[i]].XOVER.highpass = copyXover(tmp_DSP_Param.HPF).highpass;
                 }
             }
             else
@@ -320,9 +320,9 @@ public partial class ManageDSP : ConnDSP
                 if(hdr.IOside == IOside.OUTPUT)
                 {
                     // Only XOVER.lowpass is replaced, so the output's high-pass stays.
-                    ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].XOVER.lowpass = copyXover(tmp_DSP_Param.LPF).lowpass;
+                    ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].XOVER.lowpass = copyXover(tmp_DSP_Param.LPF).lowpass;
                     for(int i = 0; i < chanells.Length; i++)
-                        ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[chanells[i]].XOVER.lowpass = copyXover(tmp_DSP_Param.LPF).lowpass;
+                        ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[chanells[i]].XOVER.lowpass = copyXover(tmp_DSP_Param.LPF).lowpass;
                 }
             }
             else
@@ -341,9 +341,9 @@ public partial class ManageDSP : ConnDSP
             {
                 if(hdr.IOside == IOside.OUTPUT)
                 {
-                    ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].peak_limit = copyDynamic(tmp_DSP_Param.PEAK_limit);
+                    ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].peak_limit = copyDynamic(tmp_DSP_Param.PEAK_limit);
                     for(int i = 0; i < chanells.Length; i++)
-                        ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[chanells[i]].peak_limit = copyDynamic(tmp_DSP_Param.PEAK_limit);
+                        ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[chanells[i]].peak_limit = copyDynamic(tmp_DSP_Param.PEAK_limit);
                 }
             }
             else
@@ -362,9 +362,9 @@ public partial class ManageDSP : ConnDSP
             {
                 if(hdr.IOside == IOside.OUTPUT)
                 {
-                    ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[hdr.chindex].rms_limit = copyDynamic(tmp_DSP_Param.RMS_limit);
+                    ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].rms_limit = copyDynamic(tmp_DSP_Param.RMS_limit);
                     for(int i = 0; i < chanells.Length; i++)
-                        ManageGroup.arrGroupDevice[hdr.DeviceID].OutputData[chanells[i]].rms_limit = copyDynamic(tmp_DSP_Param.RMS_limit);
+                        ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[chanells[i]].rms_limit = copyDynamic(tmp_DSP_Param.RMS_limit);
                 }
             }
             else

@@ -65,14 +65,14 @@ namespace SyvoRio.lib
     }
 
     /// <summary>
-    /// Language of the controls. Numbered like kStruct.Language (eng, ch, Thai) so one casts to the
-    /// other. The other names are the spellings the controls use for the same three languages.
+    /// Language of the controls. Numbered like kStruct.Language (eng, ch = Thai) so one casts to the
+    /// other. The other names are the spellings the controls use for the same two languages.
     /// </summary>
     public enum LangType : byte
     {
         English = 0,
         Chinese = 1,
-        Thai = 2,
+        Thai = Chinese,
         Eng = English,
         ENG = English,
         EN_lang = English,

@@ -673,8 +673,8 @@ namespace SyvoRio.lib
 
             PICORACK_AMPRACK,
             PICORACK_AudioIF,
-            PICORACK_BLUEART,
-            PICORACK_CAP,
+            PICORACK_BLUEART = BLUE_ART,
+            PICORACK_CAP = 11,
             PICORACK_DANTE,
             PICORACK_HDMI,
             PICORACK_MIC,
@@ -769,7 +769,7 @@ namespace SyvoRio.lib
         {
             eng,
             ch,
-            Thai,
+            Thai = ch,
         }
 
         public enum Interface_Type

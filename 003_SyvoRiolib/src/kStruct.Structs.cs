@@ -670,7 +670,7 @@ namespace SyvoRio.lib
                 DSP_Detail_State = new tag_detail_table[Enum.GetValues(typeof(kDetail)).Length];
                 // A new device's details all wait to be asked for (DSPdevice.GetAbility).
                 for (int i = 0; i < DSP_Detail_State.Length; i++) DSP_Detail_State[i].Wait();
-                Wifi_List = new tag_wifiName[32];
+                Wifi_List = new tag_wifiName[128];
                 Preset_name = new tag_kName[DataStruct.MAX_NEW_PRESET];
                 Input_name = new tag_kName[DataStruct.SA_MAX_INPUT_NUM];
                 Output_name = new tag_kName[DataStruct.SA_MAX_OUTPUT_NUM];

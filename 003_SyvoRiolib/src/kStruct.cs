@@ -339,17 +339,17 @@ namespace SyvoRio.lib
                 case Ctr_Responce.INPUT_CHANNEL_NAME:
                 case Ctr_Responce.OUTPUT_CHANNEL_NAME: return MODULE_TYPE.CH_NAME;
                 case Ctr_Responce.INPUT_SOURCE: return MODULE_TYPE.INPUT;
-                case Ctr_Responce.OUTPUT_GAIN:
-                case Ctr_Responce.INPUT_AUX_GAIN:
-                case Ctr_Responce.INPUT_BT_GAIN: return MODULE_TYPE.GAIN;
-                case Ctr_Responce.INPUT_MUTE:
-                case Ctr_Responce.OUTPUT_MUTE:
+                case Ctr_Responce.OUTPUT_GAIN: return MODULE_TYPE.GAIN;
+                case Ctr_Responce.INPUT_AUX_GAIN: return MODULE_TYPE.H3;
+                case Ctr_Responce.INPUT_BT_GAIN: return MODULE_TYPE.H5;
                 case Ctr_Responce.INPUT_AUX_MUTE:
-                case Ctr_Responce.INPUT_BT_MUTE: return MODULE_TYPE.MUTE;
+                case Ctr_Responce.INPUT_AUX_POL: return MODULE_TYPE.H3PHASE;
+                case Ctr_Responce.INPUT_BT_MUTE:
+                case Ctr_Responce.INPUT_BT_POL: return MODULE_TYPE.H5PHASE;
+                case Ctr_Responce.INPUT_MUTE:
+                case Ctr_Responce.OUTPUT_MUTE: return MODULE_TYPE.MUTE;
                 case Ctr_Responce.INPUT_PHASE:
-                case Ctr_Responce.OUTPUT_PHASE:
-                case Ctr_Responce.INPUT_AUX_POL:
-                case Ctr_Responce.INPUT_BT_POL: return MODULE_TYPE.PHASE;
+                case Ctr_Responce.OUTPUT_PHASE: return MODULE_TYPE.PHASE;
                 case Ctr_Responce.INPUT_LINK:
                 case Ctr_Responce.OUTPUT_LINK: return MODULE_TYPE.LINK;
                 case Ctr_Responce.INPUT_DELAY:

@@ -43,6 +43,8 @@ namespace DeviceStandIn
         public tag_color Color = new tag_color(0);
         public byte Brightness = 128;
         public byte WifiEnable;
+        /// <summary>Access points a Wi-Fi search finds (none unless a test sets them).</summary>
+        public byte WifiAPs;
         public byte[] Battery = new byte[2];
         public byte[] Memory = new byte[256];
         public byte[] IdList = new byte[16];

@@ -619,10 +619,15 @@ namespace DeviceStandIn
             }
             else if (q.id == cfg_ID.GT_WIFI || q.id == cfg_ID.ID_WIFI_SSID_LIST)
             {
-                // The stand-in sees no access points: one record, index 0 of 1, empty name.
+                // Record 0 of WifiAPs + 1 opens the list; records 1..WifiAPs are the access points,
+                // named "AP" and their number.
                 r.id = cfg_ID.ID_WIFI_SSID_LIST;
-                r.Bdata[0] = 0; r.Bdata[1] = 1;
-                yield return r;
+                r.Bdata[1] = (byte)(S.WifiAPs + 1);
+                for (int i = 0; i <= S.WifiAPs; i++)
+                {
+                    r.Bdata[0] = (byte)i; r.Idata[0] = -60; r.str1 = DeviceState.Chars("AP" + i, 64);
+                    yield return r;
+                }
             }
             else if (q.id == cfg_ID.ID_SUB_MODEL)
             {

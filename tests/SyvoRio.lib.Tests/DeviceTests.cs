@@ -183,6 +183,29 @@ namespace SyvoRio.lib.Tests
             ConnDSP.LoadPreset(new tag_module_header(d, 0), 0);
         }
 
+        [Fact]
+        public void SystemMute_PressedTwice_MutesThenUnmutes_PresetLoadKeepsIt()
+        {
+            int d = Stand.Device();
+            Func<kMUTE> shown = () => DSPdata.arrDevice[d].DSPstatus.sys_mute;
+            ManageDSP.SYS_MUTE(d, kMUTE.UNMUTE);
+            Assert.True(Stand.Wait(() => S.SysMute == kMUTE.UNMUTE && shown() == kMUTE.UNMUTE), "start");
+
+            // The Meter tab's and the tile's button (ManageDSP.SYS_MUTE(dspID)), pressed twice.
+            ManageDSP.SYS_MUTE(d);
+            Assert.True(Stand.Wait(() => S.SysMute == kMUTE.MUTE && shown() == kMUTE.MUTE), "not muted");
+            ManageDSP.SYS_MUTE(d);
+            Assert.True(Stand.Wait(() => S.SysMute == kMUTE.UNMUTE && shown() == kMUTE.UNMUTE), "not unmuted");
+
+            // The load reply mutes, then sets back the mute saved by LoadPreset.
+            int writes = S.ParamWrites;
+            ConnDSP.LoadPreset(new tag_module_header(d, 0), 6);
+            Assert.True(Stand.Wait(() => S.ParamWrites >= writes + 2), "load reply not taken");
+            Thread.Sleep(100);
+            Assert.Equal(kMUTE.UNMUTE, S.SysMute);
+            ConnDSP.LoadPreset(new tag_module_header(d, 0), 0);
+        }
+
         internal static byte[] FirmwareFile(ushort model, byte[] bin)
         {
             tag_Firmware fw = new tag_Firmware();

@@ -29,5 +29,27 @@ namespace SyvoRio.lib.Tests
             Assert.Equal(MODULE_TYPE.DLYDATA, mod);   // PicoRackEditor.UpdateData
             Assert.Equal(MODULE_TYPE.DELAY, mod);     // ChannelEditer.BlockUpdate
         }
+
+        [Fact]
+        public void AuxGainReply_ReachesTheBlueArtEditorsAuxCase()
+        {
+            int d = Stand.Device();
+            // The library keeps AUX replies only for a BlueArt unit: the type the model list gives.
+            Device_TYPE type = DSPdata.arrDevice[d].ModelData.DeviceTYPE;
+            DSPdata.arrDevice[d].ModelData.DeviceTYPE = Device_TYPE.BLUE_ART;
+            try
+            {
+                short gain = (short)(DSPdata.arrDevice[d].InputData[0].Volume - 150);
+                // The packet GAIN_SEND makes for the H3 side, sent unstored, as a change made
+                // elsewhere: the device's reply brings the new value in.
+                ManageDSP.sendUDP(Stand.IP, DataStruct.ProcID.ID_INPUT, (byte)DataStruct.InputCmd.INPUT_AUX_GAIN, new short[] { (short)IOside.H3, 0, gain, 0 });
+                Assert.True(Stand.Wait(() => DSPdata.arrDevice[d].InputData[0].Volume == gain), "no reply");
+                Assert.Equal(Ctr_Responce.INPUT_AUX_GAIN, DSPdata.DeviceAr[d].REScmd);
+                Assert.Equal(IOside.INPUT, DSPdata.DeviceAr[d].Response.RESside);   // frmBlueArt.UpdateData → ctrInput
+
+                Assert.Equal(MODULE_TYPE.H3, ModuleTypeConverter(DSPdata.DeviceAr[d].REScmd));   // BlueArtInputEditor.UpdateData
+            }
+            finally { DSPdata.arrDevice[d].ModelData.DeviceTYPE = type; }
+        }
     }
 }

@@ -20,6 +20,9 @@ namespace SyvoRio.lib.Tests
             File.WriteAllBytes(file, TConvert.DataCompress(DSPdata.getChannelData(hdr)));
 
             ManageDSP.OUTPUT_GAIN(hdr, 0);
+            // The device's echo of 0 must not land after the load.
+            Assert.True(Stand.Wait(() => Stand.S.Out[1].Gain == 0));
+            Thread.Sleep(200);
             byte[] data = TConvert.DataDeCompress(File.ReadAllBytes(file));
             Assert.Equal(kSTATE.Success, DSPdata.setChannelData(hdr, data));
             Assert.Equal(-15, DSPdata.arrDevice[d].OutputData[1].Gain);
@@ -98,19 +101,21 @@ namespace SyvoRio.lib.Tests
             ManageDSP.GAIN_SEND(new tag_module_header(0, 1, gid, IOside.INPUT), -9);
             string file = Lib.TempFile("groups.pgm");
             File.WriteAllBytes(file, ManageGroup.SaveGroupData());
-            int count = ManageGroup.groupCount;
+            // The file holds the active groups packed from slot 1; "Stage" is the last of them.
+            int count = 1 + Enumerable.Range(1, ManageGroup.groupCount - 1).Count(n => ManageGroup.arrGroupDevice[n].Status == GROUP_STATUS.ACTIVE);
+            int loaded = count - 1;
 
             ManageGroup.AddNewGroup("Extra", "", "", Lib.ModelID);
             ManageGroup.arrGroupDevice[gid].InputData[1].gain = 0;
             Assert.True(ManageGroup.LoadGroupData(File.ReadAllBytes(file)));
             Assert.Equal(count, ManageGroup.groupCount);
-            Assert.Equal("Stage", ManageGroup.arrGroupDevice[gid].Name);
-            Assert.Equal(-9, ManageGroup.arrGroupDevice[gid].InputData[1].gain);
+            Assert.Equal("Stage", ManageGroup.arrGroupDevice[loaded].Name);
+            Assert.Equal(-9, ManageGroup.arrGroupDevice[loaded].InputData[1].gain);
 
             byte[] cut = File.ReadAllBytes(file)[..200];
             Assert.False(ManageGroup.LoadGroupData(cut));
             Assert.Equal(count, ManageGroup.groupCount);
-            Assert.Equal("Stage", ManageGroup.arrGroupDevice[gid].Name);
+            Assert.Equal("Stage", ManageGroup.arrGroupDevice[loaded].Name);
         }
     }
 }

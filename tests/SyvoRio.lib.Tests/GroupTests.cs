@@ -6,7 +6,7 @@ using static SyvoRio.lib.kStruct;
 
 namespace SyvoRio.lib.Tests
 {
-    /// <summary>Groups of both stand-ins, as the Group tab makes them, and the OTA firmware bar.</summary>
+    /// <summary>Groups of both stand-ins, as the Group tab makes them, a deleted group, and the OTA firmware bar.</summary>
     public class GroupTests
     {
         static readonly DeviceState S = Stand.S, S2 = Stand.S2;
@@ -35,6 +35,23 @@ namespace SyvoRio.lib.Tests
             ManageGroup.editDeviceGroupSelect(mac2, 0, Transfer_TYPE.OnlineToMember);
             Assert.Equal(Frm_Responce.U_GROUP, ConnDSP.frmRes);
             ManageGroup.editDeviceGroupSelect(mac1, 0, Transfer_TYPE.OFF);
+        }
+
+        [Fact]
+        public void GroupDeleted_OthersRemain_NextGroupTakesNewSlot()
+        {
+            int g1 = ManageGroup.AddNewGroup("A", "", "", Lib.ModelID);
+            int g2 = ManageGroup.AddNewGroup("B", "", "", Lib.ModelID);
+            int g3 = ManageGroup.AddNewGroup("C", "", "", Lib.ModelID);
+            // frmGroupManage's Delete on the first of them.
+            DSPdata.GroupAr[g1].DeleteGroup();
+            Assert.Equal(GROUP_STATUS.DELETED, ManageGroup.arrGroupDevice[g1].Status);
+            // The group rows show the groups below groupCount that are not deleted.
+            Assert.True(g3 < ManageGroup.groupCount);
+            Assert.Equal(GROUP_STATUS.ACTIVE, ManageGroup.arrGroupDevice[g2].Status);
+            int g4 = ManageGroup.AddNewGroup("D", "", "", Lib.ModelID);
+            Assert.Equal(g3 + 1, g4);
+            Assert.Equal("C", ManageGroup.arrGroupDevice[g3].Name);
         }
 
         [Fact]

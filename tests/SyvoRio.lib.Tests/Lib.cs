@@ -68,7 +68,7 @@ namespace SyvoRio.lib.Tests
             for (int i = 0; i < models.Length; i++) models[i] = new Device_Model { ID = (ushort)i, ModelName = "", ProductName = "" };
             ref Device_Model m = ref models[ModelID];
             m.ModelName = "T22"; m.ProductName = "Test 2x2"; m.ModelStatus = 1; m.PresetNum = 7;
-            m.Input_DSP = 2; m.Output_DSP = 2; m.Input_EQ = 1; m.Output_EQ = 8; m.Output_FIR = DataStruct.FIR_TAPS;
+            m.Input_DSP = 2; m.Output_DSP = 2; m.Input_EQ = 1; m.Input_EQH = 3; m.Output_EQ = 8; m.Output_FIR = DataStruct.FIR_TAPS;
             File.WriteAllBytes(Path.Combine(appPath, ConsData[9]), Table(models));
 
             tag_DSP_SN[] serials = new tag_DSP_SN[Listed.Length];

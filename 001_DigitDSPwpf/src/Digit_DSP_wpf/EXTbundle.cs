@@ -31,6 +31,9 @@ namespace Digit_DSP_wpf
                 }
             }
             catch (Exception) { }
+            // Until the Setting tab chooses an adapter, the one set in config.json is kept.
+            if (string.IsNullOrEmpty(kStruct.pgmConfig.InterfaceMAC))
+                kStruct.pgmConfig.InterfaceMAC = ConfigService.GetString(ConfigKey.InterfaceMAC);
         }
 
         public void SaveConfig()

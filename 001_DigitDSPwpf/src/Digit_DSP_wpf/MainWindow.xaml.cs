@@ -1108,6 +1108,12 @@ namespace Digit_DSP_wpf
                 case DSP_Responce.INVAILD_Firmware:
                     ShowMessageBox(typeMessage.InvaildFirmware);
                     break;
+                case DSP_Responce.FIRMWARE_UPDATE_SUCCESS:
+                    ShowMessageBox(typeMessage.UpdateFirmwareSuccess);
+                    break;
+                case DSP_Responce.FIRMWARE_UPDATE_FALSE:
+                    ShowMessageBox(typeMessage.UpdateFirmwareFail);
+                    break;
                 default:
                     break;
             }
@@ -1202,6 +1208,7 @@ namespace Digit_DSP_wpf
                     SaveGroupDataFile();
                     break;
                 case Frm_Responce.U_device_all:
+                case Frm_Responce.UPDATE_FRM_METER:
                     UpdateDeviceMeterStatus();
                     break;
                 case Frm_Responce.UPDATE_USER_DATA:
@@ -1245,6 +1252,9 @@ namespace Digit_DSP_wpf
                     break;
                 case Ctr_Responce.CH_NAME:
                 case Ctr_Responce.DEVICE_NAME:
+                case Ctr_Responce.METER_STATUS:
+                case Ctr_Responce.INPUT_MUTE:
+                case Ctr_Responce.OUTPUT_MUTE:
                     UpdateDeviceMeterStatus(Param_RES.modData.DeviceID);
                     break;
                 case Ctr_Responce.CH_NAME_OUT:
@@ -2219,7 +2229,7 @@ namespace Digit_DSP_wpf
             {
                 if (frmBlueArtEdit[n] != null)
                 {
-                    frmBlueArtEdit[n].cmdUpdate(MODULE_TYPE.PORT);
+                    frmBlueArtEdit[n].cmdUpdate(MODULE_TYPE.RESTART);
                 }
             }
             for (int n = 0; n < frmAudioInterfaceEdit.Length; n++)
@@ -2601,7 +2611,7 @@ namespace Digit_DSP_wpf
                     }
                     else
                     {
-                        frmBlueArtEdit[DeviceID].cmdUpdate(MODULE_TYPE.ViewPUTSHOW);
+                        frmBlueArtEdit[DeviceID].cmdUpdate(MODULE_TYPE.ACTIVATE);
                     }
 
 

@@ -545,8 +545,6 @@ namespace DSP.Controls.ControlBlock
 
         private void dev_evnMouseUP(int id, IOside side, int ch)
         {
-            isMouseDown = -1;
-
             tmpLine.Visibility = System.Windows.Visibility.Collapsed;
             if (grdDnet.Children.Contains(tmpLine) == true)
                 grdDnet.Children.Remove(tmpLine);

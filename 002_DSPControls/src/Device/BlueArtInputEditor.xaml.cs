@@ -163,12 +163,12 @@ namespace DSP.Controls.Device
             HA_aux = new SyvoRio.lib.ViewModels.HA_DATA(moddata, IOside.H3);
             HA_bt = new SyvoRio.lib.ViewModels.HA_DATA(moddata, IOside.H5);
             HA_master = new SyvoRio.lib.ViewModels.HA_DATA(moddata);
-            gaAUX.InitialModule(moddata);
-            gaBT.InitialModule(moddata);
+            gaAUX.InitialModule(new SyvoRio.lib.kStruct.tag_module_header(moddata.DeviceID, moddata.chindex, moddata.GroupID, IOside.H3));
+            gaBT.InitialModule(new SyvoRio.lib.kStruct.tag_module_header(moddata.DeviceID, moddata.chindex, moddata.GroupID, IOside.H5));
             ctrGain.InitialModule(moddata);
             ctrGain.evnGainChange += ctrGain_evnGainChange;
-            gaAUX.evnGainChange += ctrGain_evnGainChange;
-            gaBT.evnGainChange += ctrGain_evnGainChange;
+            gaAUX.evnGainChange += (link, modType) => ctrGain_evnGainChange(link, MODULE_TYPE.H3);
+            gaBT.evnGainChange += (link, modType) => ctrGain_evnGainChange(link, MODULE_TYPE.H5);
             ctrEQ.HPF = false;
             ctrEQ.LPF = false;
             ctrEQ.TypeFilter = true;
@@ -297,6 +297,8 @@ namespace DSP.Controls.Device
                 case MODULE_TYPE.BATTERY:
                     ctrBattery.Volt = SyvoRio.lib.DSPdata.GetDstackVoltate(moddata);
                     break;
+                case MODULE_TYPE.MUTE:
+                case MODULE_TYPE.PHASE:
                 case MODULE_TYPE.H3PHASE:
                 case MODULE_TYPE.H5PHASE:
                     UpdateButton();

@@ -98,12 +98,22 @@ namespace DSP.Controls.Device
                 // thread waits for it.
                 this.Dispatcher.Invoke(new Action(delegate
                 {
+                    txtOutput.Text = DSPdata.arrDevice[modData.DeviceID].DSPlevel.OUTPUT_AFLlevel[modData.chindex].ToString();
                 }));
                 return;
             }
         }
         public void UpdateData(MODULE_TYPE updType)
         {
+            chLink = ManageDSP.GetChannelLink(modData);
+            if (modData.GroupID > 0)
+            {
+                txtCHname.Text = trimChartoString(arrGroupDevice[modData.GroupID].OutputData[modData.chindex].name);
+            }
+            else
+            {
+                txtCHname.Text = trimChartoString(DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].name);
+            }
         }
         public void UpdateLimit(Limiter_Param_Type limType)
         {

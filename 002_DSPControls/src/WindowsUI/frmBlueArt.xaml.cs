@@ -584,7 +584,8 @@ namespace DSP.Controls.WindowsUI
         }
         private void UpdateData(IOside IO, MODULE_TYPE modType)
         {
-            if (IO == IOside.INPUT || IO == IOside.GAIN || IO == IOside.PhantomPower)
+            if (IO == IOside.INPUT || IO == IOside.GAIN || IO == IOside.PhantomPower
+                || IO == IOside.PORT_ANA_INPUT || IO == IOside.PORT_ANA_OUTPUT || IO == IOside.PORT_DIGITAL_INPUT || IO == IOside.PORT_DIGITAL_OUTPUT)
             {
                 if (dev_type_sub == Device_TYPE_sub.BlueArtPRO)
                 {
@@ -769,7 +770,7 @@ namespace DSP.Controls.WindowsUI
 
         private void cmd_evnDataChange(int[] link, MODULE_TYPE mod)
         {
-            if (mod == MODULE_TYPE.StereoLink)
+            if (mod == MODULE_TYPE.MONO)
             {
                 // A zero in link[0] links outputs in pairs (0,1), (2,3)… with link IDs 1, 2…. With
                 // 5 outputs, IDs 1 and 2 are sent and channel 4 is left unchanged. Any other value

@@ -269,9 +269,9 @@ namespace DSP.Controls.WindowsUI
             if (Modeldata.WIFI_Client > 0)
             {
                 bShowWifiHost = true;
-                // If detail state slot 10 is already FINISH, the Wi-Fi list is built now instead
+                // If detail state slot 10 is already Success, the Wi-Fi list is built now instead
                 // of waiting for a timer tick.
-                if (DSPdata.arrDetail[DeviceID].DSP_Detail_State[10].state == kSTATE.FINISH)
+                if (DSPdata.arrDetail[DeviceID].DSP_Detail_State[10].state == kSTATE.Success)
                     resWIFI(kSTATE.FINISH);
             }
             else

@@ -108,16 +108,17 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
     public bool bManagePreset { get; set; }
 
     /// <summary>
-    /// Fills the device preset combo from the device's stored preset names. For an M1 device the
-    /// slots run from 1 to PresetNum; otherwise they start at startPreset. For example, with
-    /// PresetNum 8 and startPreset 0 the slots are 0..7, while an M1 device gets 1..8.
+    /// Fills the device preset combo from the device's stored preset names. After a new-format
+    /// name reply (PARAM_NAME_NEW) the slots run from 1 to PresetNum; otherwise they start at
+    /// startPreset. For example, with PresetNum 8 and startPreset 0 the slots are 0..7, while a
+    /// new-format reply gives 1..8.
     /// </summary>
     private void UpdateDevicePresetName()
     {
         DevicePresetData.Clear();
 
         int i = devModel.PresetNum;
-        if (SyvoRio.lib.DSPdata.arrDetail[moddata.DeviceID].ReciveData == kStruct.RECIVE_DATA.M1)
+        if (SyvoRio.lib.DSPdata.arrDetail[moddata.DeviceID].ReciveData == kStruct.RECIVE_DATA.PARAM_NAME_NEW)
         {
             startPreset = 1;
             i++;

@@ -287,6 +287,10 @@ namespace DSP.Controls.WindowsUI
 
         private void TransferLinkData(int SourceCH)
         {
+            SyvoRio.lib.kStruct.tag_module_header hdr = modData;
+            hdr.chindex = SourceCH;
+            hdr.IOside = SyvoRio.lib.kStruct.IOside.OUTPUT;
+            SyvoRio.lib.ManageDSP.COPY_OUTPUT(hdr);
         }
 
         private void chkLink_Click(object sender, RoutedEventArgs e)

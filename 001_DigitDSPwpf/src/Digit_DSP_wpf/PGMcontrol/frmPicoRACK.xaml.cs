@@ -38,6 +38,7 @@ namespace Digit_DSP_wpf.PGMcontrol
         private MODULE_TYPE DSP_MODULE = MODULE_TYPE.NONE;
         private IOside DSP_IOSIDE = IOside.OUTPUT;
         private int CurrentScene = 0;
+        private int tmpInputGainRES = 0;
 
         public frmPicoRACK(kStruct.tag_module_header hdr)
         {
@@ -124,6 +125,15 @@ namespace Digit_DSP_wpf.PGMcontrol
                     UpdateFRM();
                     return;
                 }
+                // An input gain reply only moves the device's InputGain counter.
+                if (tmpInputGainRES != DSPdata.DeviceAr[moddata.DeviceID].Response.InputGain)
+                {
+                    tmpInputGainRES = DSPdata.DeviceAr[moddata.DeviceID].Response.InputGain;
+                    for (int i = 0; i < ctrInput.Length; i++)
+                    {
+                        ctrInput[i].UpdateModeule(MODULE_TYPE.GAIN);
+                    }
+                }
                 for (int i = 0; i < ctrInput.Length; i++)
                 {
                     ctrInput[i].LoadVU();
@@ -171,6 +181,7 @@ namespace Digit_DSP_wpf.PGMcontrol
                 for (int i = 0; i < ctrInput.Length; i++)
                 {
                     ctrInput[i].UpdateModeule(tmpModule);
+                    if (tmpModule == MODULE_TYPE.EQ) inputEQfrm[i]?.UpdateEQ();
                 }
             }
             else
