@@ -78,6 +78,19 @@ namespace Digit_DSP_wpf.DSPcontrol
         }
 
         /// <summary>
+        /// A device reply on the input side: every strip redraws modType, and for an EQ reply the
+        /// open input EQ windows redraw too.
+        /// </summary>
+        public static void UpdateStrips(ctrInputSection[] strips, frmEQ[] windows, kStruct.MODULE_TYPE modType)
+        {
+            for (int i = 0; i < strips.Length; i++)
+            {
+                strips[i].UpdateModeule(modType);
+                if (modType == MODULE_TYPE.EQ) windows[i]?.UpdateEQ();
+            }
+        }
+
+        /// <summary>
         /// An input EQ window's file Load/Save as the tools command that loads or saves its EQ.
         /// </summary>
         public static frmEQ.SaveEQdata EQfile(ToolsCommand tools)

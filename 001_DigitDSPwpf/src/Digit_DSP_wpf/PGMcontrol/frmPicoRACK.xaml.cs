@@ -129,10 +129,7 @@ namespace Digit_DSP_wpf.PGMcontrol
                 if (tmpInputGainRES != DSPdata.DeviceAr[moddata.DeviceID].Response.InputGain)
                 {
                     tmpInputGainRES = DSPdata.DeviceAr[moddata.DeviceID].Response.InputGain;
-                    for (int i = 0; i < ctrInput.Length; i++)
-                    {
-                        ctrInput[i].UpdateModeule(MODULE_TYPE.GAIN);
-                    }
+                    ctrInputSection.UpdateStrips(ctrInput, inputEQfrm, MODULE_TYPE.GAIN);
                 }
                 for (int i = 0; i < ctrInput.Length; i++)
                 {
@@ -178,11 +175,7 @@ namespace Digit_DSP_wpf.PGMcontrol
             }
             else if (tmpSide == IOside.INPUT)
             {
-                for (int i = 0; i < ctrInput.Length; i++)
-                {
-                    ctrInput[i].UpdateModeule(tmpModule);
-                    if (tmpModule == MODULE_TYPE.EQ) inputEQfrm[i]?.UpdateEQ();
-                }
+                ctrInputSection.UpdateStrips(ctrInput, inputEQfrm, tmpModule);
             }
             else
             {
