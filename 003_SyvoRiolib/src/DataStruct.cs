@@ -1291,14 +1291,14 @@ namespace SyvoRio.lib
             ID_SYSTEM = 1,
             ID_INPUT_CH_VOLUME = InputCmd.INPUT_GAIN,
             ID_MUTE = InputCmd.INPUT_MUTE,
-            ID_INPUT_CH_INVERT = InputCmd.INPUT_POL,
+            ID_INPUT_CH_INVERT = InputCmd.INPUT_AUX_POL,
             ID_ROUTER = InputCmd.INPUT_SELECT,
             ID_CH_LINK = InputCmd.INPUT_LINK,
             ID_INPUT_NAME = InputCmd.INPUT_NAME,
             ID_OUTPUT_NAME = OutputCmd.OUTPUT_NAME,
-            ID_DCA = 14,
-            ID_DCA_ASSIGN,
-            ID_MUTE_GROUP_ASSIGN,
+            ID_DCA = InputCmd.INPUT_BT_GAIN,
+            ID_DCA_ASSIGN = InputCmd.INPUT_BT_MUTE,
+            ID_MUTE_GROUP_ASSIGN = InputCmd.INPUT_AUX_MUTE,
         }
 
         public enum ParameterID

@@ -731,7 +731,7 @@ namespace SyvoRio.lib
 		}
 
 		/// <summary>
-		/// The state toggled and sent as a DCA assignment is kept in the Phantom field of the input
+		/// The state toggled and sent as the BT mute is kept in the Phantom field of the input
 		/// data.
 		/// </summary>
 		public static void INPUT_BT_MUTE(kStruct.tag_module_header hdr, kMUTE cmdMute)

@@ -688,8 +688,8 @@ namespace SyvoRio.lib
             PROCESSING_UNIT,
             SFOD,
             TRP,
-            VBRICK4MD,
-            ireless_system,
+            VBRICK4MD = BLUE_ART,
+            ireless_system = 26,
             rN650A_REF,
             transducer,
         }

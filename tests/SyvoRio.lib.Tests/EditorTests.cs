@@ -33,11 +33,7 @@ namespace SyvoRio.lib.Tests
         [Fact]
         public void AuxGainReply_ReachesTheBlueArtEditorsAuxCase()
         {
-            int d = Stand.Device();
-            // The library keeps AUX replies only for a BlueArt unit: the type the model list gives.
-            Device_TYPE type = DSPdata.arrDevice[d].ModelData.DeviceTYPE;
-            DSPdata.arrDevice[d].ModelData.DeviceTYPE = Device_TYPE.BLUE_ART;
-            try
+            BlueArt(d =>
             {
                 short gain = (short)(DSPdata.arrDevice[d].InputData[0].Volume - 150);
                 // The packet GAIN_SEND makes for the H3 side, sent unstored, as a change made
@@ -48,8 +44,41 @@ namespace SyvoRio.lib.Tests
                 Assert.Equal(IOside.INPUT, DSPdata.DeviceAr[d].Response.RESside);   // frmBlueArt.UpdateData → ctrInput
 
                 Assert.Equal(MODULE_TYPE.H3, ModuleTypeConverter(DSPdata.DeviceAr[d].REScmd));   // BlueArtInputEditor.UpdateData
-            }
+            });
+        }
+
+        [Fact]
+        public void AuxPolarityAndMuteButtons_SendTheAuxCommands()
+        {
+            BlueArt(d =>
+            {
+                byte pol = Stand.S.In[0].pol;
+                // BlueArtInputEditor's AUX buttons: HA_DATA on the H3 side, toggled.
+                var aux = new ViewModels.HA_DATA(new tag_module_header(d, 0, 0, IOside.INPUT), IOside.H3);
+                aux.Phase = kPHASE.Toggle;
+                aux.Mute = kMUTE.Toggle;
+                short cue = DSPdata.arrDevice[d].InputData[0].CUE, mute = DSPdata.arrDevice[d].InputData[0].Mute_Group;
+                Assert.True(Stand.Wait(() => Written(DataStruct.InputCmd.INPUT_AUX_POL) == cue), "AUX polarity");
+                Assert.True(Stand.Wait(() => Written(DataStruct.InputCmd.INPUT_AUX_MUTE) == mute), "AUX mute");
+                Assert.Equal(pol, Stand.S.In[0].pol);
+            });
+        }
+
+        /// <summary>
+        /// Runs with the stand-in's device typed BlueArt: the library keeps AUX replies only for a
+        /// BlueArt unit, the type the model list gives.
+        /// </summary>
+        static void BlueArt(Action<int> run)
+        {
+            int d = Stand.Device();
+            Device_TYPE type = DSPdata.arrDevice[d].ModelData.DeviceTYPE;
+            DSPdata.arrDevice[d].ModelData.DeviceTYPE = Device_TYPE.BLUE_ART;
+            try { run(d); }
             finally { DSPdata.arrDevice[d].ModelData.DeviceTYPE = type; }
         }
+
+        /// <summary>The value the stand-in holds for an input 1 write, or -1.</summary>
+        static short Written(DataStruct.InputCmd cmd) =>
+            Stand.S.ParamTable.TryGetValue(((byte)DataStruct.ProcID.ID_INPUT, (byte)cmd, 0, 0, 0), out var c) ? c.val[2] : (short)-1;
     }
 }

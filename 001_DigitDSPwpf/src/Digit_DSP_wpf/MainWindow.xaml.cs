@@ -2268,13 +2268,14 @@ namespace Digit_DSP_wpf
         }
         private void UpdateDeviceMeterStatus(int devID)
         {
-            if (DeviceMeter.Length > devID)
+            // Row n shows device arrDeviceArrange[n], so the row is found by its DeviceID.
+            for (int n = 0; n < DeviceMeter.Length; n++)
             {
-                if (DeviceMeter[devID] != null)
+                if (DeviceMeter[n] != null && DeviceMeter[n].modData.DeviceID == devID)
                 {
                     Dispatcher.Invoke(new Action(() =>
                         {
-                            DeviceMeter[devID].updateStatus();
+                            DeviceMeter[n].updateStatus();
                         }));
                 }
             }

@@ -144,6 +144,7 @@ namespace DSP.Controls.DSPmodule
                 modData.IOside = IOside.OutputGain;
             }
             Gain = new Gain_DATA(modData);
+            OnPropertyChanged("Gain");
             DataContext = this;
             MaxDBvalue = Gain.MaxGain;
             MinDBvalue = Gain.MinGain;
@@ -212,8 +213,8 @@ namespace DSP.Controls.DSPmodule
 
         public void UpdateGainLabel()
         {
-            // This is the only place the entry box text is set from Gain.
-            txtDB.Text = Gain.Gain_str_short;
+            // SetCurrentValue keeps txtDB's Gain.Gain_str_short binding in place.
+            txtDB.SetCurrentValue(TextBox.TextProperty, Gain.Gain_str_short);
         }
 
         public void SendCurrentGain()

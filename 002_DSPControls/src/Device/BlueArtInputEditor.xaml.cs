@@ -173,6 +173,7 @@ namespace DSP.Controls.Device
             ctrEQ.LPF = false;
             ctrEQ.TypeFilter = true;
             ctrEQ.CreateEQ(moddata);
+            ctrEQ.evnTools += ctrEQ_evnTools;
             ctrEQ.SelfSendEQdata = true;
             // The device name always comes from the device table, even for grouped channels.
             DeviceName = SyvoRio.lib.DSPdata.arrDevice[moddata.DeviceID].devName;

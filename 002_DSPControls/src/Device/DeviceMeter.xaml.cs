@@ -338,6 +338,7 @@ namespace DSP.Controls.Device {
                 DSPdata.arrDevice[modData.DeviceID].GPO[gpoNum] = 0;
             }
             ManageDSP.SYS_SEND_GPO(modData.DeviceID, 0);
+            this.updateStatus();
         }
 
         private void cmdSYSmute_Click(object sender, RoutedEventArgs e) {

@@ -1058,7 +1058,7 @@ namespace DSP.Controls.EQ
             {
                 evnTools(moddata, MODULE_TYPE.EQ, kCOMMAND.LOAD_SINGLE_FILE);
             }
-
+            UpdateEQ();
         }
 
 

@@ -1,5 +1,7 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 using DSP.Controls.WindowsUI;
 using SyvoRio.lib;
 using static SyvoRio.lib.kStruct;
@@ -26,6 +28,10 @@ namespace Digit_DSP_wpf.DSPcontrol
 
         private kStruct.tag_module_header modData;
         private int[] chLink = new int[0];
+        /// <summary>
+        /// Fader moves are sent once per FloodTime, as PicoRackEditor sends its gain.
+        /// </summary>
+        private DispatcherTimer tmrGain = new DispatcherTimer();
 
         public ctrInputSection(kStruct.tag_module_header hdr, int chindex)
         {
@@ -37,7 +43,9 @@ namespace Digit_DSP_wpf.DSPcontrol
 
             ctrGain.InitialModule(modData);
             ctrGain.UpdateLink(chLink);
-            ctrGain.evnGainChange += ctrModule_evnChange;
+            ctrGain.evnGainChange += ctrGain_evnGainChange;
+            tmrGain.Tick += SendGain;
+            tmrGain.Interval = ConfigService.FloodTime;
             ctrMute.InitialModule(modData);
             ctrMute.evnMuteChange += ctrModule_evnChange;
             ctrPhase.InitialModule(modData);
@@ -196,6 +204,18 @@ namespace Digit_DSP_wpf.DSPcontrol
             {
                 evnEQ(modData);
             }
+        }
+
+        private void ctrGain_evnGainChange(int[] link, kStruct.MODULE_TYPE modType)
+        {
+            tmrGain.Start();
+        }
+
+        private void SendGain(object sender, EventArgs e)
+        {
+            tmrGain.Stop();
+            ManageDSP.GAIN_SEND(modData);
+            ctrModule_evnChange(chLink, MODULE_TYPE.GAIN);
         }
 
         private void ctrModule_evnChange(int[] link, kStruct.MODULE_TYPE modType)

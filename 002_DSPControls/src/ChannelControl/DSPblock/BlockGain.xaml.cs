@@ -34,6 +34,7 @@ namespace DSP.Controls.ChannelControl.DSPblock
         {
             modData = hdr;
             gainData = new SyvoRio.lib.ViewModels.Gain_DATA(modData);
+            OnPropertyChanged("gainData");
             // UpdateGain has no null guard, so InitialData must run before any direct call to it.
             UpdateGain();
         }

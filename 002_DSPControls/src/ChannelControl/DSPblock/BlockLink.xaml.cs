@@ -29,6 +29,7 @@ namespace DSP.Controls.ChannelControl.DSPblock
         {
             modData = hdr;
             LinkData = new Link_DATA(modData);
+            OnPropertyChanged("LinkData");
 
             // XAML DataBinding 得用 field or property cant use fun
             if (ChannelNum > 2)
