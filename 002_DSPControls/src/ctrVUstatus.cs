@@ -50,6 +50,7 @@ namespace DSP.Controls
             vuLevel.BlockNumber = 12;
             vuLevel.Minimum = 0;
             vuLevel.Maximum = 96;
+            vuLevel.Width = 80;
             vuLevel.Margin = new Thickness(2);
 
             Grid.SetColumn(txtName, 0);

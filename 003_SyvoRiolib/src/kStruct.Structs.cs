@@ -411,7 +411,7 @@ namespace SyvoRio.lib
                 ModelData = new Device_Model();
                 ModelData.ID = modelID;
                 Parameter = new DataStruct.tag_parameters(1);
-                DSPstatus = new DataStruct.tag_status(DataStruct.MAX_INPUT_NUM, DataStruct.MAX_OUTPUT_NUM);
+                DSPstatus = new DataStruct.tag_status(DataStruct.MAX_CH, DataStruct.MAX_CH);
                 Level = new DataStruct.tag_level(DataStruct.MAX_INPUT_NUM, DataStruct.MAX_OUTPUT_NUM);
                 DSPlevel = new DataStruct.tag_dsp_level(1);
                 devColor = new DataStruct.tag_color(1);

@@ -1385,6 +1385,7 @@ namespace Digit_DSP_wpf
         private void DSPstatus(string DSPip, int id)
         {
             UpdateStatusDEVid = id;
+            Dispatcher.BeginInvoke(new Action(() => UpdateDeviceMeterStatus(id)));
         }
 
         #endregion

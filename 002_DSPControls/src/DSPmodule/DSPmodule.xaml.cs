@@ -371,6 +371,7 @@ namespace DSP.Controls.DSPmodule
             InputVU[i].vuOrientation = true;
             InputVU[i].BlockNumber = 12;
             InputVU[i].Maximum = 96;
+            InputVU[i].Width = 100;
 
             txtInputName[i] = new TextBlock();
             txtInputName[i].Foreground = Brushes.White;
@@ -394,6 +395,7 @@ namespace DSP.Controls.DSPmodule
             OutputVU[i].vuOrientation = true;
             OutputVU[i].BlockNumber = 12;
             OutputVU[i].Maximum = 96;
+            OutputVU[i].Width = 100;
 
             txtOutputName[i] = new TextBlock();
             txtOutputName[i].Foreground = Brushes.White;

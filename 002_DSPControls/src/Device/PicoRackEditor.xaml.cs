@@ -1058,10 +1058,9 @@ namespace DSP.Controls.Device
         }
         private void ctrEQ_EvnChangeEQvalue(int evnBand, EQ_CMD paraChange)
         {
-            // This test relies on every crossover command lying between XOVER_HPF_FREQ and
-            // XOVER_LPF_BYPASS in EQ_CMD order. Those commands go to OUTPUT_XOVER; all others are
-            // sent as EQ bands.
-            if (paraChange >= EQ_CMD.XOVER_HPF_FREQ && paraChange <= EQ_CMD.XOVER_LPF_BYPASS)
+            // Crossover commands (HPF_ON through LPF_FREQ, one unbroken run in EQ_CMD) go to
+            // OUTPUT_XOVER; all others are sent as EQ bands.
+            if (paraChange >= EQ_CMD.HPF_ON && paraChange <= EQ_CMD.LPF_FREQ)
             {
                 SyvoRio.lib.ManageDSP.OUTPUT_XOVER(moddata, paraChange);
             }

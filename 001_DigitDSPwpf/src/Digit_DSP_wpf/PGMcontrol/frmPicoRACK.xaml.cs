@@ -237,6 +237,8 @@ namespace Digit_DSP_wpf.PGMcontrol
 
         private void ctrOutputEQchange(int[] link, int Band, EQ_CMD paraChange)
         {
+            // The EQ graph's timer raises this off the UI thread, so the redraw runs on the window's own.
+            if (!this.Dispatcher.CheckAccess()) { this.Dispatcher.Invoke(() => ctrOutputEQchange(link, Band, paraChange)); return; }
             for (int i = 0; i < link.Length; i++)
             {
                 if (link[i] < ctrOutput.Length)
