@@ -192,16 +192,7 @@ namespace DSP.Controls.DSPmodule
             borFileDetail.Visibility = Visibility.Hidden;
 
             firGen.evnFIRdata += FIRgenRES;
-            // The rePhase button is shown only if the tool's file exists when the panel is set up.
-            // It is not checked again later.
-            if (File.Exists(kStruct.fileRephase))
-            {
-                cmdRephase.Visibility = Visibility.Visible;
-            }
-            else
-            {
-                cmdRephase.Visibility = Visibility.Collapsed;
-            }
+            ShowRephase();
         }
 
         /// <summary>
@@ -224,14 +215,7 @@ namespace DSP.Controls.DSPmodule
 
             // Each call adds another handler to the same generator instance.
             firGen.evnFIRdata += FIRgenRES;
-            if (File.Exists(kStruct.fileRephase))
-            {
-                cmdRephase.Visibility = Visibility.Visible;
-            }
-            else
-            {
-                cmdRephase.Visibility = Visibility.Collapsed;
-            }
+            ShowRephase();
         }
 
         /// <summary>
@@ -254,6 +238,15 @@ namespace DSP.Controls.DSPmodule
             cmdON.Visibility = Visibility.Collapsed;
 
             firGen.evnFIRdata += FIRgenRES;
+            ShowRephase();
+        }
+
+        /// <summary>
+        /// The rePhase button is shown only if the tool's file exists when the panel is set up.
+        /// It is not checked again later.
+        /// </summary>
+        private void ShowRephase()
+        {
             if (File.Exists(kStruct.fileRephase))
             {
                 cmdRephase.Visibility = Visibility.Visible;
