@@ -97,7 +97,7 @@ namespace SyvoRio.lib
             ON = UNBYPASS,
             Bypass = BYPASS,
             bypass = BYPASS,
-            on = UNBYPASS,
+            on = BYPASS,
             play = UNBYPASS,
             TOGGLE = FLIP,
             TOGLE = FLIP,

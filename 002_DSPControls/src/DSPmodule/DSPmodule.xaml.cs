@@ -564,6 +564,8 @@ namespace DSP.Controls.DSPmodule
         public bool bShowPanelEQ { get; set; }
         public void UpdateData(int row)
         {
+            UpdatePing();
+            UpdateStatus();
             UpdateStatusButton();
             UpdateData(SyvoRio.lib.kStruct.MODULE_TYPE.INPUT);
         }

@@ -422,7 +422,7 @@ namespace DSP.Controls.Device
                 blkDelay.UpdateDelay();
 
             }
-            else if (modType == kStruct.MODULE_TYPE.DELAY_BT_CTRL)
+            else if (modType == kStruct.MODULE_TYPE.DELAY_BT_CTRL || modType == kStruct.MODULE_TYPE.DELAY_BLOCK)
             {
                 blkDelay.UpdateButton();
             }

@@ -261,7 +261,7 @@ namespace DSP.Controls.Dynamics
         }
         private void cmdBypass_Click(object sender, RoutedEventArgs e)
         {
-            expData.bypass = kBYPASS.EQ_ON;
+            expData.bypass = kBYPASS.FLIP;
             UpdateData(kStruct.Limiter_Param_Type.switchs);
             if (evnDataChange != null)
                 evnDataChange(chLink, kStruct.Limiter_Param_Type.switchs);

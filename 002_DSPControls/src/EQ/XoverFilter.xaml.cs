@@ -53,7 +53,7 @@ namespace DSP.Controls.EQ
         public string bBypassContent { get; set; } = "ON";
 
         private string bON = "ON";
-        private string bOFF = "ON";
+        private string bOFF = "OFF";
         private string bLPFheader = "LPF";
         private string bHPFheader = "HPF";
 
@@ -150,7 +150,7 @@ namespace DSP.Controls.EQ
         {
             modData = hdr;
             XoverParam = new EQbandDSP();
-            xovData = new SyvoRio.lib.ViewModels.XoverView(modData, (byte)(xOverType + 8));
+            xovData = new SyvoRio.lib.ViewModels.XoverView(modData, (byte)xOverType);
 
             this.DataContext = this;
             GetDSPdata();

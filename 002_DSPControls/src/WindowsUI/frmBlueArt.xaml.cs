@@ -464,8 +464,8 @@ namespace DSP.Controls.WindowsUI
         {
             get { return _CreateOutputCount; }
             // Reaching targetOutput is the only way the startup sequence leaves CREATEOUTPUT_wait.
-            // The setter also runs after a link rebuild while the sequence is FINISH, which sends
-            // it back to CreateOutput_Success and replays the fade-in stages.
+            // A link rebuild (Mono) also waits in CREATEOUTPUT_wait, so it replays the fade-in
+            // stages from CreateOutput_Success.
             set
             {
                 _CreateOutputCount = value;
@@ -839,9 +839,11 @@ namespace DSP.Controls.WindowsUI
                     }
                 }
                 stkOutput.Children.Clear();
-                // Resetting the scene makes the next finished-state tick treat it as changed and
-                // refresh every editor.
+                // The rebuild waits in CREATEOUTPUT_wait as the start-up does, so the tick leaves
+                // the new outputs alone until they exist. Resetting the scene makes the UpdateFRM
+                // step take the current scene and refresh every editor.
                 CurrentScene = 0;
+                SEQ = StartSEQ.CREATEOUTPUT_wait;
                 CreateOutputCtr();
             }
         }
