@@ -29,6 +29,8 @@ namespace Digit_DSP_wpf.DSPcontrol
 
         bool DelayStatus = false;
 
+        string dispDelay = "";
+
         private static readonly DependencyPropertyKey FormattedValueKey =
             DependencyProperty.RegisterAttachedReadOnly("FormattedValue", typeof(string), typeof(ctrDelay),
             new PropertyMetadata(DefaultDelay.ToString()));
@@ -87,6 +89,7 @@ namespace Digit_DSP_wpf.DSPcontrol
                     break;
             }
             txtDelay.Text = disp;
+            dispDelay = disp;
         }
 
         [Category("DelayControl")]
@@ -162,9 +165,9 @@ namespace Digit_DSP_wpf.DSPcontrol
             // Marking Enter as handled keeps it from bubbling to parent controls.
             e.Handled = true;
             double tmp;
-            // The typed number is read as display units and scaled by 100 back to stored units.
+            // The typed number is read in the shown unit and scaled back to stored units.
             if (double.TryParse(txtDelay.Text, out tmp))
-                Delay = tmp *100;
+                Delay = TextToDelay(tmp);
             else
                 Delay = tmpDelay;
         }
@@ -187,9 +190,23 @@ namespace Digit_DSP_wpf.DSPcontrol
         {
             double tmp;
             if (double.TryParse(txtDelay.Text, out tmp))
-                Delay = tmp * 100;
+                Delay = TextToDelay(tmp);
             else
                 Delay = tmpDelay;
+        }
+
+        private double TextToDelay(double tmp)
+        {
+            if (txtDelay.Text == dispDelay)
+                return Delay;
+            switch (SelectType)
+            {
+                case DelayTypeS.Delay_Meter:
+                    return tmp / 0.2108f * 100;
+                case DelayTypeS.Delay_Feet:
+                    return tmp / 0.6915927f * 100;
+            }
+            return tmp * 100;
         }
 
         private void RadMS_Click(object sender, RoutedEventArgs e)
