@@ -174,6 +174,9 @@ namespace Digit_DSP_wpf.PGMcontrol
             if (ip1.Text == "") { return; }
             if (ip2.Text == "") { return; }
             if (ip3.Text == "") { return; }
+            // An address that does not parse also aborts the save before any change is made.
+            IPAddress checkedIP;
+            if (!IPAddress.TryParse(ip0.Text + "." + ip1.Text + "." + ip2.Text + "." + ip3.Text, out checkedIP)) { return; }
             tag_Device deviceData = new tag_Device();
 
             if (cboGroup.SelectedIndex >= 0)
@@ -227,8 +230,7 @@ namespace Digit_DSP_wpf.PGMcontrol
             newIP += ip1.Text + ".";
             newIP += ip2.Text + ".";
             newIP += ip3.Text;
-            // Parse throws on a non-numeric or out-of-range octet, and that happens after the
-            // group event has already been raised.
+            // The address was checked at the start of the save, so Parse succeeds here.
             byte[] ipArray = IPAddress.Parse(newIP).GetAddressBytes();
             deviceData.DeviceDetail.ipaddr = ipArray;
             deviceData.devIPstring = newIP;
