@@ -547,6 +547,11 @@ namespace Digit_DSP_wpf.PGMcontrol
 
         private void CmdCalc_Click(object sender, RoutedEventArgs e)
         {
+            double parsed;
+            if (!double.TryParse(txtMusicP.Text, out parsed) || !double.TryParse(txtZnom.Text, out parsed) || !double.TryParse(txtRmsP.Text, out parsed) || !double.TryParse(txtAmpGain.Text, out parsed) || !double.TryParse(txtMinFrq.Text, out parsed))
+            {
+                return;
+            }
             double Vpk_Sp = CalculateVpeakSpeaker(Convert.ToDouble(txtMusicP.Text), Convert.ToDouble(txtZnom.Text));
             double Vrms_Sp = CalculateVrmsSpeaker(Convert.ToDouble(txtRmsP.Text), Convert.ToDouble(txtZnom.Text));
             double Thd_Pk = CalculatePeakThreshold(Vpk_Sp, Convert.ToDouble(txtAmpGain.Text));
@@ -558,6 +563,10 @@ namespace Digit_DSP_wpf.PGMcontrol
             // SelectedIndex is −1 when no power range is chosen, and indexing the tables below
             // with it throws IndexOutOfRangeException.
             int powersel = comVoice.SelectedIndex;
+            if (powersel < 0)
+            {
+                return;
+            }
             double timems = PeakDecayReleaseTime(Convert.ToDouble(txtMinFrq.Text));
             // The RMS threshold goes through THremap like the slider path does. The peak threshold
             // is sent unmapped on both paths.
