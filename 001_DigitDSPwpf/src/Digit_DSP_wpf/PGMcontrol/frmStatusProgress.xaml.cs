@@ -33,7 +33,7 @@ namespace Digit_DSP_wpf.PGMcontrol
             labUpdate();
             // Keeps the window above others for the whole operation.
             Topmost = true;
-            MainWindow.ProgressCancel = 1;
+            MainWindow.ProgressCancel = 0;
         }
         private void PSB_Tick(object sender, EventArgs e)
         {
