@@ -45,7 +45,15 @@ namespace DSP.Controls.ChannelControl.DSPblock
         }
         public void UpdateGain()
         {
-            gainData.UpdateData();
+            UpdateRES = true;
+            try
+            {
+                gainData.UpdateData();
+            }
+            finally
+            {
+                UpdateRES = false;
+            }
         }
 
         private bool UpdateRES = false;
@@ -59,6 +67,7 @@ namespace DSP.Controls.ChannelControl.DSPblock
         #region private
         private void TextBox_MouseWheel(object sender, MouseWheelEventArgs e)
         {
+            e.Handled = true;
             if (e.Delta > 0)
             {
                 // The wheel handler is attached to the TextBox, the Slider and both parent Grids.
