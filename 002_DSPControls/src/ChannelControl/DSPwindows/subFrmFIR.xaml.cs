@@ -75,17 +75,17 @@ namespace DSP.Controls.ChannelControl.DSPwindows
 
         /// <summary>
         /// The file holds one float per line, parsed with the current culture. A blank or
-        /// non-numeric line throws from float.Parse, and firData is then left all zeros.
+        /// non-numeric line stops the import and leaves firData as it was.
         /// </summary>
         private void importFIR(string filePath)
         {
             readText = System.IO.File.ReadAllLines(filePath, System.Text.Encoding.UTF8);
             float[] tmp = new float[readText.Length];
-            firData = new float[FIRtabs];
             for (int a = 0; a < readText.Length; a++)
             {
-                tmp[a] = float.Parse(readText[a]);
+                if (!float.TryParse(readText[a], out tmp[a])) return;
             }
+            firData = new float[FIRtabs];
             // Extra lines are dropped and short files are zero-padded. With 512 taps and 300
             // lines, taps 300 to 511 are 0.
             if (tmp.Length > FIRtabs)
