@@ -90,14 +90,15 @@ namespace DSP.Controls.ControlBlock
             devDNET = new DnetDevice[0];
             subLine = new Line[0];
             currentLine = 0;
+            mouseOverDev = -1;
             grdDnet.Children.Clear();
         }
 
         private void CreateLineColor()
         {
             DragLineBrush = Color.FromArgb(ColorAlpha, 255, 255, 255);
-            // Colours are picked per device in ArrangeLine, so a 34th device with receive channels
-            // would index past this table.
+            // Colours are picked per device in ArrangeLine and repeat from the start of this
+            // table after the 33rd device.
             SourceLineBrush = new Color[33];
             SourceLineBrush[0] = Color.FromArgb(ColorAlpha, 255, 50, 50);
             SourceLineBrush[1] = Color.FromArgb(ColorAlpha, 0, 140, 255);
@@ -165,6 +166,22 @@ namespace DSP.Controls.ControlBlock
 
             if (_count != DeviceNum)
             {
+                if (_count < DeviceNum)
+                {
+                    Dispatcher.Invoke(() =>
+                    {
+                        for (int loop1 = _count; loop1 < DeviceNum; loop1++)
+                        {
+                            if (devDNET[loop1] != null)
+                                grdDnet.Children.Remove(devDNET[loop1]);
+                        }
+                        for (int loop1 = 0; loop1 < currentLine; loop1++)
+                            grdDnet.Children.Remove(subLine[loop1]);
+                        subLine = new Line[0];
+                        currentLine = 0;
+                        mouseOverDev = -1;
+                    });
+                }
                 Array.Resize(ref devDNET, _count);
                 // Dispatcher.Invoke runs synchronously, so the loop variable captured by the
                 // lambda still holds the current index while the block is built on the UI thread.
@@ -323,7 +340,7 @@ namespace DSP.Controls.ControlBlock
                 {
                     for (int loop2 = 0; loop2 < devDNET[loop1].rxNum; loop2++)
                     {
-                        subLine[offset].Stroke = new SolidColorBrush(SourceLineBrush[colorIndex]);
+                        subLine[offset].Stroke = new SolidColorBrush(SourceLineBrush[colorIndex % SourceLineBrush.Length]);
                         offset++;
                     }
                     colorIndex++;
