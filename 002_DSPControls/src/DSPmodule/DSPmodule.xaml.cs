@@ -799,7 +799,7 @@ namespace DSP.Controls.DSPmodule
             cboGroup.Items.Clear();
             // While ResUpdate is true, cboGroup_DropDownClosed returns at once, so the rebuild
             // below and the stepping through SelectedIndex are not taken as a user picking a
-            // group. It is cleared again at 803.
+            // group. It is cleared again after the search below.
             ResUpdate = true;
 
             for (int i = 0; i < SyvoRio.lib.ManageGroup.groupCount; i++)
@@ -823,15 +823,19 @@ namespace DSP.Controls.DSPmodule
                 }
             }
             int FindGroupID = 0;
+            int FindIndex = -1;
             for (int i = 0; i < cboGroup.Items.Count; i++)
             {
                 cboGroup.SelectedIndex = i;
                 FindGroupID = (int)((ComboBoxItem)cboGroup.SelectedItem).DataContext;
                 if (FindGroupID == SyvoRio.lib.DSPdata.arrDevice[DeviceID].Parameter.GroupID)
+                {
+                    FindIndex = i;
                     break;
+                }
             }
             ResUpdate = false;
-            cboGroup.SelectedIndex = SyvoRio.lib.DSPdata.arrDevice[DeviceID].Parameter.GroupID;
+            cboGroup.SelectedIndex = FindIndex;
 
             // Edit is allowed only when the selected group is index 0 and the device is online.
             // Any other group disables it.
