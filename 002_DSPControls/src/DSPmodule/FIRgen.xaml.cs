@@ -86,10 +86,14 @@ namespace DSP.Controls.DSPmodule
         {
             if (e.Key == Key.Enter)
             {
-                // Convert.ToInt32 throws on text that is not an integer. In that case genData and
+                // Text that is not an integer is ignored. In that case genData and
                 // the coefficients stay unchanged.
-                genData.ShiftNum = Convert.ToInt32(txtShiftSample.Text);
-                SendData();
+                int shiftNum;
+                if (int.TryParse(txtShiftSample.Text, out shiftNum))
+                {
+                    genData.ShiftNum = shiftNum;
+                    SendData();
+                }
             }
             else if (e.Key == Key.Up)
             {
@@ -111,8 +115,12 @@ namespace DSP.Controls.DSPmodule
         {
             if (e.Key == Key.Enter)
             {
-                genData.SampleNum = Convert.ToInt32(txtSample.Text);
-                SendData();
+                int sampleNum;
+                if (int.TryParse(txtSample.Text, out sampleNum))
+                {
+                    genData.SampleNum = sampleNum;
+                    SendData();
+                }
             }
             else if (e.Key == Key.Up)
             {
@@ -138,8 +146,12 @@ namespace DSP.Controls.DSPmodule
         {
             if (e.Key == Key.Enter)
             {
-                genData.HPF = Convert.ToDouble(txtHPF.Text);
-                SendData();
+                double hpf;
+                if (double.TryParse(txtHPF.Text, out hpf))
+                {
+                    genData.HPF = hpf;
+                    SendData();
+                }
             }
             else if (e.Key == Key.Up)
             {
@@ -159,8 +171,12 @@ namespace DSP.Controls.DSPmodule
         {
             if (e.Key == Key.Enter)
             {
-                genData.LPF = Convert.ToDouble(txtLPF.Text);
-                SendData();
+                double lpf;
+                if (double.TryParse(txtLPF.Text, out lpf))
+                {
+                    genData.LPF = lpf;
+                    SendData();
+                }
             }
             else if (e.Key == Key.Up)
             {
