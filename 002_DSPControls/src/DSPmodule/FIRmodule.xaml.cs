@@ -460,19 +460,28 @@ namespace DSP.Controls.DSPmodule
                 }
 
                 // A file with one value per line takes this path when it has no more than FIRtabs
-                // lines and its first line does not split into exactly FIRtabs comma fields. With
-                // FIRtabs 512, a 300-line file is read line by line, while a single line of 512
-                // comma-separated values goes to the next branch.
-                if ((lines.Length <= FIRtabs) && (splitted.Length != FIRtabs))
+                // lines, unless it is a single line holding commas. With FIRtabs 512, a 300-line
+                // file is read line by line, while a single line of comma-separated values goes to
+                // the next branch.
+                if ((lines.Length <= FIRtabs) && (lines.Length != 1 || splitted.Length <= 1))
                 {
                     
                     // An empty file reaches this branch and leaves FIRdata empty but marked as
                     // loaded.
-                    FIRdata = new double[lines.Length];
-                    for (int i = 0; i < lines.Length; i++)
+                    double[] parsed = new double[lines.Length];
+                    try
                     {
-                        FIRdata[i] = Double.Parse(lines[i]);
+                        for (int i = 0; i < lines.Length; i++)
+                        {
+                            parsed[i] = Double.Parse(lines[i]);
+                        }
                     }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                        return;
+                    }
+                    FIRdata = parsed;
                    // The file name and the line count are shown as the tab count.
                    ShowFileData(dlg.FileName, lines.Length);
                 }else if(lines.Length == 1)
@@ -480,11 +489,20 @@ namespace DSP.Controls.DSPmodule
                     string[] fileFIR = lines[0].Split(',');
                     if (fileFIR.Length <= FIRtabs)
                     {
-                        FIRdata = new double[fileFIR.Length];
-                        for (int i = 0; i < fileFIR.Length; i++)
+                        double[] parsed = new double[fileFIR.Length];
+                        try
                         {
-                            FIRdata[i] = Double.Parse(fileFIR[i]);
+                            for (int i = 0; i < fileFIR.Length; i++)
+                            {
+                                parsed[i] = Double.Parse(fileFIR[i]);
+                            }
                         }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(ex.Message);
+                            return;
+                        }
+                        FIRdata = parsed;
                         // The tab count shown is the number of comma-separated values.
                         ShowFileData(dlg.FileName, fileFIR.Length);
                     }
