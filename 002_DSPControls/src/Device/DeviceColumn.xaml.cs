@@ -207,6 +207,7 @@ namespace DSP.Controls.Device {
                 ckTimer.Start();
             ck++;
             if (ck > 1) {
+                ckTimer.Stop();
                 if (evnSetting != null)
                     evnSetting(DeviceID);
                 ck = 0;
