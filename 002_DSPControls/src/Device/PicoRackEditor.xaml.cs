@@ -923,6 +923,7 @@ namespace DSP.Controls.Device
             }
             else if (DeviceModel.Output_limit_peak == LimiterFormat.NEW_FORMAT || DeviceModel.Output_limit_rms == LimiterFormat.NEW_FORMAT)
             {
+                LimitBypass = kBYPASS.OFF;
                 if (DeviceModel.Output_limit_rms == LimiterFormat.NEW_FORMAT)
                 {
                     if (moddata.GroupID > 0)
@@ -1037,7 +1038,8 @@ namespace DSP.Controls.Device
         {
             if (LinkData == 0)
             {
-                // Toggles between unlinked (0) and a link value of this channel's index plus one.
+                // Direction is this channel's index plus one, so this channel becomes the master
+                // whose settings are copied; with LinkAll every output stores Link = 1.
                 SyvoRio.lib.ManageDSP.OUTPUT_LINK_PARAM(moddata, moddata.chindex + 1, true);
             }
             else
