@@ -163,6 +163,10 @@ public class RoutingMap : FrameworkElement
             LayerPosX[1] = LayerPosX[0] + ((int)this.ActualWidth / 2);
 
         }
+        else if (TotalLayer > 0)
+        {
+            LayerPosX[0] = ((int)this.ActualWidth - BlockWidth) / 2;
+        }
         else
             return;
 
