@@ -577,6 +577,7 @@ namespace DSP.Controls.Dynamics
         {
             base.OnMouseDown(e);
             isTouched = true;
+            CaptureMouse();
             Mouse.SetCursor(Cursors.Hand);
             var pos = e.GetPosition(this);
             double y = pos.Y - GapY;
@@ -597,6 +598,7 @@ namespace DSP.Controls.Dynamics
         {
             base.OnMouseUp(e);
             isTouched = false;
+            ReleaseMouseCapture();
         }
         protected override void OnMouseMove(MouseEventArgs e)
         {
