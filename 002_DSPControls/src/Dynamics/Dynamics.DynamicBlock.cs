@@ -46,6 +46,8 @@ namespace DSP.Controls.Dynamics {
 
         public DynamicBlock(SyvoRio.lib.kStruct.tag_module_header hdr) {
             InitializeComponent();
+            // Lets the bypass button's Tag binding find bBypass on this control.
+            DataContext = this;
             modData = hdr;
             LimitData = new Limiter_DATA(modData);
 
