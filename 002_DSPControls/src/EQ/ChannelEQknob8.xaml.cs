@@ -796,6 +796,7 @@ namespace DSP.Controls.EQ
                 // CreateEQ.
                 if (tmrCount == 0)
                 {
+                    tmrCount = 1;
                     TickTimmer = new System.Threading.Timer(tmrTick, null, 0, ConfigService.GetInt(ConfigKey.DeviceCmdSleep));
                 }
 
@@ -821,6 +822,11 @@ namespace DSP.Controls.EQ
                         EvnChangeEQvalue(tmpPK, cmd);
                     }
                 }
+                if (tmrCount == 0)
+                {
+                    tmrCount = 1;
+                    TickTimmer = new System.Threading.Timer(tmrTick, null, 0, ConfigService.GetInt(ConfigKey.DeviceCmdSleep));
+                }
             }
         }
 
@@ -838,12 +844,12 @@ namespace DSP.Controls.EQ
                 if (SendingFreq == false)
                 {
                     SendingFreq= true;
+                    FreqCount = 0;
                     if (EvnChangeEQvalue != null)
                     {
                         EvnChangeEQvalue(tmpPK, EQ_CMD.FREQ);
                     }
                     SendingFreq= false;
-                    FreqCount = 0;
                 }
             }
             else if (GainCount != 0)
@@ -851,14 +857,13 @@ namespace DSP.Controls.EQ
                 if (SendingGain == false)
                 {
                     SendingGain = true;
+                    GainCount = 0;
 
                     if (EvnChangeEQvalue != null)
                     {
                         EvnChangeEQvalue(tmpPK, EQ_CMD.GAIN);
                     }
                     SendingGain= false;
-
-                    GainCount = 0;
                 }
             }
             else if (Qcount != 0)
@@ -866,15 +871,13 @@ namespace DSP.Controls.EQ
                 if (SendingQ == false)
                 {
                     SendingQ = true;
+                    Qcount = 0;
 
                     if (EvnChangeEQvalue != null)
                     {
                         EvnChangeEQvalue(tmpPK, EQ_CMD.Q);
                     }
                     SendingQ= false;
-                    // Counters are cleared only after a send, so changes that arrive while a send
-                    // is running are folded into that send.
-                    Qcount = 0;
                 }
             }
             else if (HPFcount != 0)
@@ -882,13 +885,13 @@ namespace DSP.Controls.EQ
                 if (SendingHPF == false)
                 {
                     SendingHPF = true;
+                    HPFcount = 0;
 
                     if (EvnChangeEQvalue != null)
                     {
                         EvnChangeEQvalue(8, EQ_CMD.HPFfreq);
                     }
                     SendingHPF = false;
-                    HPFcount = 0;
                 }
             }
             else if (LPFcount != 0)
@@ -896,13 +899,13 @@ namespace DSP.Controls.EQ
                 if (SendingLPF == false)
                 {
                     SendingLPF = true;
+                    LPFcount = 0;
 
                     if (EvnChangeEQvalue != null)
                     {
                         EvnChangeEQvalue(9, EQ_CMD.LPFfreq);
                     }
                     SendingLPF = false;
-                    LPFcount = 0;
                 }
             }
             else if (SelfSendHPF != 0)
@@ -910,12 +913,12 @@ namespace DSP.Controls.EQ
                 if (SendingSelfHPF == false)
                 {
                     SendingSelfHPF = true;
+                    SelfSendHPF = 0;
                     if (moddata.IOside== IOside.Output)
                     {
                         ManageDSP.OUTPUT_XOVER(moddata, EQ_CMD.HPFfreq);
                     }
                     SendingSelfHPF = false;
-                    SelfSendHPF = 0;
                 }
             }
             else if (SelfSendLPF != 0)
@@ -923,12 +926,12 @@ namespace DSP.Controls.EQ
                 if (SendingSelfLPF == false)
                 {
                     SendingSelfLPF = true;
+                    SelfSendLPF = 0;
                     if (moddata.IOside == IOside.Output)
                     {
                         ManageDSP.OUTPUT_XOVER(moddata, EQ_CMD.LPFfreq);
                     }
                     SendingSelfLPF = false;
-                    SelfSendLPF = 0;
                 }
             }
             else
