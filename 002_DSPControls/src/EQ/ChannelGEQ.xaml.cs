@@ -136,11 +136,12 @@ namespace DSP.Controls.EQ
         public void CreateGEQ()
         {
             GEQ_Master = new GEQ_Master_DATA(modData);
+            bool sameCount = this.GEQband == GEQ_Master.GEQbandNum;
             this.GEQband = GEQ_Master.GEQbandNum;
-            // When the count is 15, setting GEQband raises no change callback because 15 is the
-            // default, so the bands are built here instead; any other count is built by
-            // onEQbandChange.
-            if (GEQ_Master.GEQbandNum == DefaultGEQband)
+            // When the count equals the current GEQband, such as 15 on a new control, setting
+            // GEQband raises no change callback, so the bands are built here instead; any other
+            // count is built by onEQbandChange.
+            if (sameCount)
                 CreateEQband();
 
             EQfftGenerator = new EQfftGenerator(GEQband);
@@ -151,8 +152,8 @@ namespace DSP.Controls.EQ
             EQfft.onFFTMouseMoveEvent +=onfftDrawMouseMove;
             EQfft.onFFTMouseUpEvent += onfftMouseUP;
 
-            // XOVER_Master exists only when EnableXover is true; UpdateEQ(band, cmd) and
-            // onfftDrawMouseMove use it without checking that flag.
+            // XOVER_Master exists only when EnableXover is true; onfftDrawMouseMove uses it
+            // without checking that flag.
             if (EnableXover)
             {
                 EQfft.isHasHLPF = true;
@@ -239,6 +240,7 @@ namespace DSP.Controls.EQ
             if (cmd == EQ_CMD.HPF_TYPE || cmd == EQ_CMD.LPF_TYPE
                 || cmd == EQ_CMD.HPF_SLOPE || cmd == EQ_CMD.LPF_SLOPE)
             {
+                if (EnableXover)
                 XOVER_Master.GetDSPdata();
                 DrawEQ();
                 return;
@@ -247,6 +249,7 @@ namespace DSP.Controls.EQ
             // slope commands inside that run have already returned above.
             if (cmd >= EQ_CMD.HPF_ON && cmd <= EQ_CMD.LPF_FREQ)
             {
+                if (EnableXover)
                 XOVER_Master.GetDSPdata();
                 DrawEQ(band);
                 return;
