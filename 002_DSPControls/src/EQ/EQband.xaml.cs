@@ -351,7 +351,7 @@ namespace DSP.Controls.EQ
                 else
                     this.bBypass = Visibility.Collapsed;
 
-                OnPropertyChanged("tBypass");
+                OnPropertyChanged("bBypass");
             }
         }
         #endregion
