@@ -41,7 +41,7 @@ namespace DSP.Controls.EQ
             static void onLabelChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
             {
                 EQbandMini parent = obj as EQbandMini;
-                parent.BandLabel = (string)args.NewValue;
+                parent.SetCurrentValue(BandLabelProperty, (string)args.NewValue);
                 // Raises PropertyChanged so INotifyPropertyChanged listeners see label changes as
                 // well as dependency-property bindings.
                 parent.OnPropertyChanged("BandLabel");
