@@ -148,12 +148,15 @@ namespace DSP.Controls.EQ
             if (pkindex >= 0) 
             {
                 SelEQband = pkindex;
-                // freqindex -101 with a qindex other than -100 changes only Q; qindex -100 with
+                // freqindex -101 with a qindex other than -100 changes only the Q of an EQ band; qindex -100 with
                 // another freqindex changes gain and frequency, or the cutoff on a filter slot.
                 // Other pairs change nothing but still redraw.
                 if ((freqindex == -101) && (qindex != -100))
                 {
-                    EQsection[pkindex].q_idx = qindex;
+                    if (pkindex < EQbandNum)
+                    {
+                        EQsection[pkindex].q_idx = qindex;
+                    }
                 }
                 else if ((freqindex != -101) && (qindex == -100))
                 {
