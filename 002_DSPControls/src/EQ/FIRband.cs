@@ -112,10 +112,11 @@ public partial class FIRband : UserControl
         // 3. Q control
         txtQ.LostFocus += Control_Changed;
         txtQ.KeyDown += Control_Changed;
-        // Added with handledEventsToo, so this runs even after the control-level handler has
-        // marked the key handled.
+        // Added with handledEventsToo, so it also sees keys the control-level handler has
+        // already stepped; those are skipped so each key steps only once.
         txtQ.AddHandler(PreviewKeyDownEvent, new KeyEventHandler((s, e) =>
         {
+            if (e.Handled) return;
             if (e.Key == Key.Up || e.Key == Key.Down)
             {
                 if (double.TryParse(txtQ.Text, out double val))
@@ -155,10 +156,11 @@ public partial class FIRband : UserControl
         // 4. Phase control
         txtPhase.LostFocus += Control_Changed;
         txtPhase.KeyDown += Control_Changed;
-        // Added with handledEventsToo, so this runs even after the control-level handler has
-        // marked the key handled.
+        // Added with handledEventsToo, so it also sees keys the control-level handler has
+        // already stepped; those are skipped so each key steps only once.
         txtPhase.AddHandler(PreviewKeyDownEvent, new KeyEventHandler((s, e) =>
         {
+            if (e.Handled) return;
             if (e.Key == Key.Up || e.Key == Key.Down)
             {
                 if (double.TryParse(txtPhase.Text, out double val))
