@@ -27,7 +27,8 @@ namespace DSP.Controls.EQ
             if (sp != null)
             {
                 sp.SpinType = (SpinFragType)args.NewValue;
-                sp.displayTXT(sp.curIndex);
+                if (sp.curIndex >= sp.Dtable.Length) sp.curIndex = sp.Dtable.Length - 1;
+                sp.displayTXT(sp.Dtable[sp.curIndex]);
             }
         }
 
@@ -104,13 +105,14 @@ namespace DSP.Controls.EQ
             set
             {
                 displayTXT(Convert.ToDouble(value));
+                curIndex = GetIndex(txtNumber);
             }
         }
 
         public Spinner()
         {
             InitializeComponent();
-            if (SpinType == SpinFragType.EQ_QV) displayTXT(curIndex);
+            if (SpinType == SpinFragType.EQ_QV) displayTXT(Dtable[curIndex]);
         }      
         public void SpinUpdateType()
         {
