@@ -142,6 +142,7 @@ namespace DSP.Controls.EQ
             {
                 case SpinFragType.EQ_QV:
                     txtHead.Text = "Q";
+                    txtData.Text = KiloFormat(value);
                     txtData.ToolTip = value.ToString();
                     break;
 
@@ -178,6 +179,7 @@ namespace DSP.Controls.EQ
             {
                 case SpinFragType.EQ_QV:
                     txtHead.Text = "Q";
+                    txtData.Text = KiloFormat(value);
                     txtData.ToolTip = value.ToString();
                     break;
 
