@@ -456,11 +456,13 @@ namespace DSP.Controls.EQ
         {
             if(e.Key == Key.Up)  {
                 XoverParam.INC(EQcmdType.MANUAL);
+                UpdateFreq(XoverParam.param.FreqIndex);
                 if (evnEQfreqChange != null) evnEQfreqChange(xOverType);
                 SendFreq();
             }
             else if(e.Key == Key.Down) {
                 XoverParam.DEC(EQcmdType.MANUAL);
+                UpdateFreq(XoverParam.param.FreqIndex);
                 if (evnEQfreqChange != null) evnEQfreqChange(xOverType);
                 SendFreq();
             }
@@ -480,11 +482,13 @@ namespace DSP.Controls.EQ
         {
             if(e.Delta > 0) {
                 XoverParam.INC(EQcmdType.MANUAL);
+                UpdateFreq(XoverParam.param.FreqIndex);
                 if (evnEQfreqChange != null) evnEQfreqChange(xOverType);
                 SendFreq();
             }
             else if(e.Delta < 0) {
                 XoverParam.DEC(EQcmdType.MANUAL);
+                UpdateFreq(XoverParam.param.FreqIndex);
                 if (evnEQfreqChange != null) evnEQfreqChange(xOverType);
                 SendFreq();
             }
