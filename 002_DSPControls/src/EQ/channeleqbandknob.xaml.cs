@@ -69,8 +69,8 @@ namespace DSP.Controls.EQ
                     evnEQfreqChange(band);
             }
             spF.Dindex = FreqIndex;
-            // Freq is always taken from the table here, overriding the index that
-            // spF_evnDataChange stores in it.
+            // Freq is always taken from the table here, matching what spF_evnDataChange
+            // stores in it.
             EQband.Freq = FFTConstaint.FreqTable[FreqIndex];
 
             // Only the upper bound of EqGain is checked; a gain below the first table entry passes
@@ -146,9 +146,9 @@ namespace DSP.Controls.EQ
 
         private void spF_evnDataChange(object Sender, double DataIndex)
         {
-            // Holds the index until updateBand replaces it with the table frequency.
-            EQband.Freq = spF.Dindex;
+            // Takes the frequency from the table at the knob's index.
             FreqIndex = spF.Dindex;
+            EQband.Freq = FFTConstaint.FreqTable[FreqIndex];
             if (!RESupdate && evnEQfreqChange != null)
                 evnEQfreqChange(band);
         }
