@@ -1142,9 +1142,9 @@ namespace DSP.Controls.EQfft
         /// <summary>
         /// Fills the shared a[] and b[] for one biquad at a 48 kHz sample rate. For types below
         /// 0x11, a[] is the numerator and b[] the denominator with b[0] = 1. For types 0x11 and
-        /// above, b[] is the numerator and a[] the denominator, which is left unnormalized. It
-        /// returns false with both arrays cleared for unknown types 0x11 and above, or for types 2
-        /// and 3 via the shelf path.
+        /// above, b[] is the numerator and a[] the denominator, which is left unnormalized. Types 2
+        /// and 3 (low/high shelf) take the nested shelf path and use the layout of types below
+        /// 0x11. It returns false with both arrays cleared for unknown types 0x11 and above.
         /// </summary>
         private bool PeakShlv(double Gain, double Frequency, double QFactor, int FiltType, double fCoeffA, double fCoeffB)
         {
@@ -1155,7 +1155,7 @@ namespace DSP.Controls.EQfft
             var w0 = Math.Tan((Math.PI * Frequency) / 48000.0);
             double A;
             double dden;
-            if (FiltType < 0x11)
+            if (FiltType < 0x11 && FiltType != 0x02 && FiltType != 0x03)
             {
                 if (FiltType == 0x01)
                 {
@@ -1215,7 +1215,7 @@ namespace DSP.Controls.EQfft
                 else if (FiltType == 0x06)
                 {
                     dden = QFactor + w0 + (QFactor * w0 * w0);
-                    a[0] = (2.0 * w0) / dden;
+                    a[0] = w0 / dden;
                     a[1] = 0.0;
                     a[2] = -a[0];
                     b[0] = 1.0;
@@ -1320,8 +1320,8 @@ namespace DSP.Controls.EQfft
             {
                 double lowShelfGain;
                 double den;
-                // This test is always true inside this else, so the nested shelf path below it is
-                // never reached.
+                // This test is false only for the shelf types 2 and 3, which take the nested shelf
+                // path below it.
                 if (FiltType >= 0x11)
                 {
                     // For these types the gain factor is 10^(Gain/40), the square root of the
