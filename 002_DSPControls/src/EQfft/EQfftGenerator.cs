@@ -94,6 +94,8 @@ namespace DSP.Controls.EQfft
             bool isHasHLPF = fftDrawer.isHasHLPF;
             bool isSupportDoubleLine = fftDrawer.isSupportMutiLine;
             
+            lock (stateObject)
+            {
             clearWaveEQData();
             // With enableEQ false the first-line band curves are not recomputed, but the filters
             // below still add into the total.
@@ -218,6 +220,7 @@ namespace DSP.Controls.EQfft
             {
                 fftDrawer.setGlobalPhaseData(pEQData, 0);
             }
+            }
         }
 
         /// <summary>
@@ -233,6 +236,11 @@ namespace DSP.Controls.EQfft
             {
                 Thread graphThread = new Thread(delegate ()
                 {
+                    double[][] sCopy;
+                    double[] gCopy;
+                    double[] gCopyII;
+                    lock (stateObject)
+                    {
                     clearWaveEQData();
                     for (int bindex = 0; bindex < EQ_BandNum; bindex++)
                     {
@@ -294,6 +302,10 @@ namespace DSP.Controls.EQfft
                             }
                         }
                     }
+                    sCopy = (double[][])s_EQData.Clone();
+                    gCopy = (double[])gEQData.Clone();
+                    gCopyII = (double[])gEQDataII.Clone();
+                    }
 
                     // The drawer is a WPF object, so results go back through its Dispatcher.
                     // Invoke blocks the worker until the UI thread has applied them.
@@ -301,19 +313,19 @@ namespace DSP.Controls.EQfft
                     {
                         for (int bindex = 0; bindex < EQ_BandNum * 2; bindex++)
                         {
-                            fftDrawer.set_CurveEQData(bindex, s_EQData[bindex]);
+                            fftDrawer.set_CurveEQData(bindex, sCopy[bindex]);
                         }
 
                         if (isHasHLPF)
                         {
-                            fftDrawer.set_CurveEQData(HPFband, s_EQData[HPFband]);
-                            fftDrawer.set_CurveEQData(LPFband, s_EQData[LPFband]);
+                            fftDrawer.set_CurveEQData(HPFband, sCopy[HPFband]);
+                            fftDrawer.set_CurveEQData(LPFband, sCopy[LPFband]);
                         }
 
-                        fftDrawer.setGlobalEQData(gEQData, 0);
+                        fftDrawer.setGlobalEQData(gCopy, 0);
                         if (isSupportDoubleLine)
                         {
-                            fftDrawer.setGlobalEQData(gEQDataII, 1);
+                            fftDrawer.setGlobalEQData(gCopyII, 1);
                         }
                     }));
                 }
