@@ -381,8 +381,8 @@ public class FastVUMeter : FrameworkElement
     private void CheckValue()
     {
         // 1. 預先計算比率（減少迴圈內的除法）
-        double postRatio = posvalue / 96.0;
-        double limitRatio = LimitValue / 96.0;
+        double postRatio = (posvalue - Minimum) / (Maximum - Minimum);
+        double limitRatio = (LimitValue - Minimum) / (Maximum - Minimum);
 
         // 2. 計算目標索引
         int newActive = (int)(postRatio * BlockNumber);
