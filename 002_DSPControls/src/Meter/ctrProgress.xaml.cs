@@ -9,7 +9,7 @@ namespace DSP.Controls.Meter;
 public partial class ctrProgress : UserControl
 {
     private static float DefaultProgress = 0;
-    private static readonly DependencyProperty ProgressProperty = DependencyProperty.Register("Progress", typeof(float), typeof(ctrProgress), new FrameworkPropertyMetadata(
+    private static readonly DependencyProperty ProgressProperty = DependencyProperty.Register(nameof(ProgressValue), typeof(float), typeof(ctrProgress), new FrameworkPropertyMetadata(
         DefaultProgress,
         FrameworkPropertyMetadataOptions.AffectsRender, onValueChange));
 
@@ -72,6 +72,7 @@ public partial class ctrProgress : UserControl
     public ctrProgress()
     {
         InitializeComponent();
+        SizeChanged += (s, e) => CalculateProc();
     }
 
     /// <summary>
