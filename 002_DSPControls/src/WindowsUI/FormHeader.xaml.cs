@@ -193,7 +193,7 @@ namespace DSP.Controls.WindowsUI
         /// cmdBackground until it is first set.
         /// </summary>
         public static readonly DependencyProperty cmdBackgroundProperty =
-            DependencyProperty.Register("KnobBackground", typeof(SolidColorBrush), typeof(FormHeader),
+            DependencyProperty.Register("cmdBackground", typeof(SolidColorBrush), typeof(FormHeader),
                 new FrameworkPropertyMetadata(DefaultBackGround, FrameworkPropertyMetadataOptions.AffectsRender, onBackGround));
 
         public System.Windows.Media.SolidColorBrush cmdBackground
