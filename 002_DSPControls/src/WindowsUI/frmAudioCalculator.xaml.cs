@@ -25,7 +25,7 @@ namespace DSP.Controls.WindowsUI
             this.DataContext = this;
             // The slider has minimum 0 and snaps to whole ticks, so its Value is used directly as
             // an index into FreqTable.
-            this.sldFreq.Maximum = SyvoRio.lib.EQconstaint.FreqTableLength;
+            this.sldFreq.Maximum = SyvoRio.lib.EQconstaint.FreqTableLength - 1;
 
             UpdateAlive.Tick += updateAlive_Tick;
             UpdateAlive.Interval = new TimeSpan(0, 0, 0, 0, 100);
@@ -184,6 +184,8 @@ namespace DSP.Controls.WindowsUI
             {
                 ConfigService.SaveSoundSpeedByTime(ConfigService.GetDouble(ConfigKey.Velocity) - 1);
             }
+            UpdateTemp();
+            CalculateLambda(SyvoRio.lib.EQconstaint.FreqTable[(int)sldFreq.Value]);
         }
 
         private void txtTemp_KeyUp(object sender, KeyEventArgs e)
