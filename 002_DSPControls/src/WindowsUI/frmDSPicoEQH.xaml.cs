@@ -69,6 +69,7 @@ namespace DSP.Controls.WindowsUI
             this.DataContext = this;
             TmrSceneLoad.Tick += SceneLoadtmr;
             TmrSceneLoad.Interval = new TimeSpan(0, 0, 0, 1, 0);
+            this.DeviceID = hdr.DeviceID;
             this.CtrSetup(hdr);
         }
 
