@@ -46,11 +46,11 @@ namespace DSP.Controls.WindowsUI
         /// </summary>
         System.Threading.Timer TickTimmer;
         /// <summary>
-        /// Timer callbacks run on thread-pool threads and can overlap. A tick that finds the same
-        /// kind of send still running skips it.
+        /// Timer callbacks run on thread-pool threads; tickBusy makes a tick that starts while
+        /// another is still running return at once.
         /// </summary>
         bool SendingFreq, SendingGain, SendingQ, SendingHPF, SendingLPF;
-        int FreqCount, GainCount, Qcount, HPFcount, LPFcount, tmrCount;
+        int FreqCount, GainCount, Qcount, HPFcount, LPFcount, tmrCount, tickBusy;
         EQ_Master_DATA eqView;
 
         public delegate void SaveEQdata(tag_module_header hdr, EQ_CMD cmd);
@@ -263,15 +263,15 @@ namespace DSP.Controls.WindowsUI
             bool updateEQ = true;
             if (cmd == EQ_CMD.EQ_CMD_FREQ)
             {
-                FreqCount++;
+                Interlocked.Increment(ref FreqCount);
             }
             else if (cmd == EQ_CMD.EQ_CMD_GAIN)
             {
-                GainCount++;
+                Interlocked.Increment(ref GainCount);
             }
             else if (cmd == EQ_CMD.EQ_CMD_Q)
             {
-                Qcount++;
+                Interlocked.Increment(ref Qcount);
             }
             else if (cmd == EQ_CMD.EQ_CMD_HPF)
             {
@@ -302,10 +302,9 @@ namespace DSP.Controls.WindowsUI
                 if (EvnChangeEQvalue != null) { EvnChangeEQvalue(modData, chLink, tmpPK, EQ_CMD.EQ_CMD_MASTER); }
                 updateEQ = false;
             }
-            // tmrCount is 0 once the timer has stopped itself, or before its first idle tick. A
-            // new timer with due time 0 then sends at once. While tmrCount is above 0, the running
-            // timer picks the counter up.
-            if (tmrCount == 0 & updateEQ)
+            // TickTimmer is null once the timer has stopped itself. A new timer with due time 0
+            // then sends at once. While the timer runs, it picks the counter up.
+            if (TickTimmer == null & updateEQ)
             {
                 TickTimmer?.Dispose();
                 TickTimmer = new System.Threading.Timer(tmrTick, null, 0, ConfigService.GetInt(ConfigKey.EQ_updatetime));
@@ -318,15 +317,16 @@ namespace DSP.Controls.WindowsUI
         /// </summary>
         private void tmrTick(object timState)
         {
+            if (Interlocked.CompareExchange(ref tickBusy, 1, 0) != 0) return;
             if (FreqCount > 0)
             {
                 if (!SendingFreq)
                 {
                     SendingFreq = true;
+                    Interlocked.Exchange(ref FreqCount, 0);
                     ManageDSP.SEND_EQ(modData, tmpPK, EQ_CMD.EQ_CMD_FREQ);
                     if (EvnChangeEQvalue != null) EvnChangeEQvalue(modData, chLink, tmpPK, EQ_CMD.EQ_CMD_FREQ);
                     SendingFreq = false;
-                    FreqCount = 0;
                 }
             }
             else if (GainCount > 0)
@@ -334,10 +334,10 @@ namespace DSP.Controls.WindowsUI
                 if (!SendingGain)
                 {
                     SendingGain = true;
+                    Interlocked.Exchange(ref GainCount, 0);
                     ManageDSP.SEND_EQ(modData, tmpPK, EQ_CMD.EQ_CMD_GAIN);
                     if (EvnChangeEQvalue != null) EvnChangeEQvalue(modData, chLink, tmpPK, EQ_CMD.EQ_CMD_GAIN);
                     SendingGain = false;
-                    GainCount = 0;
                 }
             }
             else if (Qcount > 0)
@@ -345,10 +345,10 @@ namespace DSP.Controls.WindowsUI
                 if (!SendingQ)
                 {
                     SendingQ = true;
+                    Interlocked.Exchange(ref Qcount, 0);
                     ManageDSP.SEND_EQ(modData, tmpPK, EQ_CMD.EQ_CMD_Q);
                     if (EvnChangeEQvalue != null) EvnChangeEQvalue(modData, chLink, tmpPK, EQ_CMD.EQ_CMD_Q);
                     SendingQ = false;
-                    Qcount = 0;
                 }
             }
             else if (HPFcount > 0)
@@ -380,6 +380,7 @@ namespace DSP.Controls.WindowsUI
                     {
                         this.Focus();
                     });
+                    tickBusy = 0;
                     return;
                 }
                 else if (ResModule == MODULE_TYPE.MODULE_CLOSE_WINDOW)
@@ -389,19 +390,23 @@ namespace DSP.Controls.WindowsUI
                     {
                         this.Close();
                     });
+                    tickBusy = 0;
                     return;
                 }
 
                 // The timer stops itself on the 302nd idle tick since it started, about 6 s at a
-                // 20 ms period. Resetting tmrCount lets the next SendData start a new timer.
+                // 20 ms period. Setting TickTimmer to null lets the next SendData start a new timer.
                 if (tmrCount > 300)
                 {
                     TickTimmer.Dispose();
                     tmrCount = 0;
+                    TickTimmer = null;
+                    tickBusy = 0;
                     return;
                 }
                 tmrCount++;
             }
+            tickBusy = 0;
         }
 
         private void frmHeader_evnExit()
