@@ -94,6 +94,7 @@ namespace DSP.Controls.WindowsUI
             // Call after channel linking changes, since the link array read in the constructor is
             // kept and used for every later update.
             chLink = SyvoRio.lib.ManageDSP.GetChannelLink(modData);
+            ctrcalc.chLink = chLink;
         }
 
         public void UpdateLimit(SyvoRio.lib.kStruct.Limiter_Param_Type limitType)
