@@ -92,6 +92,8 @@ namespace DSP.Controls.WindowsUI
 			bMessage = ContentMessage;
 
 			bOK = true;
+			OnPropertyChanged("bHeader");
+			OnPropertyChanged("bMessage");
 			OnPropertyChanged("bOK");
 		}
 		/// <summary>
