@@ -68,6 +68,7 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
     {
         this.InitializeComponent();
         ConnServer.evnPresetRES += new SyvoRio.lib.kStruct.TrigEVN(ServPresetRES);
+        Closed += (s, e) => ConnServer.evnPresetRES -= new SyvoRio.lib.kStruct.TrigEVN(ServPresetRES);
         DataContext = this;
         moddata = hdr;
         devModel = SyvoRio.lib.DSPdata.GETmodelData(moddata);
@@ -399,6 +400,9 @@ public partial class frmPresetManger : Window, System.ComponentModel.INotifyProp
                     Name = SyvoRio.lib.kStruct.Manufacturer[i].PresentName
                 });
         }
+
+        cboManufacture.Items.Refresh();
+        cboDevicePresetManufacture.Items.Refresh();
 
         UpdateSpeakerPreset(0);
         UpdateDevicePreset(0);
