@@ -88,9 +88,6 @@ namespace DSP.Controls.WindowsUI
             procBar.ProgressValue = (float)tempVal;
             labUpdate((int)tempVal);
             this.Topmost = true;
-
-            // Loading raises evnCancel with 1, the same value the Cancel button sends.
-            if (evnCancel != null) { evnCancel(1); }
         }
 
         private void labUpdate(int labpercent)
