@@ -303,7 +303,7 @@ namespace DSP.Controls.WindowsUI
             }
             else
             {
-                // Unchecking sends unlink for each output. Only the group table's Link flags are
+                // Unchecking sends unlink for each output. The group or device table's Link flags are
                 // cleared here, and then UpdateFrm recomputes the box from the stored flags.
                 for (int i = 0; i < ModelChannel; i++)
                 {
@@ -311,6 +311,10 @@ namespace DSP.Controls.WindowsUI
                     if (modData.GroupID > 0)
                     {
                         SyvoRio.lib.ManageGroup.arrGroupDevice[modData.GroupID].OutputData[i].Link = 0;
+                    }
+                    else
+                    {
+                        SyvoRio.lib.DSPdata.arrDevice[modData.DeviceID].OutputData[i].Link = 0;
                     }
                 }
                 UpdateFrm(SyvoRio.lib.kStruct.MODULE_TYPE.OUTPUT);
