@@ -73,13 +73,23 @@ namespace DSP.Controls.WindowsUI
             if (openFile.ShowDialog() == true)
             {
                 // Open document
+                double[] firData;
+                try
+                {
                 string[] lines = System.IO.File.ReadAllLines(openFile.FileName, Encoding.UTF8);
-                double[] firData = new double[lines.Length];
+                firData = new double[lines.Length];
                 for (int i = 0; i < lines.Length; i++)
                 {
                     // Each line must hold exactly one number in the current culture. A blank or
                     // non-numeric line throws here.
                     firData[i] = Convert.ToDouble(lines[i]);
+                }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+
+                    return;
                 }
                 ctrFIR.SetFirData(firData, false);
 
@@ -171,16 +181,15 @@ namespace DSP.Controls.WindowsUI
             double[] regMags = new double[numPts];
             double[] regPhases = new double[numPts];
             double firstFreq = rawFreqs[0];
-            // The grid spans only the measured range, so 512 steps divide first-to-last frequency
-            // rather than the sample rate. For rows from 20 Hz to 20000 Hz, the step is 19980 /
-            // 512 ≈ 39.02 Hz, and bin k below stands for 20 + k·39.02 Hz. With a single row the
-            // step is 0 and every point repeats that row.
-            double targetStep = (rawFreqs[rawFreqs.Count - 1] - firstFreq) / (numPts - 1);
+            // The grid starts at 0 Hz and steps by sample rate / FFT size, so bin k stands for
+            // k·fs/N as the inverse DFT below expects. Bins outside the measured range hold the
+            // nearest measured row.
+            double targetStep = SAMPLE_RATE / FFT_SIZE;
 
             // 3. สุ่มค่าใหม่บน Grid ที่ห่างเท่ากัน (Linear Interpolation)
             for (int i = 0; i < numPts; i++)
             {
-                double tFreq = firstFreq + (i * targetStep);
+                double tFreq = i * targetStep;
                 regMags[i] = InterpolateBoundary(tFreq, rawFreqs, rawMags);
                 regPhases[i] = InterpolateBoundary(tFreq, rawFreqs, rawPhases);
             }
