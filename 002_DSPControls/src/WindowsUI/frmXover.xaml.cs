@@ -243,9 +243,11 @@ namespace DSP.Controls.WindowsUI
         }
         public void UpdateLink()
         {
-            // Replaces the array reference held here. Setters and events use the new one from then
-            // on.
+            // Replaces the array reference held here and in both filter controls. Setters and events
+            // use the new one from then on.
             chLink = SyvoRio.lib.ManageDSP.GetChannelLink(modData);
+            ctrHPF.chLink = chLink;
+            ctrLPF.chLink = chLink;
         }
         private void onfftDrawMouseMove(int freqindex, int gaindex, int qindex, int pkindex, MouseEventArgs e)
         {
