@@ -294,7 +294,7 @@ namespace DSP.Controls.WindowsUI
                 }
 
                 CalcFIR();
-                e.Handled = true;
+                e.Handled = e.Key != Key.Tab;
             }
         }
 
@@ -349,7 +349,7 @@ namespace DSP.Controls.WindowsUI
                 {
                     tb.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
                     CalcFIR();
-                    e.Handled = true;
+                    e.Handled = false;
                 }
                 else if (e.Key is Key.Up or Key.Down)
                 {
@@ -455,6 +455,8 @@ namespace DSP.Controls.WindowsUI
 
             if (dlg.ShowDialog() == true)
             {
+                try
+                {
                 // ChannelIndex and FirTabs are written to the file, but import reads neither.
                 // Types are stored as combo indexes, slopes as their dB text.
                 var data = new FirParamFile
@@ -483,6 +485,11 @@ namespace DSP.Controls.WindowsUI
                 var jsonText = JsonSerializer.Serialize(data, new JsonSerializerOptions { WriteIndented = true });
                 File.WriteAllText(dlg.FileName, jsonText, Encoding.UTF8);
                 MessageBox.Show("Export FIR parameter completed.", "FIR Export", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "FIR Export", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
@@ -505,9 +512,11 @@ namespace DSP.Controls.WindowsUI
         {
             // SelectionChanged on the combo boxes fires while InitializeComponent is still
             // building the window, before every named control is assigned; this guard skips those
-            // early calls. Both frequency boxes must hold integer text here, as int.Parse throws
-            // otherwise.
+            // early calls. Text that is not an integer in either frequency box skips the
+            // calculation.
             if (txtHPFFreq is null || txtLPFFreq is null || cboHPFOrder is null || cboLPFOrder is null || cboHPF is null || cboLPF is null)
+                return;
+            if (!int.TryParse(txtHPFFreq.Text, out var hpfFreq) || !int.TryParse(txtLPFFreq.Text, out var lpfFreq))
                 return;
 
             // A copy of the band list is taken for the engine.
@@ -515,10 +524,10 @@ namespace DSP.Controls.WindowsUI
 
             var filterSettings = new FilterSettings
             {
-                HpfFreq = int.Parse(txtHPFFreq.Text),
+                HpfFreq = hpfFreq,
                 HpfSlope = int.Parse((cboHPFOrder.SelectedItem as ComboBoxItem)?.Content?.ToString() ?? "6"),
                 HpfType = (FilterType)cboHPF.SelectedIndex,
-                LpfFreq = int.Parse(txtLPFFreq.Text),
+                LpfFreq = lpfFreq,
                 LpfSlope = int.Parse((cboLPFOrder.SelectedItem as ComboBoxItem)?.Content?.ToString() ?? "6"),
                 LpfType = (FilterType)cboLPF.SelectedIndex
             };
