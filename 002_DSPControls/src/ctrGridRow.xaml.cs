@@ -140,7 +140,7 @@ public partial class ctrGridRow : UserControl
     private int[] ColWidthData = new int[9];
     public int GroupRowID
     {
-        set { GroupID = value; UpdateGroup(); }
+        set { GroupID = value; GroupData = ManageGroup.arrGroupDevice[GroupID]; UpdateGroup(); }
 
     }
     public object rowData
@@ -163,9 +163,8 @@ public partial class ctrGridRow : UserControl
             }
             else if (type.Equals(typeof(kStruct.tag_Group)))
             {
-                // UpdateData has no Group case, so neither this path nor the final refresh draws
-                // the group. Group rows are filled through GroupRowID, which reads
-                // ManageGroup.arrGroupDevice.
+                // The final refresh draws the group through UpdateData. Group rows can also be
+                // filled through GroupRowID, which reads ManageGroup.arrGroupDevice.
                 TableType = TableType.Group;
                 GroupData = (kStruct.tag_Group)value;
             }
@@ -278,6 +277,9 @@ public partial class ctrGridRow : UserControl
             case TableType.PC:
                 UpdatePC(PCdata);
                 break;
+            case TableType.Group:
+                UpdateGroup(GroupData);
+                break;
             case TableType.Control:
                 CreateControlHeader();
                 break;
@@ -357,11 +359,16 @@ public partial class ctrGridRow : UserControl
         LabFrom.BorderThickness = new Thickness(1);
         LabFrom.FontSize = 10;
         LabFrom.FontWeight = FontWeights.UltraBold;
-        // This chained assignment points all seven label fields at the one new Label, which was
-        // never added to the StackPanel, so every Content and Width set below lands on that single
-        // object and the last one set wins. The XAML labels stay on screen untouched, and later
-        // calls such as SetColWidth or UpdateDevice also write to this detached label.
-        this.labNo =this.labName =this.labIP =this.labMAC =this.labGroup =this.labModel =this.labStatus = LabFrom;
+        // LabFrom only holds the header style, which is copied onto each of the seven label fields.
+        foreach (Label lab in new Label[] { this.labNo, this.labName, this.labIP, this.labMAC, this.labGroup, this.labModel, this.labStatus })
+        {
+            lab.Background = LabFrom.Background;
+            lab.Foreground = LabFrom.Foreground;
+            lab.BorderBrush = LabFrom.BorderBrush;
+            lab.BorderThickness = LabFrom.BorderThickness;
+            lab.FontSize = LabFrom.FontSize;
+            lab.FontWeight = LabFrom.FontWeight;
+        }
         this.cmdEdit.Background=this.cmdMute.Background = LabFrom.Background;
         this.cmdEdit.IsEnabled = this.cmdMute.IsEnabled= false;
         this.labNo.Content = "NO.";
@@ -369,16 +376,14 @@ public partial class ctrGridRow : UserControl
         this.labIP.Content = "IP";
         this.labMAC.Content = "MAC";
         this.labGroup.Content = "Group";
-        // labType is not part of the chained assignment, so it still refers to the XAML label and
-        // this text is the only header text that shows in the visible row.
+        // labType is not styled above, so it keeps its XAML look.
         this.labType.Content = "Group Type";   
         this. labModel.Content = "Model";
         this.labStatus.Content = "Status";
         this.cmdEdit.Content = "Edit";
         this.cmdMute.Content = "sys MUTE";
-       // Because LabFrom is the same object as every label field, its width of 40 is replaced
-       // straight away by 200 and then by each later width, ending at 100 from labStatus.
-       LabFrom.Width = 40;
+       // The number column is narrow; each other column gets its own width.
+       this.labNo.Width = 40;
        this.labName.Width= 200;
         this.labIP.Width= 100;
         this.labMAC .Width= 120;
