@@ -47,6 +47,7 @@ namespace DSP.Controls
             valSendtimmer.Tick += SendValue;
             valSendtimmer.Interval = new TimeSpan(0, 0, 0, 0, 33);
             SyvoRio.lib.kStruct.ProcBar.INCtab();
+            CreateControl();
         }
 
         static SolidColorBrush DefaultBackGround = Brushes.Gray;
@@ -140,11 +141,12 @@ namespace DSP.Controls
             ((ctrKnob)d).OnMinimumValueChanged(e);
         }
         /// <summary>
-        /// Any change of the minimum moves Value to the new minimum.
+        /// Any change of the minimum clamps Value into the new range.
         /// </summary>
         protected virtual void OnMinimumValueChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (e.NewValue != null) Value = (double)e.NewValue;
+            if (e.NewValue != null) Value = Math.Min(Math.Max(Value, MinimumValue), MaximumValue);
+            CreateControl();
         }
 
 
@@ -165,11 +167,12 @@ namespace DSP.Controls
             ((ctrKnob)d).OnMaximunValueChanged(e);
         }
         /// <summary>
-        /// Any change of the maximum moves Value to the new maximum.
+        /// Any change of the maximum clamps Value into the new range.
         /// </summary>
         protected virtual void OnMaximunValueChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (e.NewValue != null) Value = (double)e.NewValue;
+            if (e.NewValue != null) Value = Math.Min(Math.Max(Value, MinimumValue), MaximumValue);
+            CreateControl();
         }
 
         //event controls
@@ -183,8 +186,8 @@ namespace DSP.Controls
 
 
         /// <summary>
-        /// Recomputes the scale from the range. Only the CLR setters of MinimumValue and
-        /// MaximumValue call this, so limits set by binding keep the previous scale.
+        /// Recomputes the scale from the range. It runs at construction and whenever
+        /// MinimumValue or MaximumValue changes.
         /// </summary>
         private void CreateControl()
         {
