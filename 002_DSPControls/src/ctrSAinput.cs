@@ -15,6 +15,9 @@ namespace DSP.Controls
             // Fills the link combo: index 0 is "NO LINK", indices 1 to 10 are "Link 0" to "Link
             // 9".
             CreateLinkCombo();
+            // The button marks left presses and releases handled, so listen for handled ones too.
+            cmdIden.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler((s, ev) => { if (ev.Handled) cmdIden_MouseDown(s, ev); }), true);
+            cmdIden.AddHandler(UIElement.MouseUpEvent, new MouseButtonEventHandler((s, ev) => { if (ev.Handled) cmdIden_MouseUp(s, ev); }), true);
         }
         //constant
         public static double DefaultGain = 0;
