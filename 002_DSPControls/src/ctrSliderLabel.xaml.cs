@@ -154,7 +154,7 @@ namespace DSP.Controls
 
             // Writing the property directly leaves the slider where the user put it; the dbValue
             // setter would call UpdateSLD and move it again.
-            this.dbValue = translated;
+            SetValue(dbValueProperty, translated);
 
 
 
