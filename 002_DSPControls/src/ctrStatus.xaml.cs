@@ -76,10 +76,10 @@ namespace DSP.Controls
         //Property Protection 保护
         public static byte DefaultProt = DataStruct.kUnClip;
         /// <summary>
-        /// This is registered as "protect", but the CLR wrapper is named prot.
+        /// This is registered as "prot", matching the CLR wrapper prot.
         /// </summary>
         public static readonly DependencyProperty protectProperty =
-            DependencyProperty.Register("protect", typeof(byte), typeof(ctrStatus),
+            DependencyProperty.Register("prot", typeof(byte), typeof(ctrStatus),
                 new FrameworkPropertyMetadata(DefaultProt, FrameworkPropertyMetadataOptions.AffectsRender, onProtChange));
         public byte prot
         {
