@@ -167,10 +167,12 @@ namespace DSP.Controls
                 DSPdata.arrDevice[DeviceID].ModelData.DeviceTYPE == kStruct.Device_TYPE.DP482||
                 DSPdata.arrDevice[DeviceID].ModelData.DeviceTYPE == kStruct.Device_TYPE.DP302)
             {
-                // vuType is only ever set to true, never back to false, so once a dB-scale model
-                // is loaded the control keeps the dB scale after switching DeviceID to another
-                // device.
+                // vuType selects the dB scale for these models and is cleared for all others.
                 vuType = true;
+            }
+            else
+            {
+                vuType = false;
             }
 
             // The content and status updates run after drawVU so the meter and status arrays they
