@@ -357,7 +357,10 @@ namespace DSP.Controls
         {
             for (int c = 0; c < rowStack.Length; c++)
             {
-                rowStack[c].rowData = data[c];
+                if (rowStack[c] != null)
+                {
+                    rowStack[c].rowData = data[c];
+                }
             }
 
 
@@ -444,10 +447,20 @@ namespace DSP.Controls
             if (CurrentTableType == kStruct.TableType.DeviceTable)
             {
                 LoadDeviceTableHeader();
+                stkHeader.Children.Clear();
+                for (int c = 0; c < 9; c++)
+                {
+                    stkHeader.Children.Add(ColHeader[c]);
+                }
             }
             else if (CurrentTableType == kStruct.TableType.GroupTable)
             {
                 LoadGroupTableHeader();
+                stkHeader.Children.Clear();
+                for (int c = 0; c < ColHeader.Length; c++)
+                {
+                    stkHeader.Children.Add(ColHeader[c]);
+                }
             }
             else if (CurrentTableType == kStruct.TableType.SettingTable)
             {
