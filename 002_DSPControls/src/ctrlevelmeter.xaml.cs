@@ -435,6 +435,16 @@ namespace DSP.Controls
             }
         }
 
+        private static void ReverseVUChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
+        {
+            ctrLevelMeter LevelMeter = obj as ctrLevelMeter;
+
+            if (LevelMeter != null)
+            {
+                LevelMeter.drawVU();
+            }
+        }
+
         static bool DefaultReverseVU = false;
 
         public static readonly DependencyProperty ReverseVUProperty =
@@ -442,7 +452,7 @@ namespace DSP.Controls
                                                              "ReverseVU",
                                                              typeof(bool),
                                                              typeof(ctrLevelMeter),
-                                                             new FrameworkPropertyMetadata(DefaultReverseVU, FrameworkPropertyMetadataOptions.None)
+                                                             new FrameworkPropertyMetadata(DefaultReverseVU, FrameworkPropertyMetadataOptions.None, ReverseVUChange)
                                                              );
         #endregion
 
@@ -523,8 +533,8 @@ namespace DSP.Controls
             BlockValue = (float)Maximum / (float)BlockNumber;
             // SoftBlockValue is the decay step per update, one unit more than a block's worth.
             // Below 2 units per block the step is BlockValue minus 2, which can be zero or
-            // negative. A step that is not positive makes diff in CalcTopBlock positive, so a
-            // falling level snaps to the input at once.
+            // negative. A step that is not positive makes CalcTopBlock snap a falling level to
+            // the input at once.
             if (BlockValue >= 2)
             {
                 SoftBlockValue = (int)BlockValue + 1;
@@ -679,7 +689,7 @@ namespace DSP.Controls
                 // SoftValue 60 with input 20 gives diff 31, so SoftValue becomes 51 and falls 9 in
                 // this call.
                 int diff = (SoftValue - posvalue) - SoftBlockValue;
-                if (diff > 0)
+                if (diff > 0 && SoftBlockValue > 0)
                     SoftValue = posvalue + diff;
                 else
                     SoftValue = posvalue;
