@@ -854,9 +854,15 @@ public class ConnPC : DSPdata
 			return;
 		UdpClient client = (UdpClient)Result.AsyncState;
 		IPEndPoint ReciveIPpoint = new IPEndPoint(IPAddress.Any, PCport);
-		byte[] Resdata = client.EndReceive(Result, ref ReciveIPpoint);
+		try
+		{
+			byte[] Resdata = client.EndReceive(Result, ref ReciveIPpoint);
 
-		RecivePCdataUDP(Resdata, ReciveIPpoint.Address);
+			RecivePCdataUDP(Resdata, ReciveIPpoint.Address);
+		}
+		catch (SocketException)
+		{
+		}
 		client.BeginReceive(ReciveUDP, client);
 	}
 
@@ -949,6 +955,7 @@ public class ConnPC : DSPdata
 			return;
 
 		// Check is Class or New provtocol
+		if (buffer.Length < PCMessageDATAlen) Array.Resize(ref buffer, PCMessageDATAlen);
 		short tmpHead = (short)(buffer[0] + (buffer[1] << 8));
 
 		if (tmpHead == 0x5A5A)
@@ -1002,6 +1009,19 @@ public class ConnPC : DSPdata
 				return;
 			if (MyPCdata.pcMode == kStruct.PC_MODE.MASTER)
 				return;
+			if (pkt_total_num > 1)
+			{
+				int lvBuffID = getBufferID(ReciveIPstring, kStruct.trimBytetoString(PC_MAC));
+				int lvEnd = pkt_no * block_len + data_len;
+				if (data_len > data.Length || lvEnd > PCdataBuffer[lvBuffID].BufferData.Length) return;
+				Array.Copy(data, 0, PCdataBuffer[lvBuffID].BufferData, pkt_no * block_len, data_len);
+				if (pkt_no != pkt_total_num - 1) return;
+				data = PCdataBuffer[lvBuffID].BufferData[..lvEnd];
+			}
+			else
+			{
+				data = data[..Math.Min(data_len, data.Length)];
+			}
 
 			await PC_DEVICE_LEVEL_RECIVE_ASYNC(data);
 			return;
@@ -1765,6 +1785,9 @@ public class ConnPC : DSPdata
 		tag_module_header tmpHeader = (tag_module_header)TConvert.BytesToStuct(data, sidx, typeof(tag_module_header));
 		for (int i = 0; i < tmpHeader.GroupID; i++)
 		{
+			// The sender counts every listed device but packs only the connected ones, so stop
+			// where the packed entries end.
+			if (data.Length - sidx < kStruct.TagModuleHeaderLen) return;
 			tag_module_header tmpHdr = (tag_module_header)TConvert.BytesToStuct(data, sidx, typeof(tag_module_header));
 			sidx += kStruct.TagModuleHeaderLen;
 			if (tmpHdr.DeviceID >= DSPdata.devCount) return;
