@@ -1577,7 +1577,7 @@ public class ConnServer : kStruct
     {
         ServCheckCount = 0;
 
-        if(!tmrServCheck.Enabled)
+        if(tmrServCheck != null && !tmrServCheck.Enabled)
         {
             tmrServCheck.Start();
         }
@@ -2008,7 +2008,6 @@ public class ConnServer : kStruct
                 res = SendServerWithTiming(post_data, "REQ_DevicePreset");
                 isServRes = true;
                 kStruct.OnlineRDY = true;
-                ServResData = true;
             }
             catch (Exception)
             {
@@ -2027,6 +2026,8 @@ public class ConnServer : kStruct
         {
 
         }
+
+        if (isServRes) ServResData = true;
 
     }
 
@@ -2207,7 +2208,6 @@ public class ConnServer : kStruct
                 res = SendServerWithTiming(post_data, "REQ_SpeakerPreset");
                 isServRes = true;
                 kStruct.OnlineRDY = true;
-                ServResData = true;
             }
             catch (Exception)
             {
@@ -2226,6 +2226,8 @@ public class ConnServer : kStruct
         {
 
         }
+
+        if (isServRes) ServResData = true;
 
     }
 
@@ -2250,6 +2252,7 @@ public class ConnServer : kStruct
     static async void REQ_ManufacturerData()
     {
         var res = new byte[0];
+        var isServRes = false;
 
         NameValueCollection post_data = new NameValueCollection();
         post_data["ADB"] = "slt";
@@ -2259,7 +2262,7 @@ public class ConnServer : kStruct
             {
                 res = SendServerWithTiming(post_data, "REQ_ManufacturerData");
                 kStruct.OnlineRDY = true;
-                ServResData = true;
+                isServRes = true;
             }
             catch (Exception)
             {
@@ -2272,6 +2275,8 @@ public class ConnServer : kStruct
             }
             catch (Exception)
             { }
+
+            if (isServRes) ServResData = true;
 
         });
 
