@@ -2128,6 +2128,7 @@ namespace SyvoRio.lib
                     if (ManageGroup.arrGroupDevice[hdr.GroupID].ModelData.Output_FIR > 0)
                     {
                         System.Array.Copy(ManageGroup.arrFIRgroupData[hdr.GroupID].OutputFIRdata[k].fir_coefs, rawParam.out_fir[k].fir_coefs, ManageGroup.arrGroupDevice[hdr.GroupID].ModelData.Output_FIR);
+                        rawParam.out_fir[k].bypass = ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[k].FirBypass;
                     }
                 }
                 rawParam.digitalFilter = ManageGroup.arrGroupDevice[hdr.GroupID].Parameter.digitalFilter;
