@@ -206,7 +206,8 @@ namespace SyvoRio.lib
         /// </summary>
         private void CreateFIRdata()
         {
-            Array.Resize(ref DSPdata.arrFIRdata, DeviceID + 1);
+            if (DSPdata.arrFIRdata == null || DSPdata.arrFIRdata.Length <= DeviceID)
+                Array.Resize(ref DSPdata.arrFIRdata, DeviceID + 1);
             DSPdata.arrFIRdata[DeviceID] = new kStruct.tag_fir_data(InputDSP, OutputDSP);
         }
 
@@ -375,6 +376,8 @@ namespace SyvoRio.lib
             tmpParamData = param;
             tmpParamPreset = PresetNo;
             isSendParam = true;
+            pktFailCount = 0;
+            pktSendWait = 0;
             // Set before the first packet goes out: its acknowledgement can be handled before
             // sendUDPpkt returns.
             pktTotal = (System.Runtime.InteropServices.Marshal.SizeOf(param) + DataStruct.MSG_DATA_LEN - 1) / DataStruct.MSG_DATA_LEN;
@@ -401,6 +404,8 @@ namespace SyvoRio.lib
         public void RES_Scene_Save(int pkt_no)
         {
             pktNo = pkt_no;
+            pktSendWait = 0;
+            pktFailCount = 0;
 
             if (pktNo < pktTotal - 1)
             {
@@ -422,6 +427,8 @@ namespace SyvoRio.lib
         public void RES_Preset_Save(int pkt_no)
         {
             pktNo = pkt_no;
+            pktSendWait = 0;
+            pktFailCount = 0;
 
             if (pktNo < pktTotal - 1)
             {
@@ -1099,7 +1106,10 @@ namespace SyvoRio.lib
                 // Only a matching echo advances pktNo, so a mismatch resends the same packet
                 // number on the next send below.
                 if (isTrue)
+                {
                     pktNo++;
+                    pktFailCount = 0;
+                }
                 else
                     pktFailCount++;
             }
