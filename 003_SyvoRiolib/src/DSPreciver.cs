@@ -710,7 +710,7 @@ namespace SyvoRio.lib
                 else if (msg == DataStruct.MsgType.MSG_DEV_CONFIG_RES)
                 {
                     sendUDP(ReciveIPstring, DataStruct.MsgType.MSG_DEV_SEARCH_REQ);
-                    DSPdata.DeviceAr[DevID].SetResponse(Ctr_Responce.GET_DEV_1_REQ);
+                    if (DevID >= 0) DSPdata.DeviceAr[DevID].SetResponse(Ctr_Responce.GET_DEV_1_REQ);
                     return true;
                 }
             }
