@@ -1788,8 +1788,8 @@ namespace SyvoRio.lib {
                     if (VUdata.Length < length) return;
                     // Each count is checked against the array that its loop below fills.
                     if (lenInPortAna > DSPdata.arrDevice[devID].DSPlevel.INPUT_ANALOG_PORT_level.Length
-                        || lenInput > DSPdata.arrDevice[devID].DSPlevel.INPUT_Limit.Length
-                        || lenLimit > DSPdata.arrDevice[devID].DSPlevel.INPUT_AFLlevel.Length
+                        || lenInput > DSPdata.arrDevice[devID].DSPlevel.INPUT_AFLlevel.Length
+                        || lenLimit > DSPdata.arrDevice[devID].DSPlevel.INPUT_Limit.Length
                         || lenOut > DSPdata.arrDevice[devID].DSPlevel.OUTPUT_AFLlevel.Length
                         || lenOutLimit > DSPdata.arrDevice[devID].DSPlevel.OutputLimit.Length) return;
 
@@ -1799,11 +1799,11 @@ namespace SyvoRio.lib {
                         index++;
                     }
                     for (int ch = 0; ch < lenInput; ch++) {
-                        DSPdata.arrDevice[devID].DSPlevel.INPUT_Limit[ch] = (sbyte)VUdata[index];
+                        DSPdata.arrDevice[devID].DSPlevel.INPUT_AFLlevel[ch] = (sbyte)VUdata[index];
                         index++;
                     }
                     for (int ch = 0; ch < lenLimit; ch++) {
-                        DSPdata.arrDevice[devID].DSPlevel.INPUT_AFLlevel[ch] = (sbyte)VUdata[index];
+                        DSPdata.arrDevice[devID].DSPlevel.INPUT_Limit[ch] = (sbyte)VUdata[index];
                         index++;
                     }
                     for (int ch = 0; ch < lenOut; ch++) {
