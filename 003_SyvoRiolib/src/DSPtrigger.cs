@@ -291,8 +291,8 @@ namespace SyvoRio.lib
         {
             string ipaddr = arrDevice[dspID].devIPstring;
             if (ipaddr == "") return;
-            // CheckIP throws on an address part that is not a number from 0 to 255, so a bad
-            // address string escapes through the tick here.
+            // CheckIP returns false on an address part that is not a number from 0 to 255, so a
+            // unit with a bad address string is skipped here.
             if (CheckIP(dspID) == false) return;
             if (arrDevice[dspID].dev_Mode == kStruct.DEV_MODE.UPDATETING) return;
             if (DeviceAr[dspID].DeviceState == kSTATE.Updateing) return;
@@ -430,7 +430,15 @@ namespace SyvoRio.lib
             if (ip == "") return false;
             var ipaddr = ip.Split(delmt);
             if (ipaddr.Length < 4) return false;
-            var applyIPdata = new byte[4] { System.Convert.ToByte(ipaddr[0]), System.Convert.ToByte(ipaddr[1]), System.Convert.ToByte(ipaddr[2]), System.Convert.ToByte(ipaddr[3]) };
+            byte[] applyIPdata;
+            try
+            {
+                applyIPdata = new byte[4] { System.Convert.ToByte(ipaddr[0]), System.Convert.ToByte(ipaddr[1]), System.Convert.ToByte(ipaddr[2]), System.Convert.ToByte(ipaddr[3]) };
+            }
+            catch (Exception)
+            {
+                return false;
+            }
             ManageNetwork.CheckIpGroup(applyIPdata);
 
             return true;
