@@ -21,9 +21,10 @@ namespace SyvoRio.lib
                 Thread thread = new Thread(delegate ()
                 {
                     // With no subscribers the event is not raised and the work does nothing.
-                    if (evnDeviceRESchData != null)
+                    DeviceRESchData handler = evnDeviceRESchData;
+                    if (handler != null)
                     {
-                        evnDeviceRESchData(typ, devID, side, chindex);
+                        handler(typ, devID, side, chindex);
                     }
                 });
                 thread.Start();
