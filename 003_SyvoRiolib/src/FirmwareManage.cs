@@ -346,12 +346,13 @@ namespace SyvoRio.lib
 
                 for (int i = 0; i < OnCount; i++)
                 {
-
+                    bool CheckNull = false;
                     for (int k = 0; k < InCount; k++)
                     {
 
                         if (FirmwareLISTonline[i].id == FirmwareLISTinternal[k].id)
                         {
+                            CheckNull = true;
                             if (FirmwareLISTonline[i].FirmwareBuild != FirmwareLISTinternal[k].FirmwareBuild)
                             {
                                 FirmwareLISTinternal[k].UpdateState = FirmwareStatus.WAIT_FOR_DOWNLOAD;
@@ -362,6 +363,15 @@ namespace SyvoRio.lib
 
                             break;
                         }
+                    }
+                    if (CheckNull == false)
+                    {
+                        for (int j = 0; j < OnCount; j++)
+                        {
+                            FirmwareLISTinternal[j] = new tag_Firmware_List(FirmwareLISTonline[j]);
+                            FirmwareLISTinternal[j].UpdateState = FirmwareStatus.WAIT_FOR_DOWNLOAD;
+                        }
+                        return false;
                     }
                 }
 
