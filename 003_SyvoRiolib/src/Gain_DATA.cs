@@ -360,7 +360,7 @@ namespace SyvoRio.lib
             NewSession = true;
             UpdateData();
             // The interval comes from the program's flood-time setting.
-            tmrSendData = new Timer(kStruct.pgmConfig.FloodTime.Milliseconds);
+            tmrSendData = new Timer(kStruct.pgmConfig.FloodTime.TotalMilliseconds);
             tmrSendData.Elapsed += tmr_Tick;
         }
         public Gain_DATA(kStruct.tag_module_header hdr, int[] chl, int modelID)
@@ -371,7 +371,7 @@ namespace SyvoRio.lib
             Gain_db_val = 0;
             NewSession = true;
             UpdateData();
-            tmrSendData = new Timer(kStruct.pgmConfig.FloodTime.Milliseconds);
+            tmrSendData = new Timer(kStruct.pgmConfig.FloodTime.TotalMilliseconds);
             tmrSendData.Elapsed += tmr_Tick;
         }
         public Gain_DATA(kStruct.tag_module_header hdr, int[] chl, int modelID, IOside IO_Side)
@@ -385,7 +385,7 @@ namespace SyvoRio.lib
             Gain_db_val = 0;
             NewSession = true;
             UpdateData();
-            tmrSendData = new Timer(kStruct.pgmConfig.FloodTime.Milliseconds);
+            tmrSendData = new Timer(kStruct.pgmConfig.FloodTime.TotalMilliseconds);
             tmrSendData.Elapsed += tmr_Tick;
         }
     }
