@@ -276,6 +276,10 @@ public class HA_DATA : INotifyPropertyChanged
 				{
 					return (kBYPASS)ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQH.bypass;
 				}
+				if (modData.IOside == IOside.EQ_TONE)
+				{
+					return (kBYPASS)ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH.bypass;
+				}
 				return (kBYPASS)ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQ.bypass;
 			}
 			if (modData.IOside == IOside.INPUT)
@@ -303,7 +307,7 @@ public class HA_DATA : INotifyPropertyChanged
 				{
 					result.eqSection[j] = DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].EQH.eqSection[j + num];
 				}
-				return (kBYPASS)result.bypass;
+				return (kBYPASS)DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].EQH.bypass;
 			}
 			return (kBYPASS)DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].EQ.bypass;
 		}
