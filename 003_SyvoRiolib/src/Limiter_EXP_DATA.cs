@@ -155,8 +155,8 @@ namespace SyvoRio.lib
                 //api send
                 if (modData.GroupID > 0)
                 {
-                    ManageGroup.arrGroupDevice[modData.DeviceID].Output_Dynamic_Peak[modData.chindex].bypass = val;
-                    ManageGroup.arrGroupDevice[modData.DeviceID].Output_Dynamic_RMS[modData.chindex].bypass = val;
+                    ManageGroup.arrGroupDevice[modData.GroupID].Output_Dynamic_Peak[modData.chindex].bypass = val;
+                    ManageGroup.arrGroupDevice[modData.GroupID].Output_Dynamic_RMS[modData.chindex].bypass = val;
                 }
                 else
                 {
@@ -172,8 +172,8 @@ namespace SyvoRio.lib
                     {
                         if (modData.GroupID > 0)
                         {
-                            ManageGroup.arrGroupDevice[modData.DeviceID].Output_Dynamic_Peak[chLink[i]].bypass = val;
-                            ManageGroup.arrGroupDevice[modData.DeviceID].Output_Dynamic_RMS[chLink[i]].bypass = val;
+                            ManageGroup.arrGroupDevice[modData.GroupID].Output_Dynamic_Peak[chLink[i]].bypass = val;
+                            ManageGroup.arrGroupDevice[modData.GroupID].Output_Dynamic_RMS[chLink[i]].bypass = val;
                         }
                         else
                         {
@@ -945,9 +945,9 @@ namespace SyvoRio.lib
             set
             {
                 // The value is rounded to one decimal before scaling. For example, 2.46 becomes
-                // 2.5 and is stored as 250. The cast to ushort drops any fraction left over.
+                // 2.5 and is stored as 250. The scaled value is rounded to the nearest hundredth.
                 double num = Math.Round(value, 1);
-                ratio = (ushort)(num * 100.0);
+                ratio = (ushort)Math.Round(num * 100.0);
             }
         }
 
@@ -1019,11 +1019,11 @@ namespace SyvoRio.lib
                 if (!SendingThresh)
                 {
                     SendingThresh = true;
+                    // The count is cleared before the send. A change counted during the send is
+                    // sent again on a later tick.
+                    ThreshCount = 0;
                     ManageDSP.LIMITER_SEND(modData, kStruct.Limiter_Param_Type.THRESHOLD, limType);
                     SendingThresh = false;
-                    // The count is cleared after the send. A send is made again only for a change
-                    // counted after that.
-                    ThreshCount = 0;
                 }
             }
             else if (RatioCount > 0)
@@ -1031,9 +1031,9 @@ namespace SyvoRio.lib
                 if (!SendingRatio)
                 {
                     SendingRatio = true;
+                    RatioCount = 0;
                     ManageDSP.LIMITER_SEND(modData, kStruct.Limiter_Param_Type.RATIO, limType);
                     SendingRatio = false;
-                    RatioCount = 0;
                 }
             }
             else if (Attcount > 0)
@@ -1041,9 +1041,9 @@ namespace SyvoRio.lib
                 if (!SendingAtt)
                 {
                     SendingAtt = true;
+                    Attcount = 0;
                     ManageDSP.LIMITER_SEND(modData, kStruct.Limiter_Param_Type.ATTACK, limType);
                     SendingAtt = false;
-                    Attcount = 0;
                 }
             }
             else if (HoldCount > 0)
@@ -1052,9 +1052,9 @@ namespace SyvoRio.lib
                 {
                     ushort num = hold;
                     SendingHold = true;
+                    HoldCount = 0;
                     ManageDSP.LIMITER_SEND(modData, kStruct.Limiter_Param_Type.HOLD, limType);
                     SendingHold = false;
-                    HoldCount = 0;
                 }
             }
             else if (ReleaseCount > 0)
@@ -1062,9 +1062,9 @@ namespace SyvoRio.lib
                 if (!SendingRelease)
                 {
                     SendingRelease = true;
+                    ReleaseCount = 0;
                     ManageDSP.LIMITER_SEND(modData, kStruct.Limiter_Param_Type.RELEASE, limType);
                     SendingRelease = false;
-                    ReleaseCount = 0;
                 }
             }
             else if (KneeCount > 0)
@@ -1072,9 +1072,9 @@ namespace SyvoRio.lib
                 if (!SendingKnee)
                 {
                     SendingKnee = true;
+                    KneeCount = 0;
                     ManageDSP.LIMITER_SEND(modData, kStruct.Limiter_Param_Type.KNEE, limType);
                     SendingKnee = false;
-                    KneeCount = 0;
                 }
             }
             else
