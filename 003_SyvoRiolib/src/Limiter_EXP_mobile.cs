@@ -98,8 +98,11 @@ namespace SyvoRio.lib
                 {
                     kBYPASS send = kBYPASS.BYPASS;
                     if (value) send = kBYPASS.UNBYPASS;
+                    // The bypass setter writes and sends both blocks, so one write is enough.
                     if (PeakData != null)
                         PeakData.bypass = send;
+                    else if (RMSdata != null)
+                        RMSdata.bypass = send;
                 }
             }
         }
@@ -447,6 +450,10 @@ namespace SyvoRio.lib
             OnPropertyChanged("peakRelease_str");
             OnPropertyChanged("rmsRelease"); ;
             OnPropertyChanged("rmsRelease_str");
+            OnPropertyChanged("peakKnee");
+            OnPropertyChanged("peakKnee_str");
+            OnPropertyChanged("rmsKnee");
+            OnPropertyChanged("rmsKnee_str");
         }
 
         /// <summary>
@@ -498,6 +505,15 @@ namespace SyvoRio.lib
                 OnPropertyChanged("peakRelease_str");
                 OnPropertyChanged("rmsRelease");
                 OnPropertyChanged("rmsRelease_str");
+                return;
+            }
+
+            if(cmd == Limiter_CMD.KNEE)
+            {
+                OnPropertyChanged("peakKnee");
+                OnPropertyChanged("peakKnee_str");
+                OnPropertyChanged("rmsKnee");
+                OnPropertyChanged("rmsKnee_str");
                 return;
             }
         }
