@@ -240,8 +240,8 @@ namespace SyvoRio.lib
                     }
                     else
                     { // Data Type
-                        SendCurrentIOoriginal(hdr, targetModel);
-                        SendCurrentEQ(hdr, targetModel);
+                        Task.Run(() => SendCurrentIOoriginal(hdr, targetModel)).GetAwaiter().GetResult();
+                        Task.Run(() => SendCurrentEQ(hdr, targetModel)).GetAwaiter().GetResult();
                         SendCurrentXover(hdr, targetModel);
                     }
                     SendCurrentGEQ(hdr, targetModel);
@@ -311,9 +311,9 @@ namespace SyvoRio.lib
         }
         /// <summary>
         /// Sends the EQ for every channel: the master bypass first, then Q, frequency, gain and
-        /// type for each band. Input channels also loop over the output EQ band count.
+        /// type for each band. Input channels loop over the input EQ band count.
         /// </summary>
-        private static async void SendCurrentEQ(kStruct.tag_module_header hdr, kStruct.Device_Model targetModel)
+        private static async Task SendCurrentEQ(kStruct.tag_module_header hdr, kStruct.Device_Model targetModel)
         {
             int n;
             int InputNum = targetModel.Input_DSP;
@@ -336,7 +336,7 @@ namespace SyvoRio.lib
                     SEND_EQ(tmpHdr, 0, kStruct.EQ_CMD.MASTER_BYPASS);
                     WaitCount += await ResWaitLoopAsync(hdr);
 
-                    for (int m = 0; m < OutputEQband; m++)
+                    for (int m = 0; m < targetModel.Input_EQ; m++)
                     {
                         // parameter Q
                         SEND_EQ(tmpHdr, m, kStruct.EQ_CMD.Q);
@@ -397,7 +397,7 @@ namespace SyvoRio.lib
                     SEND_EQ(tmpHdr, 0, kStruct.EQ_CMD.MASTER_BYPASS);
                     WaitCount += await ResWaitLoopAsync(hdr);
 
-                    for (int m = 0; m < OutputEQband; m++)
+                    for (int m = 0; m < targetModel.Input_EQ; m++)
                     {
                         // parameter Q
                         SEND_EQ(tmpHdr, m, kStruct.EQ_CMD.Q);
@@ -505,7 +505,7 @@ namespace SyvoRio.lib
         /// Sends link, mute, phase, delay bypass and delay time for every channel, and gain for
         /// outputs only, in that fixed order.
         /// </summary>
-        private static async void SendCurrentIOoriginal(kStruct.tag_module_header hdr, kStruct.Device_Model targetModel)
+        private static async Task SendCurrentIOoriginal(kStruct.tag_module_header hdr, kStruct.Device_Model targetModel)
         {
             int n;
             int InputNum = targetModel.Input_DSP;
