@@ -53,7 +53,7 @@ namespace SyvoRio.lib {
             }
         }
 
-        private static async void SendCurrentLimiter(kStruct.tag_module_header hdr, kStruct.Device_Model targetModel) {
+        private static void SendCurrentLimiter(kStruct.tag_module_header hdr, kStruct.Device_Model targetModel) {
             int OutputNum = targetModel.Output_DSP;
             int delay = 0;
             // The model picks one of two limiter formats. ADAU1452_LIMIT sends a whole dynamics
@@ -93,18 +93,18 @@ namespace SyvoRio.lib {
                         // The order bypass, threshold, time constant, decay is repeated per
                         // channel, and each value waits for its reply before the next is sent.
                         OUTPUT_LIMIT(tmpH, kStruct.Limiter_Param_Type.RMS_Bypass, bypass);
-                        delay += await ResWaitLoopAsync(hdr);
+                        ResWaitLoop(hdr);
 
                         OUTPUT_LIMIT(tmpH, kStruct.Limiter_Param_Type.RMS_ThreshHold, thresh);
-                        delay += await ResWaitLoopAsync(hdr);
+                        ResWaitLoop(hdr);
 
                         // The ushort to short cast keeps the bit pattern. A time constant of 40000
                         // arrives as -25536, so the receiving side must read it back as unsigned.
                         OUTPUT_LIMIT(tmpH, kStruct.Limiter_Param_Type.RMS_TC, (short)tc);
-                        delay += await ResWaitLoopAsync(hdr);
+                        ResWaitLoop(hdr);
 
                         OUTPUT_LIMIT(tmpH, kStruct.Limiter_Param_Type.RMS_Decay, (short)decay);
-                        delay += await ResWaitLoopAsync(hdr);
+                        ResWaitLoop(hdr);
                     }
                 }
                 else {
@@ -116,16 +116,16 @@ namespace SyvoRio.lib {
                         kStruct.tag_module_header tmpH = new kStruct.tag_module_header((ushort)hdr.DeviceID, (ushort)ch, 0, IOside.OUTPUT);
 
                         OUTPUT_LIMIT(tmpH, kStruct.Limiter_Param_Type.RMS_Bypass, bypass);
-                        delay += await ResWaitLoopAsync(hdr);
+                        ResWaitLoop(hdr);
 
                         OUTPUT_LIMIT(tmpH, kStruct.Limiter_Param_Type.RMS_ThreshHold, thresh);
-                        delay += await ResWaitLoopAsync(hdr);
+                        ResWaitLoop(hdr);
 
                         OUTPUT_LIMIT(tmpH, kStruct.Limiter_Param_Type.RMS_TC, (short)tc);
-                        delay += await ResWaitLoopAsync(hdr);
+                        ResWaitLoop(hdr);
 
                         OUTPUT_LIMIT(tmpH, kStruct.Limiter_Param_Type.RMS_Decay, (short)decay);
-                        delay += await ResWaitLoopAsync(hdr);
+                        ResWaitLoop(hdr);
                     }
                 }
             }
