@@ -26,9 +26,9 @@ namespace SyvoRio.lib
             // rather than handled as one module.
             if (hdr.GroupID > 0)
             {
-                // The channel index for this lookup comes from DSPdata.MainModData, while the
-                // member headers below are built with hdr.chindex.
-                bypass = ManageGroup.arrFIRgroupData[hdr.GroupID].OutputFIRdata[DSPdata.MainModData.chindex].bypass;
+                // The channel index for this lookup is hdr.chindex, the same index used for the
+                // member headers below.
+                bypass = ManageGroup.arrFIRgroupData[hdr.GroupID].OutputFIRdata[hdr.chindex].bypass;
                 for (int i = 0; i < DSPdata.GroupAr[hdr.GroupID].MemberCount; i++)
                 {
                     // The member header keeps hdr.GroupID so that the client mirror can tell this
@@ -849,10 +849,21 @@ namespace SyvoRio.lib
                             set_phasevalue = 0;
                         }
                     }
-                    // Only the group's stored phase is updated here. No member send or link copy
-                    // happens in this branch, but a later PHASE_SEND(hdr) call sends this value to
-                    // the members.
+                    // The group's stored phase is updated, copied to linked channels and sent to
+                    // every member.
                     ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].pol = set_phasevalue;
+
+                    //リンク情報で同時設定する場合、同じグループ内にあるリンクチャンネルはすべて同値になるようにする
+                    for (int i = 0; i < ChannelLink.Length; i++)
+                    {
+                        ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[ChannelLink[i]].pol = set_phasevalue;
+                    }
+                    //グループメンバー同期
+                    for (int i = 0; i < ManageGroup.arrGroupDevice[hdr.GroupID].MemberCount; i++)
+                    {
+                        int DeviceID = DSPdata.SearchIDFromMAC(ManageGroup.arrGroupDevice[hdr.GroupID].MemberData[i].MACstring);
+                        PHASE_SEND(new kStruct.tag_module_header(DeviceID, hdr.chindex, hdr.GroupID, hdr.IOside), (short)set_phasevalue, "");
+                    }
 
                 }
                 else
