@@ -123,9 +123,9 @@ namespace SyvoRio.lib
 					for (int i = 0; i < ManageGroup.arrGroupDevice[hdr.GroupID].MemberCount; i++)
 					{
 						int id = DSPdata.SearchIDFromMAC(ManageGroup.arrGroupDevice[hdr.GroupID].MemberData[i].MACstring);
-						// One member whose MAC does not resolve ends the whole method, so members
-						// after it in MemberData never receive the name.
-						if (id < 0) return;
+						// A member whose MAC does not resolve is skipped, so the members after it
+						// in MemberData still receive the name.
+						if (id < 0) continue;
 
 						CHANNEL_STRIP(id, IOside.INPUT, hdr.chindex, pName, true);
 					}
@@ -151,9 +151,9 @@ namespace SyvoRio.lib
 					for (int i = 0; i < ManageGroup.arrGroupDevice[hdr.GroupID].MemberCount; i++)
 					{
 						int id = DSPdata.SearchIDFromMAC(ManageGroup.arrGroupDevice[hdr.GroupID].MemberData[i].MACstring);
-						// Same early return as on the input side: an unresolved member stops the
-						// remaining members from being updated.
-						if (id < 0) return;
+						// Same as on the input side: an unresolved member is skipped and the
+						// remaining members are still updated.
+						if (id < 0) continue;
 
 						CHANNEL_STRIP(id, IOside.OUTPUT, hdr.chindex, pName, true);
 					}
@@ -170,14 +170,13 @@ namespace SyvoRio.lib
 		}
 
 		/// <summary>
-		/// The side code is written at the slot whose index equals the side's own numeric value.
-		/// Slots 1 (channel) and 2 (write flag) are then set unconditionally, so they win if that
-		/// index is 1 or 2.
+		/// The side code is written at slot 0.
+		/// Slots 1 (channel) and 2 (write flag) are then set unconditionally.
 		/// </summary>
 		static void CHANNEL_STRIP(int DevID, IOside kWay, int chindex, char[] sName, bool WriteData)
 		{
 			short[] values = new short[4];
-			values[(int)kWay] = (short)((byte)kWay);
+			values[0] = (short)((byte)kWay);
 			values[1] = (short)chindex;
 			if (WriteData) values[2] = 1;
 			else values[2] = 0;
