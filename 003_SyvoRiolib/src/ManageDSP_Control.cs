@@ -427,7 +427,7 @@ namespace SyvoRio.lib
             }
             else
             {
-                // For a single unit, only the crossover model toggles the stored matrix and sends
+                // For a single unit, the crossover and rack models toggle the stored matrix and send
                 // the change to the unit.
                 if (DSPdata.arrDevice[hdr.DeviceID].ModelData.DeviceTYPE == Device_TYPE.DSP_XOVER)
                 {
@@ -442,9 +442,14 @@ namespace SyvoRio.lib
                 }
                 else if (DSPdata.arrDevice[hdr.DeviceID].ModelData.DeviceTYPE == Device_TYPE.DSPICO_RACK)
                 {
-                    // For a single rack unit, the index is taken at sixteen slots per input, but
-                    // no toggle and no send follow it.
-                    mtxIndex = MatrixIN * 16 + hdr.chindex;
+                    // For a single rack unit, the row width is the unit's output count, the layout
+                    // GetOutputMatrix and the input-load reply use.
+                    mtxIndex = MatrixIN * DSPdata.arrDevice[hdr.DeviceID].ModelData.Output_DSP + hdr.chindex;
+                    if (DSPdata.arrDevice[hdr.DeviceID].Matrix[mtxIndex] == 1)
+                        DSPdata.arrDevice[hdr.DeviceID].Matrix[mtxIndex] = 0;
+                    else
+                        DSPdata.arrDevice[hdr.DeviceID].Matrix[mtxIndex] = 1;
+                    OUTPUT_MATRIX(DSPdata.arrDevice[hdr.DeviceID].devIPstring, hdr.chindex, MatrixIN, mtxIndex, DSPdata.arrDevice[hdr.DeviceID].Matrix[mtxIndex], hdr);
                 }
             }
         }
