@@ -148,10 +148,13 @@ namespace SyvoRio.lib {
                         FWonline[i].UpdateState = FirmwareStatus.UP_TO_DATE;
                     }
                 }
-                // The stored version is advanced even when some downloads ended in ERROR, so a
-                // later check with no version change and equal list counts will not retry them.
-                LocalFirmwareVer = OnlineFirmwareVer;
-                ConfigService.SetValue(ConfigKey.FWVersion, LocalFirmwareVer);
+                // The stored version is advanced only when no download ended in ERROR, so a
+                // later check still sees a version change and retries the failed ones.
+                if (!FWonline.Any(f => f.UpdateState == FirmwareStatus.ERROR))
+                {
+                    LocalFirmwareVer = OnlineFirmwareVer;
+                    ConfigService.SetValue(ConfigKey.FWVersion, LocalFirmwareVer);
+                }
             }
         }
 
