@@ -137,7 +137,7 @@ namespace SyvoRio.lib
             kStruct.Device_Model gModel = DSPdata.GETmodelData(ModelID);
             // Clears the slot first so no fields are left over from a previous group at this
             // index.
-            ManageGroup.arrGroupDevice[groupID] = default;
+            ManageGroup.arrGroupDevice[groupID] = new tag_Group(1);
             ManageGroup.arrGroupDevice[groupID].Parameter = new DataStruct.tag_parameters(0);
             ManageGroup.arrGroupDevice[groupID].ID = groupID;
             ManageGroup.arrGroupDevice[groupID].Name = GroupName;
@@ -751,7 +751,7 @@ namespace SyvoRio.lib
             hdrGRP.RMSlimiter = devModel.Output_limit_rms;
             hdrGRP.Peaklimiter = devModel.Output_limit_peak;
             // FIR length is stored as a code: 512 taps gives 1 and 1024 gives 2. Any other length
-            // leaves 0, and NewTypeGroupData then treats that FIR block as absent.
+            // leaves 0, and NewTypeGroupData then skips that FIR block without importing it.
             if (devModel.Input_FIR == 512)
             {
                 hdrGRP.inputFIR = 1;
@@ -986,8 +986,8 @@ namespace SyvoRio.lib
                 tag_module_header hdr = new tag_module_header(0, 0, n);
                 byte[] tempRet2 = getGroupData(hdr);
                 // DeviceID carries the groupCount value and chindex carries this record's byte
-                // length. NewTypeGroupData reads its record count from the DeviceID of the first
-                // header.
+                // length. NewTypeGroupData takes its record count as one less than the DeviceID of
+                // the first header, since slot 0 is not packed.
                 hdr.DeviceID = groupCount;
                 hdr.chindex = tempRet2.Length;
                 hdr.IOside = IOside.OUTPUT;
@@ -1218,9 +1218,9 @@ namespace SyvoRio.lib
             DSPdata.GroupAr[0]= new GroupDevice();
             for (int n = 1; n < ManageGroup.groupCount; n++)
             {
-                DSPdata.GroupAr[n] = new GroupDevice(n, (int)ManageGroup.arrGroupDevice[n].ModelData.ID);
                 // File group k lands in slot k + 1, because slot 0 is reserved.
                 ManageGroup.arrGroupDevice[n] = GroupData[n - 1];
+                DSPdata.GroupAr[n] = new GroupDevice(n, (int)ManageGroup.arrGroupDevice[n].ModelData.ID);
                 // Copy GroupFIR data
                 if (ManageGroup.arrGroupDevice[n].ModelData.Output_FIR > 0)
                 {
@@ -1257,10 +1257,10 @@ namespace SyvoRio.lib
             // The first record's module header is read here only to get the count. The loop below
             // starts again at offset 0 and reads the same header as its first record.
             kStruct.tag_module_header hdr = (kStruct.tag_module_header)TConvert.BytesToStuct(bufData, 0, typeof(kStruct.tag_module_header));
-            // The outer module header carries the record count in DeviceID, as written by
-            // GroupDataPack.
-            int cunt = (int)hdr.DeviceID;
-            bool NG = false;
+            // The outer module header carries groupCount in DeviceID, as written by
+            // GroupDataPack. Slot 0 is not packed, so the record count is one less.
+            int cunt = (int)hdr.DeviceID - 1;
+            bool NG = true;
             int tag_geqSize = Marshal.SizeOf(typeof(DataStruct.tag_geq));
             int tag_dynamicSize = Marshal.SizeOf(typeof(DataStruct.tag_dynamic_exp));
             int tag_firSize = Marshal.SizeOf(typeof(kStruct.tag_NEW_fir));
@@ -1310,20 +1310,20 @@ namespace SyvoRio.lib
                     return false;
                 }
                 // Bytes this record must still hold, counted from the start of its group header.
-                // Each optional block counts only when its flag in the header is non-zero,
-                // matching what the loop below reads. The member table always counts as 255
-                // entries. Example: 2 inputs, 4 outputs, output FIR on, nothing else optional:
-                // header + 255 members + 2 input structs + 4 output structs + 4 FIR blocks.
+                // Each GEQ, dynamics and FIR block counts per channel whether or not its flag is
+                // set, because getGroupData always writes it. The member table always counts as 255
+                // entries. Example: 2 inputs, 4 outputs: header + 255 members + 2 input structs +
+                // 4 output structs + 6 GEQ + 10 dynamics + 6 FIR blocks, plus the ports.
                 long sectionSize = (long)hdrGRP.tagFhdrSize + (long)tag_memberSize * 255
                     + (long)hdrGRP.inputNUM * hdrGRP.tag_inputSize
                     + (long)hdrGRP.outputNUM * hdrGRP.tag_outputSize
-                    + (hdrGRP.inputGEQ > 0 ? (long)hdrGRP.inputNUM * tag_geqSize : 0)
-                    + (hdrGRP.outputGEQ > 0 ? (long)hdrGRP.outputNUM * tag_geqSize : 0)
-                    + (hdrGRP.InputDynamic > 0 ? (long)hdrGRP.inputNUM * tag_dynamicSize : 0)
-                    + (hdrGRP.RMSlimiter > 0 ? (long)hdrGRP.outputNUM * tag_dynamicSize : 0)
-                    + (hdrGRP.Peaklimiter > 0 ? (long)hdrGRP.outputNUM * tag_dynamicSize : 0)
-                    + (hdrGRP.inputFIR > 0 ? (long)hdrGRP.inputNUM * tag_firSize : 0)
-                    + (hdrGRP.outputFIR > 0 ? (long)hdrGRP.outputNUM * tag_firSize : 0)
+                    + (long)hdrGRP.inputNUM * tag_geqSize
+                    + (long)hdrGRP.outputNUM * tag_geqSize
+                    + (long)hdrGRP.inputNUM * tag_dynamicSize
+                    + (long)hdrGRP.outputNUM * tag_dynamicSize
+                    + (long)hdrGRP.outputNUM * tag_dynamicSize
+                    + (long)hdrGRP.inputNUM * tag_firSize
+                    + (long)hdrGRP.outputNUM * tag_firSize
                     + ((long)hdrGRP.inputPortAnalog + hdrGRP.inputPortDante
                         + hdrGRP.outputPortAnalog + hdrGRP.outputPortDante) * tag_PortSize;
                 if (!HasBytes(bufData, bufPTR, sectionSize))
@@ -1368,6 +1368,10 @@ namespace SyvoRio.lib
                         bufPTR += tag_geqSize;
                     }
                 }
+                else
+                {
+                    bufPTR += hdrGRP.inputNUM * tag_geqSize;
+                }
 
                 if (hdrGRP.outputGEQ > 0)
                 {
@@ -1377,6 +1381,10 @@ namespace SyvoRio.lib
                         dataOutputGEQ[ch] = (DataStruct.tag_geq)TConvert.BytesToStuct(bufData, bufPTR, typeof(DataStruct.tag_geq));
                         bufPTR += tag_geqSize;
                     }
+                }
+                else
+                {
+                    bufPTR += hdrGRP.outputNUM * tag_geqSize;
                 }
 
                 if (hdrGRP.InputDynamic > 0)
@@ -1388,6 +1396,10 @@ namespace SyvoRio.lib
                         bufPTR += tag_dynamicSize;
                     }
                 }
+                else
+                {
+                    bufPTR += hdrGRP.inputNUM * tag_dynamicSize;
+                }
 
                 if (hdrGRP.RMSlimiter > 0)
                 {
@@ -1397,6 +1409,10 @@ namespace SyvoRio.lib
                         dataOutputDynamic_rms[ch] = (DataStruct.tag_dynamic_exp)TConvert.BytesToStuct(bufData, bufPTR, typeof(DataStruct.tag_dynamic_exp));
                         bufPTR += tag_dynamicSize;
                     }
+                }
+                else
+                {
+                    bufPTR += hdrGRP.outputNUM * tag_dynamicSize;
                 }
 
                 if (hdrGRP.Peaklimiter > 0)
@@ -1408,6 +1424,10 @@ namespace SyvoRio.lib
                         bufPTR += tag_dynamicSize;
                     }
                 }
+                else
+                {
+                    bufPTR += hdrGRP.outputNUM * tag_dynamicSize;
+                }
 
                 if (hdrGRP.inputFIR > 0)
                 {
@@ -1418,6 +1438,10 @@ namespace SyvoRio.lib
                         bufPTR += tag_firSize;
                     }
                 }
+                else
+                {
+                    bufPTR += hdrGRP.inputNUM * tag_firSize;
+                }
 
                 if (hdrGRP.outputFIR > 0)
                 {
@@ -1427,6 +1451,10 @@ namespace SyvoRio.lib
                         dataOutputFir[ch] = (kStruct.tag_NEW_fir)TConvert.BytesToStuct(bufData, bufPTR, typeof(kStruct.tag_NEW_fir));
                         bufPTR += tag_firSize;
                     }
+                }
+                else
+                {
+                    bufPTR += hdrGRP.outputNUM * tag_firSize;
                 }
 
 
