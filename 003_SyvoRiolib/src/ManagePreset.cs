@@ -159,6 +159,7 @@ namespace SyvoRio.lib
             deviceCount = Math.Max(0, Math.Min(deviceCount, getData.Length - 3));
             string[] delimiterChar = { "((" };
             Int32 itemCount = 0;
+            tag_Device_Preset_Data[] prevPreset = DevicePreset;
             try
             {
                 SPKmodelVer = getData[2];         //작성자 가 기록한 버전(기본값)
@@ -191,12 +192,15 @@ namespace SyvoRio.lib
                     DevicePreset[itemCount].cPreset_data = Convert.FromBase64String(getData1[9]);
                     DevicePreset[itemCount].Writer_ver = double.Parse(getData1[10]);
                     // Only advanced after a full parse, so skipped entries leave trailing default
-                    // slots in the array.
+                    // slots, which are trimmed after the loop.
                     itemCount++;
                 }
+                Array.Resize(ref DevicePreset, itemCount);
             }
             catch (Exception ex)
             {
+                DevicePreset = prevPreset;
+                return;
             }
             //Preset 파일로 저장 하기를 시도한다. 
             SaveDSPpresetFile();
