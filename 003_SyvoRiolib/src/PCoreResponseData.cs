@@ -102,14 +102,14 @@ namespace SyvoRio.lib
             {
                 if (size == 2) return BitConverter.ToUInt16(data, 0);
                 if (size == 4) return BitConverter.ToUInt32(data, 0);
-                if (size == 8) return BitConverter.ToDouble(data, 0);
+                if (size == 8) return BitConverter.ToUInt64(data, 0);
                 return 0;
             }
             if(typ == PowerCoreDataType.SIGNED)
             {
                 if (size == 2) return BitConverter.ToInt16(data, 0);
                 if (size == 4) return BitConverter.ToInt32(data, 0);
-                if (size == 8) return BitConverter.ToDouble(data, 0);
+                if (size == 8) return BitConverter.ToInt64(data, 0);
                 return 0;
             }
             return 0;
