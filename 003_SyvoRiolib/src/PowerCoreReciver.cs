@@ -38,7 +38,7 @@ namespace SyvoRio.lib
                 {
                     arrPowerCore[devID].dev_Mode = kStruct.DEV_MODE.CONNECTED;
                 }
-                arrPowerCore[devID].dev_Mode = kStruct.DEV_MODE.CONNECTED;
+                if (preset_no != 190) arrPowerCore[devID].dev_Mode = kStruct.DEV_MODE.CONNECTED;
                 arrPowerCore[devID].AliveCount = 1;
                 return;
             }
@@ -113,7 +113,7 @@ namespace SyvoRio.lib
                     arrPowerCore[n].DeviceDetail = recive_Dev;
                     arrPowerCore[n].devName = trimChartoString(recive_Dev.deviceName);
                     arrPowerCore[n].DeviceIP = IPdev;
-                    arrPowerCore[n].PcoreModelID = 1;
+                    arrPowerCore[n].PcoreModelID = recive_Dev.SubModel;
                     PowerCore.ConnectPowerCore(n);
                     return -1;
                 }
