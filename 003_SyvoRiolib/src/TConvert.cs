@@ -765,7 +765,7 @@ public class TConvert
         else if (dType == DelayType.Delay_Meter)
             return (Single)(((TypeValue) / ConfigService.GetDouble(ConfigKey.SoundSpeed)) * 1000);
         else //(dType == DelayType.Delay_Feat)
-            return (Single)(((double)(TypeValue) / 1125) * 1000);
+            return (Single)(((double)(TypeValue) / (ConfigService.GetDouble(ConfigKey.SoundSpeed) * 3.281)) * 1000);
     }
     public static double tempConvert()
     {
