@@ -302,7 +302,10 @@ namespace SyvoRio.lib.ViewModels
                 if (DelayBypass_val != temp)
                 {
                     DelayBypass_val = temp;
-                    ManageDSP.OUTPUT_DELAY_BYPASS(modData, temp);
+                    if (modData.IOside == IOside.INPUT)
+                        ManageDSP.INPUT_DELAY_BYPASS(modData, temp);
+                    else
+                        ManageDSP.OUTPUT_DELAY_BYPASS(modData, temp);
                 }
             }
         }
@@ -333,7 +336,7 @@ namespace SyvoRio.lib.ViewModels
             ushort temp;
 
             // Converted to hundredths with truncation: 12.345 ms becomes 1234.
-            temp = (ushort)(delayMS * 100);
+            temp = (ushort)(System.Math.Min(delayMS, MaxDelay) * 100);
             // The cap is compared in hundredths; a MaxDelay of 100 ms allows 10000.
             if (temp > (MaxDelay * 100))
                 temp = (ushort)(MaxDelay * 100);
