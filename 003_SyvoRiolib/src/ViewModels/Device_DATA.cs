@@ -313,7 +313,7 @@ namespace SyvoRio.lib.ViewModels
             // Slot 0 holds the current preset name, whose first two characters are its one-based
             // number. For example "05Live" gives CurrentPresetNum 4. A shorter name, or a
             // non-numeric prefix, leaves it unchanged.
-            string strPresetName = DSPdata.arrDetail[DSPdata.MainModData.DeviceID].Preset_name[0].Name_String;
+            string strPresetName = DSPdata.arrDetail[modData.DeviceID].Preset_name[0].Name_String;
             if (strPresetName == null || strPresetName.Length < 2)
                 return;
             int n;
