@@ -65,6 +65,7 @@ namespace SyvoRio.lib.ViewModels
 					//add insert peq
 					else if (modData.IOside == kStruct.IOside.INSERT_PORT_INPUT) return ManageGroup.arrGroupDevice[modData.GroupID].PortInputPEQ[modData.chindex];
 					else if (modData.IOside == kStruct.IOside.INSERT_PORT_OUTPUT) return ManageGroup.arrGroupDevice[modData.GroupID].PortOutputPEQ[modData.chindex];
+					else if (modData.IOside == kStruct.IOside.EQ_TONE) return ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH;
 					else
 					{
 						return ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQ;
@@ -315,6 +316,10 @@ namespace SyvoRio.lib.ViewModels
 					else if (modData.IOside == kStruct.IOside.INSERT_PORT_OUTPUT)
 					{
 						return (kStruct.tag_eq.Mbp_attr_tag)ManageGroup.arrGroupDevice[modData.GroupID].PortOutputPEQ[modData.chindex].bypass;
+					}
+					else if (modData.IOside == kStruct.IOside.EQ_TONE)
+					{
+						return (kStruct.tag_eq.Mbp_attr_tag)ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH.bypass;
 					}
 					else
 					{
