@@ -184,6 +184,8 @@ namespace SyvoRio.lib.ViewModels
                                     DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section].freq = value;
                                 else if (modData.IOside == IOside.EQH)
                                     DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH.eqSection[Section].freq = value;
+                                else if (modData.IOside == IOside.EQ_TONE)
+                                    DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section + DSPdata.arrDevice[modData.DeviceID].ModelData.Input_EQH].freq = value;
                                 else if (modData.IOside == IOside.INSERT_PORT_INPUT)
                                     DSPdata.arrDetail[modData.DeviceID].PortInputPEQ[chLink[i]].eqSection[Section].freq = value;
                                 else
@@ -268,6 +270,8 @@ namespace SyvoRio.lib.ViewModels
                                 DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section].gain = value;
                             else if (modData.IOside == IOside.EQH)
                                 DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH.eqSection[Section].gain = value;
+                            else if (modData.IOside == IOside.EQ_TONE)
+                                DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section + DSPdata.arrDevice[modData.DeviceID].ModelData.Input_EQH].gain = value;
                             else if (modData.IOside == IOside.INSERT_PORT_INPUT)
                                 DSPdata.arrDetail[modData.DeviceID].PortInputPEQ[chLink[i]].eqSection[Section].gain = value;
                             else
@@ -343,6 +347,8 @@ namespace SyvoRio.lib.ViewModels
                                 DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section].q = value;
                             else if (modData.IOside == IOside.EQH)
                                 DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH.eqSection[Section].q = value;
+                            else if (modData.IOside == IOside.EQ_TONE)
+                                DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section + DSPdata.arrDevice[modData.DeviceID].ModelData.Input_EQH].q = value;
                             else if (modData.IOside == IOside.INSERT_PORT_INPUT)
                                 DSPdata.arrDetail[modData.DeviceID].PortInputPEQ[chLink[i]].eqSection[Section].q = value;
                             else
@@ -418,6 +424,8 @@ namespace SyvoRio.lib.ViewModels
                                 DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section].type = value;
                             else if (modData.IOside == IOside.EQH)
                                 DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH.eqSection[Section].type = value;
+                            else if (modData.IOside == IOside.EQ_TONE)
+                                DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section + DSPdata.arrDevice[modData.DeviceID].ModelData.Input_EQH].type = value;
                             else if (modData.IOside == IOside.INSERT_PORT_INPUT)
                                 DSPdata.arrDetail[modData.DeviceID].PortInputPEQ[chLink[i]].eqSection[Section].type = value;
                             else
@@ -496,6 +504,8 @@ namespace SyvoRio.lib.ViewModels
                                 DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section].bypass = value;
                             else if (modData.IOside == IOside.EQH)
                                 DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH.eqSection[Section].bypass = value;
+                            else if (modData.IOside == IOside.EQ_TONE)
+                                DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.eqSection[Section + DSPdata.arrDevice[modData.DeviceID].ModelData.Input_EQH].bypass = value;
                             else if (modData.IOside == IOside.INSERT_PORT_INPUT)
                                 DSPdata.arrDetail[modData.DeviceID].PortInputPEQ[chLink[i]].eqSection[Section].bypass = value;
                             else
@@ -972,9 +982,9 @@ namespace SyvoRio.lib.ViewModels
             this.chLink = ManageDSP.GetChannelLink(modData);
             this.Section = section;
             TotalBand = DSPdata.GetEQband(hdr);
-            // TimeSpan.Milliseconds is only the millisecond component (0–999), not the total. A
-            // FloodTime of 1.5 s gives a 500 ms period.
-            TickTimmer = new Timer(new TimerCallback(tmrTick), null, 0, ConfigService.FloodTime.Milliseconds);
+            // TimeSpan.TotalMilliseconds is the whole duration. A FloodTime of 1.5 s gives a
+            // 1500 ms period.
+            TickTimmer = new Timer(new TimerCallback(tmrTick), null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
             // This must be set before CheckBypass. Otherwise the bypass getter returns 0, and
             // every band would be forced and sent no matter what it actually holds.
             NewSession = true;
@@ -1149,7 +1159,7 @@ namespace SyvoRio.lib.ViewModels
             if ((tmrCount == 0) & tnext)
             {
                 tmrCount++;
-                TickTimmer = new Timer(new TimerCallback(tmrTick), null, 0, ConfigService.FloodTime.Milliseconds);
+                TickTimmer = new Timer(new TimerCallback(tmrTick), null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
             }
 
 
@@ -1168,6 +1178,7 @@ namespace SyvoRio.lib.ViewModels
                 if (!SendingFreq)
                 {
                     SendingFreq = true;
+                    FreqCount = 0;
                     // Frequency is sent only when the index differs from the last one sent.
                     // Repeated ticks for the same index therefore produce no traffic.
                     if (tmpSendFreq != freq)
@@ -1179,8 +1190,7 @@ namespace SyvoRio.lib.ViewModels
 
                     SendingFreq = false;
                     // All queued frequency changes go out as one send of the current value,
-                    // because the counter is cleared after the send.
-                    FreqCount = 0;
+                    // because the counter is cleared before the send.
                 }
 
             }
@@ -1189,10 +1199,10 @@ namespace SyvoRio.lib.ViewModels
                 if (!SendingGain)
                 {
                     SendingGain = true;
+                    GainCount = 0;
 
                     ManageDSP.SEND_EQ(modData, Section, kStruct.EQ_CMD.GAIN);
                     SendingGain = false;
-                    GainCount = 0;
                 }
 
             }
@@ -1201,9 +1211,9 @@ namespace SyvoRio.lib.ViewModels
                 if (!SendingQ)
                 {
                     SendingQ = true;
+                    Qcount = 0;
                     ManageDSP.SEND_EQ(modData, Section, kStruct.EQ_CMD.Q);
                     SendingQ = false;
-                    Qcount = 0;
                 }
             }
             else
