@@ -15,13 +15,31 @@ namespace SyvoRio.lib.ViewModels
 		{
 			get
 			{
-				// A GroupID above zero reads group data, where only INPUT and other sides are told
-				// apart, so EQH or tone headers still get the plain output EQ.
+				// A GroupID above zero reads group data, picking the same sides as the device data below.
 				if (modData.GroupID > 0)
 				{
 					if (modData.IOside == IOside.INPUT)
 					{
 						return ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQ;
+					}
+					if (modData.IOside == IOside.EQH)
+					{
+						return ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQH;
+					}
+					if (modData.IOside == IOside.EQHin)
+					{
+						return ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH;
+					}
+					if (modData.IOside == IOside.EQ_TONE)
+					{
+						byte groupEqh = ManageGroup.arrGroupDevice[modData.GroupID].ModelData.Input_EQH;
+						tag_eq groupResult = new tag_eq();
+						groupResult.eqSection = new tag_eq.eq_attr[8];
+						for (int i = 0; i < 3; i++)
+						{
+							groupResult.eqSection[i] = ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH.eqSection[groupEqh + i];
+						}
+						return groupResult;
 					}
 					return ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQ;
 				}
