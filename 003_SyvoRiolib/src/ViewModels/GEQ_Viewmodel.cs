@@ -680,11 +680,11 @@ public class GEQ_Section_DATA : INotifyPropertyChanged
     {
         var step = true;
         if (cmd == EQ_CMD.FREQ)
-            FreqCount++;
+            System.Threading.Interlocked.Increment(ref FreqCount);
         else if (cmd == EQ_CMD.GAIN)
-            GainCount++;
+            System.Threading.Interlocked.Increment(ref GainCount);
         else if (cmd == EQ_CMD.Q)
-            Qcount++;
+            System.Threading.Interlocked.Increment(ref Qcount);
         else if (cmd == EQ_CMD.TYPE)
         {
             ManageDSP.SEND_GEQ(modData, Section, EQ_CMD.TYPE);
@@ -696,10 +696,10 @@ public class GEQ_Section_DATA : INotifyPropertyChanged
         {
             tmrCount++;
 
-            // The due time of 0 fires the first tick at once. TimeSpan.Milliseconds is only the
-            // millisecond part of FloodTime, so a FloodTime of 1.2 s gives a 200 ms period.
+            // The due time of 0 fires the first tick at once. The period is the whole FloodTime
+            // in milliseconds.
             TickTimmer = new System.Threading.Timer(tmrTick,
-                null, 0, ConfigService.FloodTime.Milliseconds);
+                null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
         }
     }
 
@@ -721,9 +721,10 @@ public class GEQ_Section_DATA : INotifyPropertyChanged
             if (!SendingFreq)
             {
                 SendingFreq = true;
+                var sent = FreqCount;
                 ManageDSP.SEND_GEQ(modData, Section, EQ_CMD.FREQ);
                 SendingFreq = false;
-                FreqCount = 0;
+                System.Threading.Interlocked.Add(ref FreqCount, -sent);
             }
         }
         else if (GainCount > 0)
@@ -731,9 +732,10 @@ public class GEQ_Section_DATA : INotifyPropertyChanged
             if (!SendingGain)
             {
                 SendingGain = true;
+                var sent = GainCount;
                 ManageDSP.SEND_GEQ(modData, Section, EQ_CMD.GAIN);
                 SendingGain = false;
-                GainCount = 0;
+                System.Threading.Interlocked.Add(ref GainCount, -sent);
             }
         }
         else if (Qcount > 0)
@@ -741,9 +743,10 @@ public class GEQ_Section_DATA : INotifyPropertyChanged
             if (!SendingQ)
             {
                 SendingQ = true;
+                var sent = Qcount;
                 ManageDSP.SEND_GEQ(modData, Section, EQ_CMD.Q);
                 SendingQ = false;
-                Qcount = 0;
+                System.Threading.Interlocked.Add(ref Qcount, -sent);
             }
         }
         else
@@ -797,6 +800,6 @@ public class GEQ_Section_DATA : INotifyPropertyChanged
         EQbandData.Type_DSP = EQtype;
         // The timer starts as soon as a band is built, before any edit.
         TickTimmer = new System.Threading.Timer(tmrTick,
-            null, 0, ConfigService.FloodTime.Milliseconds);
+            null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
     }
 }
