@@ -277,10 +277,10 @@ namespace SyvoRio.lib.ViewModels
             NewSession = true;
             UpdateData();
 
-            // Milliseconds is only the millisecond component of FloodTime, not its total, so a
-            // FloodTime of 1.25 s gives a 250 ms interval. The timer is not started here; the
+            // The interval is the whole of FloodTime in milliseconds, so a FloodTime of 1.25 s
+            // gives a 1250 ms interval. The timer is not started here; the
             // first change starts it.
-            tmrSendData = new Timer(ConfigService.FloodTime.Milliseconds);
+            tmrSendData = new Timer(ConfigService.FloodTime.TotalMilliseconds);
             tmrSendData.Elapsed += tmr_Tick;
         }
         public Gain_DATA(kStruct.tag_module_header hdr, int[] chl, int modelID)
@@ -292,7 +292,7 @@ namespace SyvoRio.lib.ViewModels
             NewSession = true;
             UpdateData();
 
-            tmrSendData = new Timer(ConfigService.FloodTime.Milliseconds);
+            tmrSendData = new Timer(ConfigService.FloodTime.TotalMilliseconds);
             tmrSendData.Elapsed += tmr_Tick;
         }
         public Gain_DATA(kStruct.tag_module_header hdr, int[] chl, int modelID, IOside IO_Side)
@@ -307,7 +307,7 @@ namespace SyvoRio.lib.ViewModels
             NewSession = true;
             UpdateData();
 
-            tmrSendData = new Timer(ConfigService.FloodTime.Milliseconds);
+            tmrSendData = new Timer(ConfigService.FloodTime.TotalMilliseconds);
             tmrSendData.Elapsed += tmr_Tick;
         }
 
