@@ -362,7 +362,7 @@ namespace SyvoRio.lib.ViewModels
                     {
                         tone_eq.eqSection[i] = device.InputData[modData.chindex].EQH.eqSection[i + tone_start_sect];
                     }
-                    return (kStruct.kBYPASS)tone_eq.bypass;
+                    return (kStruct.kBYPASS)device.InputData[modData.chindex].EQH.bypass;
                 }
                 else
                 {
