@@ -940,8 +940,8 @@ public class Limiter_EXP_DATA
 
     /// <summary>
     /// User view of ratio: raw 250 reads as 2.5. Setting rounds to one decimal first, so 2.46
-    /// becomes 2.5 and stores 250. The cast to ushort truncates and gives no range check, so
-    /// negative or very large inputs must be kept out by callers.
+    /// becomes 2.5 and stores 250; the scaled value is rounded before the cast to ushort. There is
+    /// no range check, so negative or very large inputs must be kept out by callers.
     /// </summary>
     public double UserRatio
     {
@@ -949,7 +949,7 @@ public class Limiter_EXP_DATA
         set
         {
             var setValue = Math.Round(value, 1);
-            ratio = (ushort)(setValue * 100.0);
+            ratio = (ushort)Math.Round(setValue * 100.0);
         }
     }
 
@@ -1010,11 +1010,11 @@ public class Limiter_EXP_DATA
             if (!SendingThresh)
             {
                 SendingThresh = true;
-                ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.THRESHOLD, limType);
+                // The count is cleared before the send, so a change that arrives while the send is
+                // running stays queued for the next tick.
+                if (Interlocked.Exchange(ref ThreshCount, 0) > 0)
+                    ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.THRESHOLD, limType);
                 SendingThresh = false;
-                // The count is cleared after the send, so a change that arrives while the send is
-                // running is dropped rather than queued for the next tick.
-                ThreshCount = 0;
             }
         }
         else if (RatioCount > 0)
@@ -1022,9 +1022,9 @@ public class Limiter_EXP_DATA
             if (!SendingRatio)
             {
                 SendingRatio = true;
-                ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.RATIO, limType);
+                if (Interlocked.Exchange(ref RatioCount, 0) > 0)
+                    ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.RATIO, limType);
                 SendingRatio = false;
-                RatioCount = 0;
             }
         }
         else if (Attcount > 0)
@@ -1032,9 +1032,9 @@ public class Limiter_EXP_DATA
             if (!SendingAtt)
             {
                 SendingAtt = true;
-                ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.ATTACK, limType);
+                if (Interlocked.Exchange(ref Attcount, 0) > 0)
+                    ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.ATTACK, limType);
                 SendingAtt = false;
-                Attcount = 0;
             }
         }
         else if (HoldCount > 0)
@@ -1042,9 +1042,9 @@ public class Limiter_EXP_DATA
             if (!SendingHold)
             {
                 SendingHold = true;
-                ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.HOLD, limType);
+                if (Interlocked.Exchange(ref HoldCount, 0) > 0)
+                    ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.HOLD, limType);
                 SendingHold = false;
-                HoldCount = 0;
             }
         }
         else if (ReleaseCount > 0)
@@ -1052,9 +1052,9 @@ public class Limiter_EXP_DATA
             if (!SendingRelease)
             {
                 SendingRelease = true;
-                ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.RELEASE, limType);
+                if (Interlocked.Exchange(ref ReleaseCount, 0) > 0)
+                    ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.RELEASE, limType);
                 SendingRelease = false;
-                ReleaseCount = 0;
             }
         }
         else if (KneeCount > 0)
@@ -1062,9 +1062,9 @@ public class Limiter_EXP_DATA
             if (!SendingKnee)
             {
                 SendingKnee = true;
-                ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.KNEE, limType);
+                if (Interlocked.Exchange(ref KneeCount, 0) > 0)
+                    ManageDSP.LIMITER_SEND(modData, Limiter_Param_Type.KNEE, limType);
                 SendingKnee = false;
-                KneeCount = 0;
             }
         }
         else if (tmrCount > 30)
