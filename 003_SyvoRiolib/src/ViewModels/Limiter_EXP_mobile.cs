@@ -87,10 +87,13 @@ namespace SyvoRio.lib.ViewModels
                     var val = kBYPASS.BYPASS;
                     if (value) val = kBYPASS.UNBYPASS;
 
-                    // Only PeakData is written here. With no peak limiter the write has no effect,
-                    // and the getter still reflects RMSdata.
+                    // One write is enough: the Limiter_EXP_DATA bypass setter stores and sends
+                    // both the peak and the RMS block. RMSdata is used when there is no peak
+                    // limiter.
                     if (PeakData != null)
                         PeakData.bypass = val;
+                    else if (RMSdata != null)
+                        RMSdata.bypass = val;
                 }
             }
         }
@@ -595,6 +598,11 @@ namespace SyvoRio.lib.ViewModels
             OnPropertyChanged(nameof(rmsRelease));
             OnPropertyChanged(nameof(rmsRelease_str));
 
+            OnPropertyChanged(nameof(peakKnee));
+            OnPropertyChanged(nameof(peakKnee_str));
+
+            OnPropertyChanged(nameof(rmsKnee));
+            OnPropertyChanged(nameof(rmsKnee_str));
 
         }
 
@@ -641,6 +649,13 @@ namespace SyvoRio.lib.ViewModels
                     OnPropertyChanged(nameof(peakRelease_str));
                     OnPropertyChanged(nameof(rmsRelease));
                     OnPropertyChanged(nameof(rmsRelease_str));
+                }
+                else if (cmd == Limiter_CMD.KNEE)
+                {
+                    OnPropertyChanged(nameof(peakKnee));
+                    OnPropertyChanged(nameof(peakKnee_str));
+                    OnPropertyChanged(nameof(rmsKnee));
+                    OnPropertyChanged(nameof(rmsKnee_str));
                 }
           
 
