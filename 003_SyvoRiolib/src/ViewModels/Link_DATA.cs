@@ -101,13 +101,13 @@ namespace SyvoRio.lib.ViewModels
             }
         }
         /// <summary>
-        /// Builds the selectable link options; fewer than three channels leaves the list empty, so
-        /// a two-channel unit offers no link choice at all.
+        /// Builds the selectable link options; fewer than two channels leaves the list empty, so
+        /// a single-channel unit offers no link choice at all.
         /// </summary>
         void CreateLinkList()
         {
             LinkItem_val.Clear();
-            if (TotalChannel < 3) return;
+            if (TotalChannel < 2) return;
             LinkItem_val.Add(new LinkSel_cls() { LinkID=0, LinkName="NOT LINK"});
             // One link pairs two channels, so links are channel count / 2, capped at four: e.g. 6
             // channels give NOT LINK, LINK A, B, C.
