@@ -195,6 +195,8 @@ namespace SyvoRio.lib.ViewModels
                         return (kBYPASS)(ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH.bypass);
                     else if (modData.IOside == IOside.EQH)
                         return (kBYPASS)(ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQH.bypass);
+                    else if (modData.IOside == IOside.EQ_TONE)
+                        return (kBYPASS)(ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH.bypass);
                     else
                         return (kBYPASS)(ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQ.bypass);
                 }
@@ -221,7 +223,7 @@ namespace SyvoRio.lib.ViewModels
                     {
                         temp_HA.eqSection[i] = DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].EQH.eqSection[i + startpos];
                     }
-                    return (kBYPASS)(temp_HA.bypass);
+                    return (kBYPASS)(DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].EQH.bypass);
                 }
                 else
                     return (kBYPASS)(DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].EQ.bypass);
