@@ -534,7 +534,7 @@ namespace SyvoRio.lib.ViewModels
             {
                 if (value == kBYPASS.FLIP)      HPFbypass = (byte)(HPFbypass == 0 ? 1 : 0);
                 else if (value == kBYPASS.UNBYPASS) HPFbypass = 1;
-                else                                HPFbypass = 1;
+                else                                HPFbypass = 0;
                 // Unlike HPFtoggle, HP_BYPASS is sent on every set, whether or not the byte
                 // changed. FLIP turns 0 into 1 and any nonzero value into 0.
                 ManageDSP.OUTPUT_XOVER(modData, kStruct.EQ_CMD.HP_BYPASS);
@@ -548,7 +548,7 @@ namespace SyvoRio.lib.ViewModels
             {
                 if (value == kBYPASS.FLIP)      LPFbypass = (byte)(LPFbypass == 0 ? 1 : 0);
                 else if (value == kBYPASS.UNBYPASS) LPFbypass = 1;
-                else                                LPFbypass = 1;
+                else                                LPFbypass = 0;
                 // LP_BYPASS is sent on every set, changed or not.
                 ManageDSP.OUTPUT_XOVER(modData, kStruct.EQ_CMD.LP_BYPASS);
             }
