@@ -230,6 +230,8 @@ namespace SyvoRio.lib.ViewModels
                             DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.bypass = value;
                     }
                 }
+                // ButtonContext depends on this value whenever xovType selects the low-pass.
+                OnPropertyChanged("ButtonContext");
             }
         }
         public ushort LPFfreq
@@ -237,7 +239,6 @@ namespace SyvoRio.lib.ViewModels
             get
             {
                 GetXovData();
-                OnPropertyChanged("FreqContext");
                 return XoverData.lowpass.freq;
                  
             }
