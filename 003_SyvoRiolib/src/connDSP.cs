@@ -529,6 +529,7 @@ public class ConnDSP : DSPdata
                 }
                 DSPreciver.DeviceRES(devID, ipString, devMACstring, IPE, dev_MAC, msgType, MSGtyp, arrDevBuff[devBufSizeID].BufferData, preset_no, arrDevBuff[devBufSizeID].BufferDataSize);
                 arrDevBuff[devBufSizeID].BufferDataSize = 0;
+                if (MSGtyp == DataStruct.MsgType.MSG_FIR_DATA_RES) { firCueBusy = false; SendCueFIR(); }
             }
             else
             {
@@ -1186,6 +1187,7 @@ public class ConnDSP : DSPdata
             {
                 firCueBusy = true;
                 sendUDP(firIPcue[z], DataStruct.MsgType.MSG_FIR_DATA_SAVE_RES, firDataCue[z], firChannelCue[z], 0);
+                firIPcue[z] = "";
                 return;
             }
         }
