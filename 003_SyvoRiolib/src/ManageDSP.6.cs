@@ -486,7 +486,7 @@ public partial class ManageDSP : ConnDSP
                             EQ_SEND(MemberIP[i], hdr.IOside, k, Band, cmd, eqdata, hdr);
                             // A pause after each tone EQ send spaces the packets out by the
                             // configured flood time.
-                            Thread.Sleep(ConfigService.FloodTime.Milliseconds);
+                            Thread.Sleep(ConfigService.FloodTime);
                         }
                     }
                 }
@@ -507,7 +507,7 @@ public partial class ManageDSP : ConnDSP
                     for (int i = 0; i < z; i++)
                     {
                         EQ_SEND(DSPdata.arrDevice[hdr.DeviceID].devIPstring, hdr.IOside, i, Band, cmd, eqdata, hdr);
-                        Thread.Sleep(ConfigService.FloodTime.Milliseconds);
+                        Thread.Sleep(ConfigService.FloodTime);
                     }
                 }
                 break;

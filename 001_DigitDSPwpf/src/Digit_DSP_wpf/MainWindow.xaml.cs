@@ -3539,9 +3539,8 @@ namespace Digit_DSP_wpf
                 DnetEnable = false;
             OnPropertyChanged("DnetEnable");
 
-            // TimeSpan.Milliseconds is the 0–999 component, not the total, so a flood time of 1500
-            // ms would be shown as 500.
-            floodTime = kStruct.pgmConfig.FloodTime.Milliseconds.ToString();
+            // The whole flood time in milliseconds, as the box stores it (1500 ms shows as 1500).
+            floodTime = ((int)kStruct.pgmConfig.FloodTime.TotalMilliseconds).ToString();
             OnPropertyChanged("floodTime");
 
             vuRefreshRate = kStruct.pgmConfig.VUrate.ToString();

@@ -326,9 +326,9 @@ namespace SyvoRio.lib.ViewModels
             // cast drops anything finer than 0.01 ms.
             ScrollStep = (ushort)(kStruct.delayScrollmsStep * 100);
 
-            // Same interval rule as the gain model: only the millisecond component of FloodTime,
-            // and not started until the first change.
-            tmrSendData = new Timer(ConfigService.FloodTime.Milliseconds);
+            // Same interval rule as the gain model: the whole of FloodTime in milliseconds, and
+            // not started until the first change.
+            tmrSendData = new Timer(ConfigService.FloodTime.TotalMilliseconds);
             tmrSendData.Elapsed += tmr_Tick;
         }
         public void SetDelay(double delayMS)

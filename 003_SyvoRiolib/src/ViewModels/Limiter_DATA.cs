@@ -617,7 +617,7 @@ public class Limiter_DATA : INotifyPropertyChanged
         chLink = ManageDSP.GetChannelLink(modData);
         // The timer starts right away, so idle ticks are counted from construction, before any
         // edit.
-        TickTimmer = new(tmrTick, null, 0, ConfigService.FloodTime.Milliseconds);
+        TickTimmer = new(tmrTick, null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
         NewSession = true;
         // The BLUE_ART check reads the device array even for group headers. The two flags only
         // matter for single-device outputs in PeakLimitType.
@@ -660,7 +660,7 @@ public class Limiter_DATA : INotifyPropertyChanged
         if (tmrCount == 0)
         {
             tmrCount++;
-            TickTimmer = new(tmrTick, null, 0, ConfigService.FloodTime.Milliseconds);
+            TickTimmer = new(tmrTick, null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
         }
     }
     /// <summary>

@@ -535,7 +535,7 @@ namespace SyvoRio.lib.ViewModels
             if ((tmrCount == 0) & (cfgEnable == true))
             {
                 tmrCount++;
-                TickTimmer = new Timer(tmrTick, null, 0, ConfigService.FloodTime.Milliseconds);
+                TickTimmer = new Timer(tmrTick, null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
             }
         }
         private void SendGain()
@@ -546,7 +546,7 @@ namespace SyvoRio.lib.ViewModels
             if ((tmrCount == 0) & (cfgEnable == true))
             {
                 tmrCount++;
-                TickTimmer = new Timer(tmrTick, null, 0, ConfigService.FloodTime.Milliseconds);
+                TickTimmer = new Timer(tmrTick, null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
             }
         }
 
@@ -625,7 +625,7 @@ namespace SyvoRio.lib.ViewModels
 
             // A timer starts here with tmrCount still 0, so the first change can start a second
             // timer while this one keeps running in tmrTick until it has been idle past 50 ticks.
-            TickTimmer = new Timer(tmrTick, null, 0, ConfigService.FloodTime.Milliseconds);
+            TickTimmer = new Timer(tmrTick, null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
         }
     }
 }

@@ -484,7 +484,7 @@ namespace SyvoRio.lib.ViewModels
             chLink = ManageDSP.GetChannelLink(modData);
 
             //TickTimmer
-            TickTimmer = new System.Threading.Timer(new System.Threading.TimerCallback(tmrTick), null, 0, ConfigService.FloodTime.Milliseconds);
+            TickTimmer = new System.Threading.Timer(new System.Threading.TimerCallback(tmrTick), null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
 
         }
 
@@ -522,7 +522,7 @@ namespace SyvoRio.lib.ViewModels
                 if (tmrCount == 0)
                 {
                     tmrCount++;
-                    TickTimmer = new System.Threading.Timer(new System.Threading.TimerCallback(tmrTick), null, 0, ConfigService.FloodTime.Milliseconds);
+                    TickTimmer = new System.Threading.Timer(new System.Threading.TimerCallback(tmrTick), null, 0, (int)ConfigService.FloodTime.TotalMilliseconds);
                 }
             }
             else
