@@ -42,6 +42,7 @@ namespace DSP.Controls.DSPmodule
         public double tmpDelay;
         public static int DeviceID = 0;
         private bool DelayStatus;
+        private string dispDelay = "";
         public string FormattedValue
         {
             get { return (string)GetValue(FormattedValueProperty); }
@@ -78,6 +79,7 @@ namespace DSP.Controls.DSPmodule
             }
             // This only rewrites the text. It raises no event.
             txtDelay.Text = stmp;
+            dispDelay = stmp;
         }
         [Category("DelayControl")]
         public double Delay
@@ -161,8 +163,8 @@ namespace DSP.Controls.DSPmodule
             e.Handled = true;
             if (double.TryParse(txtDelay.Text, out double tmpval))
             {
-                // The typed number is multiplied by 100 into the stored hundredths scale.
-                Delay = (double)tmpval * 100;
+                // The typed number is read in the shown unit and scaled into stored hundredths.
+                Delay = TextToDelay(tmpval);
             }
             else
             {
@@ -185,16 +187,32 @@ namespace DSP.Controls.DSPmodule
 
         private void txtDelay_LostFocus(object sender, RoutedEventArgs e)
         {
-            // This also runs after an Enter commit. Re-parsing the reformatted text gives the same
-            // value, so no second event fires.
+            // This also runs after an Enter commit. Unchanged text keeps the stored value, so no
+            // second event fires.
             if (double.TryParse(txtDelay.Text, out double tmpval))
             {
-                Delay = (double)tmpval * 100;
+                Delay = TextToDelay(tmpval);
             }
             else
             {
                 Delay = tmpDelay;
             }
+        }
+
+        private double TextToDelay(double tmpval)
+        {
+            if (txtDelay.Text == dispDelay)
+            {
+                return Delay;
+            }
+            switch (SelectType)
+            {
+                case DelayType.m:
+                    return tmpval / 0.2108f * 100;
+                case DelayType.f:
+                    return tmpval / 0.691592660f * 100;
+            }
+            return tmpval * 100;
         }
 
         private void RadMS_Click(object sender, RoutedEventArgs e)
