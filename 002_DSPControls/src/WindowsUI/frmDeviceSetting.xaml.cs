@@ -963,8 +963,7 @@ namespace DSP.Controls.WindowsUI
             newIP += ip1.Text + ".";
             newIP += ip2.Text + ".";
             newIP += ip3.Text;
-            // IPAddress.Parse throws FormatException when the joined text does not parse, which
-            // stops the save before editDevice.
+            // CmdSave_Click has already checked that the joined text parses.
             byte[] ipbyte = IPAddress.Parse(newIP).GetAddressBytes();
             devTMP.DeviceDetail.ipaddr = ipbyte;
             devTMP.devIPstring = newIP;
@@ -1019,6 +1018,9 @@ namespace DSP.Controls.WindowsUI
             if (ip2.Text == "")
                 return;
             if (ip3.Text == "")
+                return;
+            // An address that does not parse also aborts the save before anything is sent.
+            if (!IPAddress.TryParse(ip0.Text + "." + ip1.Text + "." + ip2.Text + "." + ip3.Text, out IPAddress checkedIP))
                 return;
 
             // VBRICK4MD stores its sub model 1-based through SaveBlueArt, while other models store
