@@ -3584,7 +3584,8 @@ namespace Digit_DSP_wpf
                     txtFloodTime.Text = "20";
 
                 }
-                int tmpVal = int.Parse(txtFloodTime.Text);
+                if (!int.TryParse(txtFloodTime.Text, out int tmpVal))
+                    return;
                 kStruct.pgmConfig.FloodTime = new TimeSpan(0, 0, 0, 0, tmpVal);
                 mwBundle.SaveConfig();
             }
@@ -3610,7 +3611,8 @@ namespace Digit_DSP_wpf
                 txtFloodTime.Text = "20";
 
             }
-            int tmpVal = int.Parse(txtFloodTime.Text);
+            if (!int.TryParse(txtFloodTime.Text, out int tmpVal))
+                return;
             kStruct.pgmConfig.FloodTime = new TimeSpan(0, 0, 0, 0, tmpVal);
             mwBundle.SaveConfig();
         }
@@ -3624,7 +3626,8 @@ namespace Digit_DSP_wpf
                     txtVUrefreshRate.Text = "35";
 
                 }
-                int tmpVal = int.Parse(txtVUrefreshRate.Text);
+                if (!int.TryParse(txtVUrefreshRate.Text, out int tmpVal))
+                    return;
                 // The value is cast to byte, which keeps it in 0–255 ms: 300 wraps to 44.
                 kStruct.pgmConfig.VUrate = (byte)tmpVal;
                 mwBundle.SaveConfig();
@@ -3637,7 +3640,8 @@ namespace Digit_DSP_wpf
                 txtVUrefreshRate.Text = "35";
 
             }
-            int tmpVal = int.Parse(txtVUrefreshRate.Text);
+            if (!int.TryParse(txtVUrefreshRate.Text, out int tmpVal))
+                return;
             kStruct.pgmConfig.VUrate = (byte)tmpVal;
             mwBundle.SaveConfig();
         }
