@@ -515,7 +515,7 @@ namespace DSP.Controls.EQ
 
             if ((freqindex == -101) && (qindex != -100))
             {
-                if (knobBand[pkindex].SendQ(qindex))
+                if ((pkindex < BandNumber) && (knobBand[pkindex].SendQ(qindex)))
                 {
                     SendData(EQ_CMD.Q);
                 }
