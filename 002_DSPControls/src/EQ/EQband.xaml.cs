@@ -191,7 +191,7 @@ namespace DSP.Controls.EQ
             OnPropertyChanged("bMaxFreqTable");
 
             this.bBypass = Visibility.Collapsed;
-            this.OnPropertyChanged("tBypass");
+            this.OnPropertyChanged("bBypass");
 
             // The label counts from 1, while BandNumber and evnEQvalueChange count from 0.
             this.bLabel = "BAND " + (this.BandNumber+1).ToString();
