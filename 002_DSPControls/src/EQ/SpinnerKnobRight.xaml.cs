@@ -87,7 +87,11 @@ namespace DSP.Controls.EQ
         public string Dtxt
         {
             get { return txtNumber.ToString(); }
-            set { displayTXT((Convert.ToDouble(value))); }
+            set
+            {
+                curIndex = GetIndex(Convert.ToDouble(value));
+                displayTXT(Convert.ToDouble(value));
+            }
         }
 
         public SpinnerKnobRight()
