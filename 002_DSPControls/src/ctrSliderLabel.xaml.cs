@@ -92,13 +92,14 @@ namespace DSP.Controls
         #region Update Functions
 
         /// <summary>
-        /// Moves the slider to dbValue mapped from -80 to MaxGain. If the value equals the current
-        /// position no ValueChanged fires and upd stays true, so the next user move is swallowed.
+        /// Moves the slider to dbValue mapped from -80 to MaxGain. ValueChanged fires inside the
+        /// assignment, so upd is cleared right after it even when the position did not change.
         /// </summary>
         public void UpdateSLD()
         {
             upd = true;
             this.sli.Value = TConvert.db2Value(this.dbValue,this.sli.Minimum,this.sli.Maximum, -80, MaxGain); //report in log function
+            upd = false;
         }
 
         /// <summary>
