@@ -308,7 +308,17 @@ namespace DSP.Controls
                                                              "LimitSegNum",
                                                              typeof(int),
                                                              typeof(ctrLevelMeter),
-                                                             new PropertyMetadata(DefaultLimitSegNum));
+                                                             new PropertyMetadata(DefaultLimitSegNum, SegNumChange));
+
+        private static void SegNumChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
+        {
+            ctrLevelMeter LevelMeter = obj as ctrLevelMeter;
+
+            if (LevelMeter != null)
+            {
+                LevelMeter.drawVU();
+            }
+        }
         #endregion
 
         #region　Clip以上のセグメント数
@@ -329,7 +339,7 @@ namespace DSP.Controls
                                                              "ClipSegNum",
                                                              typeof(int),
                                                              typeof(ctrLevelMeter),
-                                                             new PropertyMetadata(DefaultClipSegNum));
+                                                             new PropertyMetadata(DefaultClipSegNum, SegNumChange));
         #endregion
 
         #region VUのレベル
@@ -602,8 +612,8 @@ namespace DSP.Controls
 
             // The top ClipSegNum blocks use the clip colour and the LimitSegNum blocks below them
             // use the limit colour. With 12 blocks, clip 2 and limit 3: blocks 10–11 are clip and
-            // blocks 7–9 are limit. These positions are worked out only here, so a later change to
-            // ClipSegNum or LimitSegNum has no effect until the next rebuild.
+            // blocks 7–9 are limit. A change to ClipSegNum or LimitSegNum rebuilds through
+            // SegNumChange, so these positions follow it.
             ClipBlockPos = BlockNumber - ClipSegNum;
             LimitBlockPos = ClipBlockPos - LimitSegNum;
 
