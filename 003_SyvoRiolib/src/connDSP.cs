@@ -291,7 +291,13 @@ public class ConnDSP : DSPdata
         if (kStruct.ClosedStart) return;
         UdpClient recvUdp = (UdpClient)Result.AsyncState;
         IPEndPoint IPE = new IPEndPoint(IPAddress.Any, DSPport);
-        ReciveDSPdata(recvUdp.EndReceive(Result, ref IPE), IPE.Address);
+        try
+        {
+            ReciveDSPdata(recvUdp.EndReceive(Result, ref IPE), IPE.Address);
+        }
+        catch (SocketException)
+        {
+        }
 
         // Checked again after handling, since handling can take long and closing may have started
         // meanwhile.
