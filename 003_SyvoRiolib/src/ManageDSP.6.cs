@@ -908,7 +908,7 @@ public partial class ManageDSP : ConnDSP
         int[] LinkCH = GetChannelLink(hdr);
         if (hdr.GroupID > 0)
         {
-            var byPASS = ManageGroup.arrFIRgroupData[hdr.GroupID].OutputFIRdata[DSPdata.MainModData.chindex].bypass;
+            var byPASS = ManageGroup.arrFIRgroupData[hdr.GroupID].OutputFIRdata[hdr.chindex].bypass;
             // FLIP turns BYPASS into UNBYPASS and anything else into BYPASS; any other value sends
             // the stored state unchanged.
             if (bypass == kBYPASS.FLIP)
