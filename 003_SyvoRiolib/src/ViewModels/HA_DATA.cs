@@ -330,6 +330,10 @@ namespace SyvoRio.lib.ViewModels
                     {
                         return (kStruct.kBYPASS)ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQH.bypass;
                     }
+                    else if (modData.IOside == IOside.EQ_TONE)
+                    {
+                        return (kStruct.kBYPASS)ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH.bypass;
+                    }
                     else
                     {
                         return (kStruct.kBYPASS)ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQ.bypass;
