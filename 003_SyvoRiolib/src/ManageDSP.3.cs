@@ -310,66 +310,11 @@ namespace SyvoRio.lib {
             catch (Exception) { throw; }
         }
         /// <summary>
-        /// Same sequence as ImportDeviceInputDataAsync. Callers cannot await it, so its completion
-        /// is not observed.
+        /// Same sequence as ImportDeviceInputDataAsync, run to its end before this returns, so
+        /// the caller's next sends do not interleave with it.
         /// </summary>
-        public static async void ImportDeviceInputData(kStruct.tag_module_header hdr, DataStruct.tag_new_input tmpData) {
-            kStruct.Device_Model tmpModel = DSPdata.GETmodelData(hdr);
-            int[] chLink = GetChannelLink(hdr);
-            int LinkNum = chLink.Length;
-            int delay = 0;
-            if (DSPdata.arrDevice[hdr.DeviceID].ModelData.SceneLoadType == kStruct.SceneLoad_TYPE.ChannelData) {
-                TAG_NEW_INPUT_SEND(hdr, tmpData);
-                kStruct.ProcBar.INCtab();
-            }
-            if (tmpModel.Input_Delay > 0) {
-                INPUT_DELAY(hdr, tmpData.Delay.ms);
-                delay += await ResWaitLoopAsync(hdr);
-
-                INPUT_DELAY_BYPASS(hdr, tmpData.Delay.bypass);
-                delay += await ResWaitLoopAsync(hdr);
-            }
-            GAIN_SEND(hdr, tmpData.gain);
-            delay += await ResWaitLoopAsync(hdr);
-
-            INPUT_PHASE(hdr, tmpData.pol);
-            delay += await ResWaitLoopAsync(hdr);
-
-            int  EQbandNum = DSPdata.GetInputEQband(hdr);
-
-            if (hdr.GroupID > 0) {
-                ManageGroup.arrGroupDevice[hdr.GroupID].InputData[hdr.chindex].EQ = tmpData.EQ;
-                if (LinkNum > 0) {
-                    for (int i = 0; i < LinkNum; i++) {
-                        ManageGroup.arrGroupDevice[hdr.GroupID].InputData[chLink[i]].EQ = tmpData.EQ;
-                    }
-                }
-            }
-            else {
-                DSPdata.arrDevice[hdr.DeviceID].InputData[hdr.chindex].EQ = tmpData.EQ;
-                if (LinkNum > 0) {
-                    for (int i = 0; i < LinkNum; i++) {
-                        DSPdata.arrDevice[hdr.DeviceID].InputData[chLink[i]].EQ = tmpData.EQ;
-                    }
-                }
-            }
-
-
-            for (int i = 0; i < EQbandNum; i++) {
-                SEND_EQ(hdr, (ushort)i, kStruct.EQ_CMD.Q);
-                delay += await ResWaitLoopAsync(hdr);
-
-                SEND_EQ(hdr, (ushort)i, kStruct.EQ_CMD.FREQ);
-                delay += await ResWaitLoopAsync(hdr);
-
-                SEND_EQ(hdr, (ushort)i, kStruct.EQ_CMD.GAIN);
-                delay += await ResWaitLoopAsync(hdr);
-
-                SEND_EQ(hdr, (ushort)i, kStruct.EQ_CMD.TYPE);
-                delay += await ResWaitLoopAsync(hdr);
-            }
-            SEND_EQ(hdr, 0, kStruct.EQ_CMD.MASTER_BYPASS);
-            delay += await ResWaitLoopAsync(hdr);
+        public static void ImportDeviceInputData(kStruct.tag_module_header hdr, DataStruct.tag_new_input tmpData) {
+            Task.Run(() => ImportDeviceInputDataAsync(hdr, tmpData)).GetAwaiter().GetResult();
         }
 
         public static async Task ImportDeviceOutputDataAsync(kStruct.tag_module_header hdr, DataStruct.tag_new_output tmpData) {
