@@ -107,14 +107,15 @@ namespace SyvoRio.lib
         #region	--- PRIVATE ---
 
         /// <summary>
-        /// Builds the link choices from the channel count. Units with fewer than three channels get
+        /// Builds the link choices from the channel count. Units with fewer than two channels get
         /// an empty list, so no choice is offered. Example: 8 channels give 4 pairs and offer NOT
-        /// LINK and LINK A to D; 4 channels give 2 pairs and stop at LINK B.
+        /// LINK and LINK A to D; 4 channels give 2 pairs and stop at LINK B; 2 channels offer NOT
+        /// LINK and LINK A.
         /// </summary>
         private void CreateLinkList()
         {
             LinkItem_val.Clear();
-            if (TotalChannel < 3)
+            if (TotalChannel < 2)
             {
                 return;
             }
