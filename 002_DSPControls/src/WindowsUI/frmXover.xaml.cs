@@ -329,15 +329,22 @@ namespace DSP.Controls.WindowsUI
             // Counts pending high-pass changes. The timer sends once per tick however many
             // arrived, so a drag over many steps becomes few sends.
             HPFcount++;
-            // tmrCount is 0 only before the first idle tick or after the timer was disposed.
+            // tmrCount is 0 only while no timer runs; it is raised at once so later calls reuse
+            // the running timer.
             if (tmrCount == 0)
+            {
+                tmrCount = 1;
                 TickTimmer = new System.Threading.Timer(tmrTick, null, 0, 25);
+            }
         }
         private void SendLPF()
         {
             LPFcount++;
             if (tmrCount == 0)
+            {
+                tmrCount = 1;
                 TickTimmer = new System.Threading.Timer(tmrTick, null, 0, 25);
+            }
         }
         /// <summary>
         /// Sends at most one filter per tick, high-pass first. If both are pending, low-pass goes
@@ -347,19 +354,19 @@ namespace DSP.Controls.WindowsUI
         {
             if (HPFcount > 0)
             {
+                HPFcount = 0;
                 SyvoRio.lib.ManageDSP.OUTPUT_XOVER(modData, SyvoRio.lib.kStruct.EQ_CMD.EQ_XOVER_HPF);
                 if (EvnChangevalue != null)
                     EvnChangevalue(modData, chLink, 8, SyvoRio.lib.kStruct.EQ_CMD.EQ_XOVER_HPF);
-                HPFcount = 0;
                 return;
             }
             else
             if (LPFcount > 0)
             {
+                LPFcount = 0;
                 SyvoRio.lib.ManageDSP.OUTPUT_XOVER(modData, SyvoRio.lib.kStruct.EQ_CMD.EQ_XOVER_LPF);
                 if (EvnChangevalue != null)
                     EvnChangevalue(modData, chLink, 9, SyvoRio.lib.kStruct.EQ_CMD.EQ_XOVER_LPF);
-                LPFcount = 0;
                 return;
             }
             // Ticks with nothing to send are counted, and sends never reset the count. With no
