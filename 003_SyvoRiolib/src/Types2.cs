@@ -223,7 +223,8 @@ namespace SyvoRio.lib
         Gain,
         FilterType,
         Bypass,
-        MANUAL,
+        // XoverFilter steps its frequency by hand (arrow keys, wheel) under this name.
+        MANUAL = Freq,
     }
 
     /// <summary>
