@@ -31,6 +31,21 @@ namespace SyvoRio.lib.Tests
         }
 
         [Fact]
+        public void GainModel_BuildsWithAFloodTimeOfWholeSeconds()
+        {
+            int d = Stand.Device();
+            TimeSpan keep = pgmConfig.FloodTime;
+            // The setting box stores 1000 as 1 s: its millisecond component is 0.
+            pgmConfig.FloodTime = new TimeSpan(0, 0, 0, 0, 1000);
+            try
+            {
+                var gain = new ViewModels.Gain_DATA(new tag_module_header(d, 0, 0, IOside.INPUT));
+                Assert.NotNull(gain);
+            }
+            finally { pgmConfig.FloodTime = keep; }
+        }
+
+        [Fact]
         public void AuxGainReply_ReachesTheBlueArtEditorsAuxCase()
         {
             BlueArt(d =>
@@ -62,6 +77,38 @@ namespace SyvoRio.lib.Tests
                 Assert.True(Stand.Wait(() => Written(DataStruct.InputCmd.INPUT_AUX_MUTE) == mute), "AUX mute");
                 Assert.Equal(pol, Stand.S.In[0].pol);
             });
+        }
+
+        [Fact]
+        public void DelayKnobBypass_OnAnInput_ReachesTheInputChannel()
+        {
+            int d = Stand.Device();
+            DSPdata.arrDevice[d].InputData[0].Delay.bypass = 0;
+            byte outBypass = DSPdata.arrDevice[d].OutputData[0].Delay.bypass;
+            // DelayKnob's toggle on an input channel.
+            var dly = new ViewModels.Delay_DATA(new tag_module_header(d, 0, 0, IOside.INPUT));
+            Assert.False(dly.ToggleBypass);
+            dly.ToggleBypass = true;
+            Assert.Equal(1, DSPdata.arrDevice[d].InputData[0].Delay.bypass);
+            Assert.Equal(outBypass, DSPdata.arrDevice[d].OutputData[0].Delay.bypass);
+            Assert.True(Stand.Wait(() => Stand.S.In[0].Delay.bypass == 1), "input delay bypass");
+        }
+
+        [Fact]
+        public void DelayTyped_AboveTheLimit_IsCappedNotWrapped()
+        {
+            int d = Stand.Device();
+            ushort max = DSPdata.arrDevice[d].ModelData.Input_Delay;
+            DSPdata.arrDevice[d].ModelData.Input_Delay = 100;
+            try
+            {
+                // DelayKnob's text box: 700 ms typed where the limit is 100 ms.
+                var dly = new ViewModels.Delay_DATA(new tag_module_header(d, 1, 0, IOside.INPUT));
+                dly.SetDelay(700);
+                Assert.Equal(10000, DSPdata.arrDevice[d].InputData[1].Delay.ms);
+                Assert.True(Stand.Wait(() => Stand.S.In[1].Delay.ms == 10000), "capped delay sent");
+            }
+            finally { DSPdata.arrDevice[d].ModelData.Input_Delay = max; }
         }
 
         /// <summary>

@@ -55,6 +55,22 @@ namespace SyvoRio.lib.Tests
         }
 
         [Fact]
+        public void GroupPack_ReadBack_AllRecordsAndMembers()
+        {
+            int g1 = ManageGroup.AddNewGroup("PackA", "", "", Lib.ModelID);
+            int g2 = ManageGroup.AddNewGroup("PackB", "", "", Lib.ModelID);
+            ManageGroup.arrGroupDevice[g2].MemberData[0].MACstring = "11:22:33:44:55:66";
+            byte[] pack = ManageGroup.GroupDataPack();
+            int count = ManageGroup.groupCount;
+
+            ManageGroup.arrGroupDevice[g2].MemberData[0].MACstring = DefaultMAC;
+            // Every packed group is read back in place (same name and model), none added.
+            ManageGroup.LoadGroupData(pack);   // MainWindow.LoadGroupDataFile
+            Assert.Equal(count, ManageGroup.groupCount);
+            Assert.Equal("11:22:33:44:55:66", ManageGroup.arrGroupDevice[g2].MemberData[0].MACstring);
+        }
+
+        [Fact]
         public void FirmwareOTA_BarFollowsUpload_HandlerAddedOnce()
         {
             int d = Stand.Device();
