@@ -1259,7 +1259,7 @@ namespace SyvoRio.lib
             kStruct.tag_module_header hdr = (kStruct.tag_module_header)TConvert.BytesToStuct(bufData, 0, typeof(kStruct.tag_module_header));
             // The outer module header carries groupCount in DeviceID, as written by
             // GroupDataPack. Slot 0 is not packed, so the record count is one less.
-            int cunt = (int)hdr.DeviceID - 1;
+            int recordCount = (int)hdr.DeviceID - 1;
             bool NG = true;
             int tag_geqSize = Marshal.SizeOf(typeof(DataStruct.tag_geq));
             int tag_dynamicSize = Marshal.SizeOf(typeof(DataStruct.tag_dynamic_exp));
@@ -1271,7 +1271,7 @@ namespace SyvoRio.lib
             int tag_outputStructSize = Marshal.SizeOf(typeof(DataStruct.tag_new_output));
 
 
-            for (int n = 0; n < cunt; n++)
+            for (int n = 0; n < recordCount; n++)
             {
                 //  input
                 DataStruct.tag_new_input[] dataInput = new DataStruct.tag_new_input[0];
