@@ -1020,7 +1020,7 @@ namespace DSP.Controls.WindowsUI
             if (ip3.Text == "")
                 return;
             // An address that does not parse also aborts the save before anything is sent.
-            if (!IPAddress.TryParse(ip0.Text + "." + ip1.Text + "." + ip2.Text + "." + ip3.Text, out IPAddress checkedIP))
+            if (!IPAddress.TryParse(ip0.Text + "." + ip1.Text + "." + ip2.Text + "." + ip3.Text, out _))
                 return;
 
             // VBRICK4MD stores its sub model 1-based through SaveBlueArt, while other models store
