@@ -436,6 +436,28 @@ namespace DSP.Controls.DSPmodule
 
         }
 
+        /// <summary>
+        /// Parses one tap per value. A value that does not parse is shown and gives null, so the
+        /// loaded taps stay as they were.
+        /// </summary>
+        private static double[] ParseTaps(string[] values)
+        {
+            double[] parsed = new double[values.Length];
+            try
+            {
+                for (int i = 0; i < values.Length; i++)
+                {
+                    parsed[i] = Double.Parse(values[i]);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return null;
+            }
+            return parsed;
+        }
+
         private void LoadFile_Click(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
@@ -468,19 +490,9 @@ namespace DSP.Controls.DSPmodule
                     
                     // An empty file reaches this branch and leaves FIRdata empty but marked as
                     // loaded.
-                    double[] parsed = new double[lines.Length];
-                    try
-                    {
-                        for (int i = 0; i < lines.Length; i++)
-                        {
-                            parsed[i] = Double.Parse(lines[i]);
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        MessageBox.Show(ex.Message);
+                    double[] parsed = ParseTaps(lines);
+                    if (parsed == null)
                         return;
-                    }
                     FIRdata = parsed;
                    // The file name and the line count are shown as the tab count.
                    ShowFileData(dlg.FileName, lines.Length);
@@ -489,19 +501,9 @@ namespace DSP.Controls.DSPmodule
                     string[] fileFIR = lines[0].Split(',');
                     if (fileFIR.Length <= FIRtabs)
                     {
-                        double[] parsed = new double[fileFIR.Length];
-                        try
-                        {
-                            for (int i = 0; i < fileFIR.Length; i++)
-                            {
-                                parsed[i] = Double.Parse(fileFIR[i]);
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            MessageBox.Show(ex.Message);
+                        double[] parsed = ParseTaps(fileFIR);
+                        if (parsed == null)
                             return;
-                        }
                         FIRdata = parsed;
                         // The tab count shown is the number of comma-separated values.
                         ShowFileData(dlg.FileName, fileFIR.Length);
