@@ -32,14 +32,7 @@ namespace SyvoRio.lib.ViewModels
 					}
 					if (modData.IOside == IOside.EQ_TONE)
 					{
-						byte groupEqh = ManageGroup.arrGroupDevice[modData.GroupID].ModelData.Input_EQH;
-						tag_eq groupResult = new tag_eq();
-						groupResult.eqSection = new tag_eq.eq_attr[8];
-						for (int i = 0; i < 3; i++)
-						{
-							groupResult.eqSection[i] = ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH.eqSection[groupEqh + i];
-						}
-						return groupResult;
+						return ToneEQ(ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].EQH, ManageGroup.arrGroupDevice[modData.GroupID].ModelData.Input_EQH);
 					}
 					return ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].EQ;
 				}
@@ -55,22 +48,27 @@ namespace SyvoRio.lib.ViewModels
 				{
 					return DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].EQH;
 				}
-				// The tone equalizer is three bands taken from the input EQH array, starting at
-				// the index equal to the model's Input_EQH count, and copied into a fresh
-				// eight-slot section.
 				if (modData.IOside == IOside.EQ_TONE)
 				{
-					byte inputEqh = DSPdata.arrDevice[modData.DeviceID].ModelData.Input_EQH;
-					tag_eq result = new tag_eq();
-					result.eqSection = new tag_eq.eq_attr[8];
-					for (int i = 0; i < 3; i++)
-					{
-						result.eqSection[i] = DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].EQH.eqSection[inputEqh + i];
-					}
-					return result;
+					return ToneEQ(DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].EQH, DSPdata.arrDevice[modData.DeviceID].ModelData.Input_EQH);
 				}
 				return DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].EQ;
 			}
+		}
+
+		/// <summary>
+		/// The tone equalizer is three bands taken from the input EQH array, starting at the index
+		/// equal to the model's Input_EQH count, and copied into a fresh eight-slot section.
+		/// </summary>
+		private static tag_eq ToneEQ(tag_eq inputEQH, byte inputEqh)
+		{
+			tag_eq result = new tag_eq();
+			result.eqSection = new tag_eq.eq_attr[8];
+			for (int i = 0; i < 3; i++)
+			{
+				result.eqSection[i] = inputEQH.eqSection[inputEqh + i];
+			}
+			return result;
 		}
 
 		public int eqBandNum
