@@ -447,20 +447,12 @@ namespace DSP.Controls
             if (CurrentTableType == kStruct.TableType.DeviceTable)
             {
                 LoadDeviceTableHeader();
-                stkHeader.Children.Clear();
-                for (int c = 0; c < 9; c++)
-                {
-                    stkHeader.Children.Add(ColHeader[c]);
-                }
+                ShowHeaderLabels(9);
             }
             else if (CurrentTableType == kStruct.TableType.GroupTable)
             {
                 LoadGroupTableHeader();
-                stkHeader.Children.Clear();
-                for (int c = 0; c < ColHeader.Length; c++)
-                {
-                    stkHeader.Children.Add(ColHeader[c]);
-                }
+                ShowHeaderLabels(ColHeader.Length);
             }
             else if (CurrentTableType == kStruct.TableType.SettingTable)
             {
@@ -493,14 +485,22 @@ namespace DSP.Controls
                 
             }
             else {
-                stkHeader.Children.Clear();
-                for (int c = 0; c < ColHeader.Length; c++)
-                {
-                    stkHeader.Children.Add(ColHeader[c]);
-                }
+                ShowHeaderLabels(ColHeader.Length);
             }
 
             
+        }
+
+        /// <summary>
+        /// Puts the first count label headers in the header row, in place of what it held.
+        /// </summary>
+        private void ShowHeaderLabels(int count)
+        {
+            stkHeader.Children.Clear();
+            for (int c = 0; c < count; c++)
+            {
+                stkHeader.Children.Add(ColHeader[c]);
+            }
         }
 
         private void LoadDeviceTableHeader() {
