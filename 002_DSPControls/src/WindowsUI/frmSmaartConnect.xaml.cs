@@ -76,14 +76,14 @@ namespace DSP.Controls.WindowsUI
                 double[] firData;
                 try
                 {
-                string[] lines = System.IO.File.ReadAllLines(openFile.FileName, Encoding.UTF8);
-                firData = new double[lines.Length];
-                for (int i = 0; i < lines.Length; i++)
-                {
-                    // Each line must hold exactly one number in the current culture. A blank or
-                    // non-numeric line throws here.
-                    firData[i] = Convert.ToDouble(lines[i]);
-                }
+                    string[] lines = System.IO.File.ReadAllLines(openFile.FileName, Encoding.UTF8);
+                    firData = new double[lines.Length];
+                    for (int i = 0; i < lines.Length; i++)
+                    {
+                        // Each line must hold exactly one number in the current culture. A blank or
+                        // non-numeric line throws here.
+                        firData[i] = Convert.ToDouble(lines[i]);
+                    }
                 }
                 catch (Exception ex)
                 {
