@@ -308,17 +308,7 @@ namespace DSP.Controls
                                                              "LimitSegNum",
                                                              typeof(int),
                                                              typeof(ctrLevelMeter),
-                                                             new PropertyMetadata(DefaultLimitSegNum, SegNumChange));
-
-        private static void SegNumChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
-        {
-            ctrLevelMeter LevelMeter = obj as ctrLevelMeter;
-
-            if (LevelMeter != null)
-            {
-                LevelMeter.drawVU();
-            }
-        }
+                                                             new PropertyMetadata(DefaultLimitSegNum, LayoutChange));
         #endregion
 
         #region　Clip以上のセグメント数
@@ -339,7 +329,7 @@ namespace DSP.Controls
                                                              "ClipSegNum",
                                                              typeof(int),
                                                              typeof(ctrLevelMeter),
-                                                             new PropertyMetadata(DefaultClipSegNum, SegNumChange));
+                                                             new PropertyMetadata(DefaultClipSegNum, LayoutChange));
         #endregion
 
         #region VUのレベル
@@ -445,7 +435,11 @@ namespace DSP.Controls
             }
         }
 
-        private static void ReverseVUChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
+        /// <summary>
+        /// ReverseVU, ClipSegNum and LimitSegNum are read only when the blocks are built, so a
+        /// change of any of them rebuilds the meter.
+        /// </summary>
+        private static void LayoutChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             ctrLevelMeter LevelMeter = obj as ctrLevelMeter;
 
@@ -462,7 +456,7 @@ namespace DSP.Controls
                                                              "ReverseVU",
                                                              typeof(bool),
                                                              typeof(ctrLevelMeter),
-                                                             new FrameworkPropertyMetadata(DefaultReverseVU, FrameworkPropertyMetadataOptions.None, ReverseVUChange)
+                                                             new FrameworkPropertyMetadata(DefaultReverseVU, FrameworkPropertyMetadataOptions.None, LayoutChange)
                                                              );
         #endregion
 
@@ -613,7 +607,7 @@ namespace DSP.Controls
             // The top ClipSegNum blocks use the clip colour and the LimitSegNum blocks below them
             // use the limit colour. With 12 blocks, clip 2 and limit 3: blocks 10–11 are clip and
             // blocks 7–9 are limit. A change to ClipSegNum or LimitSegNum rebuilds through
-            // SegNumChange, so these positions follow it.
+            // LayoutChange, so these positions follow it.
             ClipBlockPos = BlockNumber - ClipSegNum;
             LimitBlockPos = ClipBlockPos - LimitSegNum;
 
