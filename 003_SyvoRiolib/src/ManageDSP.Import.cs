@@ -55,7 +55,6 @@ namespace SyvoRio.lib {
 
         private static void SendCurrentLimiter(kStruct.tag_module_header hdr, kStruct.Device_Model targetModel) {
             int OutputNum = targetModel.Output_DSP;
-            int delay = 0;
             // The model picks one of two limiter formats. ADAU1452_LIMIT sends a whole dynamics
             // block per channel in one call. DSP_LIMIT sends four separate parameters, each
             // followed by a wait for the device reply.
