@@ -234,7 +234,7 @@ namespace DSP.Controls.DSPmodule
         }
         private void cmdMute_Click(object sender, RoutedEventArgs e)
         {
-            HAdata.Mute = kMUTE.MUTE;
+            HAdata.Mute = kMUTE.FLIP;
             bMuteTag = HAdata.MuteStyle;
             OnPropertyChanged(nameof(bMuteTag));
         }
