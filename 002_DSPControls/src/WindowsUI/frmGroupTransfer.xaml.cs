@@ -68,14 +68,14 @@ namespace DSP.Controls.WindowsUI
             // The event is raised before Close, so handlers run while the window is still open; it
             // closes even with no subscriber.
             if (evnTransValue != null)
-                evnTransValue(Transfer_TYPE.DeviceToGroup);
+                evnTransValue(Transfer_TYPE.GroupToDevice);
             Close();
         }
 
         private void cmdD2G_Click(object sender, RoutedEventArgs e)
         {
             if (evnTransValue != null)
-                evnTransValue(Transfer_TYPE.GroupToDevice);
+                evnTransValue(Transfer_TYPE.DeviceToGroup);
             Close();
         }
     }
