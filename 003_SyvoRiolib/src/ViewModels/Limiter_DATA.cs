@@ -674,13 +674,14 @@ public class Limiter_DATA : INotifyPropertyChanged
         if (PeakThreshCount > 0)
         {
             // The flag skips this parameter while a send of it is already under way in an
-            // overlapping tick. The counter is cleared only after the send returns.
+            // overlapping tick. The counter is cleared before the send, so a change counted during
+            // the send goes out on a later tick.
             if (!sndPeakThresh)
             {
                 sndPeakThresh = true;
+                PeakThreshCount = 0;
                 ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.PEAK_ThreshHold, peakThresh_val);
                 sndPeakThresh = false;
-                PeakThreshCount = 0;
             }
         }
         else if (PeakHoldCount > 0)
@@ -688,9 +689,9 @@ public class Limiter_DATA : INotifyPropertyChanged
             if (!sndPeakHold)
             {
                 sndPeakHold = true;
+                PeakHoldCount = 0;
                 ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.PEAK_Hold, (short)peakHold_val);
                 sndPeakHold = false;
-                PeakHoldCount = 0;
             }
         }
         else if (PeakDecayCount > 0)
@@ -698,9 +699,9 @@ public class Limiter_DATA : INotifyPropertyChanged
             if (!sndPeakDecay)
             {
                 sndPeakDecay = true;
+                PeakDecayCount = 0;
                 ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.PEAK_Decay, (short)peakDecay_val);
                 sndPeakDecay = false;
-                PeakDecayCount = 0;
             }
         }
         else if (RMSthreshCount > 0)
@@ -708,9 +709,9 @@ public class Limiter_DATA : INotifyPropertyChanged
             if (!sndRMSthresh)
             {
                 sndRMSthresh = true;
+                RMSthreshCount = 0;
                 ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.RMS_ThreshHold, rmsThresh_val);
                 sndRMSthresh = false;
-                RMSthreshCount = 0;
             }
         }
         else if (RMStcCount > 0)
@@ -718,9 +719,9 @@ public class Limiter_DATA : INotifyPropertyChanged
             if (!sndRMStc)
             {
                 sndRMStc = true;
+                RMStcCount = 0;
                 ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.RMS_TC, (short)rmsTC_val);
                 sndRMStc = false;
-                RMStcCount = 0;
             }
         }
         else if (RMSdecayCount > 0)
@@ -728,9 +729,9 @@ public class Limiter_DATA : INotifyPropertyChanged
             if (!sndRMSdecay)
             {
                 sndRMSdecay = true;
+                RMSdecayCount = 0;
                 ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.RMS_Decay, (short)rmsDecay_val);
                 sndRMSdecay = false;
-                RMSdecayCount = 0;
             }
         }
         else

@@ -563,12 +563,12 @@ namespace SyvoRio.lib.ViewModels
                 {
                     {
                         // The flag keeps an overlapping tick from sending the same level twice
-                        // while one send is in progress; the count is cleared only after the send
-                        // returns.
+                        // while one send is in progress; the count is cleared before the send, so
+                        // a change counted during it goes out on a later tick.
                         SendingGain = true;
+                        GainCount = 0;
                         ManageDSP.GAIN_SEND(modData);
                         SendingGain = false;
-                        GainCount = 0;
                     }
                 }
             }
@@ -578,9 +578,9 @@ namespace SyvoRio.lib.ViewModels
                 {
                     {
                         SendingDelay = true;
+                        DelayCount = 0;
                         ManageDSP.DELAY_SEND(modData);
                         SendingDelay = false;
-                        DelayCount = 0;
                     }
                 }
             }

@@ -541,15 +541,15 @@ namespace SyvoRio.lib.ViewModels
                 if (SendingHPF == false)
                 {
                     SendingHPF = true;
+                    // The counter is cleared before the send, so a step counted during the send
+                    // goes out on a later tick.
+                    HPF_Count = 0;
                    
                     // The device gets the value current at send time, not the value at each step,
                     // so steps in between are never sent on their own.
                     ManageDSP.OUTPUT_XOVER(modData, kStruct.EQ_CMD.HP_FREQ);
                         
                     SendingHPF = false;
-                    // The counter is cleared after the send, so a step counted during the send is
-                    // dropped and does not trigger a second send.
-                    HPF_Count = 0;
                 }
             }
             else if (LPF_Count > 0)
@@ -557,11 +557,11 @@ namespace SyvoRio.lib.ViewModels
                 if (SendingLPF == false)
                 {
                     SendingLPF = true;
+                    LPF_Count = 0;
                     
                     ManageDSP.OUTPUT_XOVER(modData, kStruct.EQ_CMD.LP_FREQ);
                         
                     SendingLPF = false;
-                    LPF_Count = 0;
                 }
             }
             else
