@@ -397,6 +397,39 @@ public partial class ManageDSP : ConnDSP
                 }
             }
         }
+        else if(mod == MODULE_TYPE.DELAY)
+        {
+            if(hdr.GroupID > 0)
+            {
+                if(hdr.IOside == IOside.INPUT)
+                {
+                    ManageGroup.arrGroupDevice[hdr.GroupID].InputData[hdr.chindex].Delay = copyDelay(tmp_DSP_Param.delay);
+                    for(int i = 0; i < chanells.Length; i++)
+                        ManageGroup.arrGroupDevice[hdr.GroupID].InputData[chanells[i]].Delay = copyDelay(tmp_DSP_Param.delay);
+                }
+                else if(hdr.IOside == IOside.OUTPUT)
+                {
+                    ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[hdr.chindex].Delay = copyDelay(tmp_DSP_Param.delay);
+                    for(int i = 0; i < chanells.Length; i++)
+                        ManageGroup.arrGroupDevice[hdr.GroupID].OutputData[chanells[i]].Delay = copyDelay(tmp_DSP_Param.delay);
+                }
+            }
+            else
+            {
+                if(hdr.IOside == IOside.INPUT)
+                {
+                    DSPdata.arrDevice[hdr.DeviceID].InputData[hdr.chindex].Delay = copyDelay(tmp_DSP_Param.delay);
+                    for(int i = 0; i < chanells.Length; i++)
+                        DSPdata.arrDevice[hdr.DeviceID].InputData[chanells[i]].Delay = copyDelay(tmp_DSP_Param.delay);
+                }
+                else if(hdr.IOside == IOside.OUTPUT)
+                {
+                    DSPdata.arrDevice[hdr.DeviceID].OutputData[hdr.chindex].Delay = copyDelay(tmp_DSP_Param.delay);
+                    for(int i = 0; i < chanells.Length; i++)
+                        DSPdata.arrDevice[hdr.DeviceID].OutputData[chanells[i]].Delay = copyDelay(tmp_DSP_Param.delay);
+                }
+            }
+        }
         else if(mod == MODULE_TYPE.CHANNEL_MODULE)
         {
         }

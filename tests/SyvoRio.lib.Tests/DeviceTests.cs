@@ -154,6 +154,11 @@ namespace SyvoRio.lib.Tests
             ManageDSP.PasteParam(Out(d, 1), MODULE_TYPE.EQ_PARA);
             ManageDSP.SEND_EQ_ALL(Out(d, 1));
             Assert.True(Stand.Wait(() => S.Out[1].EQ.eqSection[4].gain == -30));
+
+            DSPdata.arrDevice[d].OutputData[0].Delay.ms = 1234;
+            ManageDSP.CopyParam(Out(d, 0), MODULE_TYPE.DELAY);
+            ManageDSP.PasteParam(Out(d, 1), MODULE_TYPE.DELAY);
+            Assert.Equal(1234, DSPdata.arrDevice[d].OutputData[1].Delay.ms);
         }
 
         [Fact]
