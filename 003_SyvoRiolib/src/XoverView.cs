@@ -115,11 +115,13 @@ namespace SyvoRio.lib.ViewModels
                 //원본
                 if (modData.GroupID > 0)
                 {
-                    ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.bypass = value;
+                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.highpass.bypass = value;
+                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.bypass = value;
                 }
                 else
                 {
-                    DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.bypass = value;
+                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.highpass.bypass = value;
+                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.bypass = value;
                 }
                 //변경
                 if (chLink.Length > 0)
@@ -127,9 +129,15 @@ namespace SyvoRio.lib.ViewModels
                     for (var i = 0; i < chLink.Length; i++)
                     {
                         if (modData.GroupID > 0)
-                            ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.bypass = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.highpass.bypass = value;
+                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.bypass = value;
+                        }
                         else
-                            DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.bypass = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.highpass.bypass = value;
+                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.bypass = value;
+                        }
                     }
                 }
                 // ButtonContext depends on this value whenever xovType selects the high-pass.
@@ -149,11 +157,13 @@ namespace SyvoRio.lib.ViewModels
                 //원본
                 if (modData.GroupID > 0)
                 {
-                    ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.freq = value;
+                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.highpass.freq = value;
+                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.freq = value;
                 }
                 else
                 {
-                    DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.freq = value;
+                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.highpass.freq = value;
+                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.freq = value;
                 }
                 //변경
                 if (chLink.Length > 0)
@@ -161,9 +171,15 @@ namespace SyvoRio.lib.ViewModels
                     for (var i = 0; i < chLink.Length; i++)
                     {
                         if (modData.GroupID > 0)
-                            ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.freq = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.highpass.freq = value;
+                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.freq = value;
+                        }
                         else
-                            DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.freq = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.highpass.freq = value;
+                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.freq = value;
+                        }
                     }
                 }
                 OnPropertyChanged("FreqContext");
@@ -182,11 +198,13 @@ namespace SyvoRio.lib.ViewModels
                 //원본
                 if (modData.GroupID > 0)
                 {
-                    ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.type = value;
+                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.highpass.type = value;
+                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.type = value;
                 }
                 else
                 {
-                    DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.type = value;
+                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.highpass.type = value;
+                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.type = value;
                 }
                 //변경
                 if (chLink.Length > 0)
@@ -194,9 +212,15 @@ namespace SyvoRio.lib.ViewModels
                     for (var i = 0; i < chLink.Length; i++)
                     {
                         if (modData.GroupID > 0)
-                            ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.type = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.highpass.type = value;
+                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.type = value;
+                        }
                         else
-                            DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.type = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.highpass.type = value;
+                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.type = value;
+                        }
                     }
                 }
             }
@@ -213,11 +237,13 @@ namespace SyvoRio.lib.ViewModels
                 //원본
                 if (modData.GroupID > 0)
                 {
-                    ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.bypass = value;
+                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.lowpass.bypass = value;
+                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.bypass = value;
                 }
                 else
                 {
-                    DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.bypass = value;
+                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.lowpass.bypass = value;
+                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.bypass = value;
                 }
                 //변경
                 if (chLink.Length > 0)
@@ -225,9 +251,15 @@ namespace SyvoRio.lib.ViewModels
                     for (var i = 0; i < chLink.Length; i++)
                     {
                         if (modData.GroupID > 0)
-                            ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.bypass = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.lowpass.bypass = value;
+                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.bypass = value;
+                        }
                         else
-                            DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.bypass = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.lowpass.bypass = value;
+                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.bypass = value;
+                        }
                     }
                 }
                 // ButtonContext depends on this value whenever xovType selects the low-pass.
@@ -247,11 +279,13 @@ namespace SyvoRio.lib.ViewModels
                 //원본
                 if (modData.GroupID > 0)
                 {
-                    ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.freq = value;
+                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.lowpass.freq = value;
+                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.freq = value;
                 }
                 else
                 {
-                    DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.freq = value;
+                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.lowpass.freq = value;
+                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.freq = value;
                 }
                 //변경
                 if (chLink.Length > 0)
@@ -259,9 +293,15 @@ namespace SyvoRio.lib.ViewModels
                     for (var i = 0; i < chLink.Length; i++)
                     {
                         if (modData.GroupID > 0)
-                            ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.freq = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.lowpass.freq = value;
+                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.freq = value;
+                        }
                         else
-                            DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.freq = value; ;
+                        {
+                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.lowpass.freq = value;
+                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.freq = value; ;
+                        }
                     }
                 }
                 OnPropertyChanged("FreqContext");
@@ -279,11 +319,13 @@ namespace SyvoRio.lib.ViewModels
                 //원본
                 if (modData.GroupID > 0)
                 {
-                    ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.type = value;
+                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.lowpass.type = value;
+                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.type = value;
                 }
                 else
                 {
-                    DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.type = value;
+                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.lowpass.type = value;
+                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.type = value;
                 }
                 //변경
                 if (chLink.Length > 0)
@@ -291,9 +333,15 @@ namespace SyvoRio.lib.ViewModels
                     for (var i = 0; i < chLink.Length; i++)
                     {
                         if (modData.GroupID > 0)
-                            ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.type = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.lowpass.type = value;
+                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.type = value;
+                        }
                         else
-                            DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.type = value;
+                        {
+                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.lowpass.type = value;
+                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.type = value;
+                        }
                     }
                 }
             }

@@ -111,6 +111,18 @@ namespace SyvoRio.lib.Tests
             finally { DSPdata.arrDevice[d].ModelData.Input_Delay = max; }
         }
 
+        [Fact]
+        public void CrossoverView_OnAnInput_WritesTheInputsHighPass()
+        {
+            int d = Stand.Device();
+            DSPdata.arrDevice[d].InputData[0].HPF.highpass.freq = 10;
+            ushort outFreq = DSPdata.arrDevice[d].OutputData[0].XOVER.highpass.freq;
+            var xov = new ViewModels.XoverView(new tag_module_header(d, 0, 0, IOside.INPUT), 8);
+            xov.HPFfreq = 77;
+            Assert.Equal(77, xov.HPFfreq);
+            Assert.Equal(outFreq, DSPdata.arrDevice[d].OutputData[0].XOVER.highpass.freq);
+        }
+
         /// <summary>
         /// Runs with the stand-in's device typed BlueArt: the library keeps AUX replies only for a
         /// BlueArt unit, the type the model list gives.
