@@ -332,8 +332,9 @@ namespace SyvoRio.lib.ViewModels
             }
             set
             {
-                // Any value other than FLIP writes 0x00, so only FLIP can produce 0x01 here.
-                byte val = 0x00;
+                // BYPASS (0) and UNBYPASS (1) are stored as given; FLIP turns a stored 0 into 1 and
+                // anything else into 0.
+                byte val = (byte)value;
                 if (value == kBYPASS.FLIP)
                 {
                     if ((byte)InsertBypass == 0) val = 0x01;
