@@ -234,7 +234,7 @@ namespace SyvoRio.lib
         public void Start(int TabNumber)
         {
             this.State = ProcessState.Start;
-            this.TabValue = TabNumber;
+            this.TabValue = 100f / TabNumber;
             Clear();
         }
         public void SetTabNumber(int tab)

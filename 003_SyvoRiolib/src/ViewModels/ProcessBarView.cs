@@ -95,10 +95,10 @@ namespace SyvoRio.lib.ViewModels
         }
         public void Start(int TabNumber)
         {
-            // Here TabValue is the step size itself, not a share of 100. Clear leaves TabValue
-            // alone, so the value set here survives.
+            // As in SetTabNumber, TabNumber steps fill the bar. Clear leaves TabValue alone, so
+            // the value set here survives.
             State = ProcessState.Start;
-            TabValue = TabNumber;
+            TabValue = 100f / TabNumber;
             Clear();
         }
         public void SetTabNumber(int tab)
