@@ -183,7 +183,7 @@ namespace SyvoRio.lib
 
                 try
                 {
-                    OCFres = client.UploadValues("http://" + kStruct.servIP + kStruct.servPath + "senddb.php", post_data);
+                    OCFres = client.UploadValues("https://" + kStruct.servIP + kStruct.servPath + "senddb.php", post_data);
                 }
                 catch (Exception e)
                 {
@@ -516,7 +516,7 @@ namespace SyvoRio.lib
 
                 try
                 {
-                    SaveFWData(client.UploadValues("http://" + kStruct.servIP + kStruct.servPath + "senddb.php", post_data), FWid);
+                    SaveFWData(client.UploadValues("https://" + kStruct.servIP + kStruct.servPath + "senddb.php", post_data), FWid);
                 }
                 catch (Exception e)
                 {
