@@ -305,9 +305,10 @@ namespace SyvoRio.lib
             XOVER_HP_EDIT,
             XOVER_HP_HIGH,
             XOVER_HP_LOW,
-            OP_HighPassL,
-            OP_LSBPassL,
             OP_LSEnableL,
+            // HightPassFilter's names for the high-pass frequency and bypass commands.
+            OP_HighPassL = HP_FREQ,
+            OP_LSBPassL = HP_BYPASS,
         }
 
         /// <summary>

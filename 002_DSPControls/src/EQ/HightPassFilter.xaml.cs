@@ -184,7 +184,7 @@ namespace DSP.Controls.EQ
             // Stopping first means the next knob move opens a new debounce window instead of being
             // dropped.
             tmrHPFfreq.Stop();
-            SyvoRio.lib.ManageDSP.OUTPUT_XOVER(modData.GroupID, modData.DeviceID, IOside.INPUT, modData.chindex, 0,
+            SyvoRio.lib.ManageDSP.OUTPUT_XOVER(modData.GroupID, modData.DeviceID, modData.IOside, modData.chindex, 0,
                                                SyvoRio.lib.kStruct.EQ_CMD.OP_HighPassL);
             // Listeners get the linked channels so they can refresh every channel that just
             // changed.
@@ -250,7 +250,7 @@ namespace DSP.Controls.EQ
                 cmdBypass.Tag = "eq_off_small"; HPFparam.ByPass = 1;
             }
             HPFdata = f;
-            SyvoRio.lib.ManageDSP.OUTPUT_XOVER(modData.GroupID, modData.DeviceID, SyvoRio.lib.kStruct.IOside.INPUT,
+            SyvoRio.lib.ManageDSP.OUTPUT_XOVER(modData.GroupID, modData.DeviceID, modData.IOside,
                                                modData.chindex, 0,
                                                SyvoRio.lib.kStruct.EQ_CMD.OP_LSBPassL);
             if (evnDataChange != null) evnDataChange(chLink, SyvoRio.lib.kStruct.MODULE_TYPE.FILTER);
