@@ -204,6 +204,7 @@ namespace DSP.Controls.WindowsUI
             tmrRefUpdate.Interval = TimeSpan.FromMilliseconds(500);
             tmrRefUpdate.Tick += TmrRefUpdate_Tick;
             tmrRefUpdate.Start();
+            Closed += (s, e) => tmrRefUpdate.Stop();
         }
         private void TmrRefUpdate_Tick(object sender, EventArgs e)
         {
