@@ -145,12 +145,22 @@ namespace DSP.Controls.Dynamics
             if (ctrl != null)
             {
                 ctrl.DynamicLevleType = (DrawerType)args.NewValue;
-                // Noise0dB gets its range here at once, while other types get theirs at the next
-                // render.
+                // Each type gets its range here at once, the same range OnRender sets, so a
+                // threshold set before the next render is clamped to the right range.
                 if (ctrl.DynamicLevleType == DrawerType.Noise0dB)
                 {
                     ctrl.MinDB = -90;
                     ctrl.MaxDB = 0;
+                }
+                else if (ctrl.DynamicLevleType == DrawerType.Comp24DB)
+                {
+                    ctrl.MinDB = -30;
+                    ctrl.MaxDB = 24;
+                }
+                else
+                {
+                    ctrl.MinDB = -70;
+                    ctrl.MaxDB = 18;
                 }
                 ctrl.Redraw();
             }
@@ -172,9 +182,8 @@ namespace DSP.Controls.Dynamics
             if (ctrl != null)
             {
                 int new_val = (int)args.NewValue;
-                // The clamp uses MinDB and MaxDB from the last render, which are -30 and 0 before
-                // the first render. Only Noise0dB updates them at once on a type change, so after
-                // switching to another type the previous range applies until the next render.
+                // The clamp uses the range of the current type: MinDB and MaxDB start at the
+                // default type's range and follow each type change.
                 if (new_val > ctrl.MaxDB)
                 {
                     new_val = ctrl.MaxDB;
@@ -265,8 +274,8 @@ namespace DSP.Controls.Dynamics
         #endregion
         string[] strMark;
         int[] valMark;
-        public int MinDB = -30;
-        public int MaxDB;
+        public int MinDB = -70;
+        public int MaxDB = 18;
         double wd, ht;
         double GapX = 16, GapY = 10;
         public DynamicDrawer()
