@@ -30,6 +30,7 @@ namespace DSP.Controls.WindowsUI
             UpdateAlive.Tick += updateAlive_Tick;
             UpdateAlive.Interval = new TimeSpan(0, 0, 0, 0, 100);
             UpdateAlive.Start();
+            Closed += (s, e) => UpdateAlive.Stop();
 
             UpdateTemp();
         }
