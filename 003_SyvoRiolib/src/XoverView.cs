@@ -113,31 +113,13 @@ namespace SyvoRio.lib.ViewModels
             set
             {
                 //원본
-                if (modData.GroupID > 0)
-                {
-                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.highpass.bypass = value;
-                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.bypass = value;
-                }
-                else
-                {
-                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.highpass.bypass = value;
-                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.bypass = value;
-                }
+                XoverAt(modData.chindex).highpass.bypass = value;
                 //변경
                 if (chLink.Length > 0)
                 {
                     for (var i = 0; i < chLink.Length; i++)
                     {
-                        if (modData.GroupID > 0)
-                        {
-                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.highpass.bypass = value;
-                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.bypass = value;
-                        }
-                        else
-                        {
-                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.highpass.bypass = value;
-                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.bypass = value;
-                        }
+                        XoverAt(chLink[i]).highpass.bypass = value;
                     }
                 }
                 // ButtonContext depends on this value whenever xovType selects the high-pass.
@@ -155,31 +137,13 @@ namespace SyvoRio.lib.ViewModels
             set
             {
                 //원본
-                if (modData.GroupID > 0)
-                {
-                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.highpass.freq = value;
-                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.freq = value;
-                }
-                else
-                {
-                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.highpass.freq = value;
-                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.freq = value;
-                }
+                XoverAt(modData.chindex).highpass.freq = value;
                 //변경
                 if (chLink.Length > 0)
                 {
                     for (var i = 0; i < chLink.Length; i++)
                     {
-                        if (modData.GroupID > 0)
-                        {
-                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.highpass.freq = value;
-                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.freq = value;
-                        }
-                        else
-                        {
-                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.highpass.freq = value;
-                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.freq = value;
-                        }
+                        XoverAt(chLink[i]).highpass.freq = value;
                     }
                 }
                 OnPropertyChanged("FreqContext");
@@ -196,31 +160,13 @@ namespace SyvoRio.lib.ViewModels
             set
             {
                 //원본
-                if (modData.GroupID > 0)
-                {
-                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.highpass.type = value;
-                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.highpass.type = value;
-                }
-                else
-                {
-                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.highpass.type = value;
-                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.highpass.type = value;
-                }
+                XoverAt(modData.chindex).highpass.type = value;
                 //변경
                 if (chLink.Length > 0)
                 {
                     for (var i = 0; i < chLink.Length; i++)
                     {
-                        if (modData.GroupID > 0)
-                        {
-                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.highpass.type = value;
-                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.highpass.type = value;
-                        }
-                        else
-                        {
-                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.highpass.type = value;
-                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.highpass.type = value;
-                        }
+                        XoverAt(chLink[i]).highpass.type = value;
                     }
                 }
             }
@@ -235,31 +181,13 @@ namespace SyvoRio.lib.ViewModels
             set
             {
                 //원본
-                if (modData.GroupID > 0)
-                {
-                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.lowpass.bypass = value;
-                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.bypass = value;
-                }
-                else
-                {
-                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.lowpass.bypass = value;
-                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.bypass = value;
-                }
+                XoverAt(modData.chindex).lowpass.bypass = value;
                 //변경
                 if (chLink.Length > 0)
                 {
                     for (var i = 0; i < chLink.Length; i++)
                     {
-                        if (modData.GroupID > 0)
-                        {
-                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.lowpass.bypass = value;
-                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.bypass = value;
-                        }
-                        else
-                        {
-                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.lowpass.bypass = value;
-                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.bypass = value;
-                        }
+                        XoverAt(chLink[i]).lowpass.bypass = value;
                     }
                 }
                 // ButtonContext depends on this value whenever xovType selects the low-pass.
@@ -277,31 +205,13 @@ namespace SyvoRio.lib.ViewModels
             set
             {
                 //원본
-                if (modData.GroupID > 0)
-                {
-                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.lowpass.freq = value;
-                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.freq = value;
-                }
-                else
-                {
-                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.lowpass.freq = value;
-                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.freq = value;
-                }
+                XoverAt(modData.chindex).lowpass.freq = value;
                 //변경
                 if (chLink.Length > 0)
                 {
                     for (var i = 0; i < chLink.Length; i++)
                     {
-                        if (modData.GroupID > 0)
-                        {
-                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.lowpass.freq = value;
-                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.freq = value;
-                        }
-                        else
-                        {
-                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.lowpass.freq = value;
-                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.freq = value; ;
-                        }
+                        XoverAt(chLink[i]).lowpass.freq = value;
                     }
                 }
                 OnPropertyChanged("FreqContext");
@@ -317,31 +227,13 @@ namespace SyvoRio.lib.ViewModels
             set
             {
                 //원본
-                if (modData.GroupID > 0)
-                {
-                    if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].HPF.lowpass.type = value;
-                    else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].XOVER.lowpass.type = value;
-                }
-                else
-                {
-                    if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[modData.chindex].HPF.lowpass.type = value;
-                    else DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].XOVER.lowpass.type = value;
-                }
+                XoverAt(modData.chindex).lowpass.type = value;
                 //변경
                 if (chLink.Length > 0)
                 {
                     for (var i = 0; i < chLink.Length; i++)
                     {
-                        if (modData.GroupID > 0)
-                        {
-                            if (modData.IOside == IOside.INPUT) ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[i]].HPF.lowpass.type = value;
-                            else ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[i]].XOVER.lowpass.type = value;
-                        }
-                        else
-                        {
-                            if (modData.IOside == IOside.INPUT) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].HPF.lowpass.type = value;
-                            else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].XOVER.lowpass.type = value;
-                        }
+                        XoverAt(chLink[i]).lowpass.type = value;
                     }
                 }
             }
@@ -421,6 +313,20 @@ namespace SyvoRio.lib.ViewModels
         /// for outputs. It reads the group copy when GroupID is above 0. Any other IOside keeps the
         /// previous XoverData.
         /// </summary>
+        /// <summary>
+        /// The stored crossover of channel ch on this view's side: an input's own HPF, any other
+        /// side's XOVER, in the group copy when GroupID is above 0 and in the device otherwise.
+        /// </summary>
+        ref DataStruct.tag_crossover XoverAt(int ch)
+        {
+            if (modData.GroupID > 0)
+            {
+                if (modData.IOside == IOside.INPUT) return ref ManageGroup.arrGroupDevice[modData.GroupID].InputData[ch].HPF;
+                return ref ManageGroup.arrGroupDevice[modData.GroupID].OutputData[ch].XOVER;
+            }
+            if (modData.IOside == IOside.INPUT) return ref DSPdata.arrDevice[modData.DeviceID].InputData[ch].HPF;
+            return ref DSPdata.arrDevice[modData.DeviceID].OutputData[ch].XOVER;
+        }
         void GetXovData()
         {
             if (modData.GroupID > 0)
