@@ -145,23 +145,9 @@ namespace DSP.Controls.Dynamics
             if (ctrl != null)
             {
                 ctrl.DynamicLevleType = (DrawerType)args.NewValue;
-                // Each type gets its range here at once, the same range OnRender sets, so a
-                // threshold set before the next render is clamped to the right range.
-                if (ctrl.DynamicLevleType == DrawerType.Noise0dB)
-                {
-                    ctrl.MinDB = -90;
-                    ctrl.MaxDB = 0;
-                }
-                else if (ctrl.DynamicLevleType == DrawerType.Comp24DB)
-                {
-                    ctrl.MinDB = -30;
-                    ctrl.MaxDB = 24;
-                }
-                else
-                {
-                    ctrl.MinDB = -70;
-                    ctrl.MaxDB = 18;
-                }
+                // Each type gets its range here at once, so a threshold set before the next render
+                // is clamped to the right range.
+                ctrl.SetRange();
                 ctrl.Redraw();
             }
         }
@@ -182,8 +168,8 @@ namespace DSP.Controls.Dynamics
             if (ctrl != null)
             {
                 int new_val = (int)args.NewValue;
-                // The clamp uses the range of the current type: MinDB and MaxDB start at the
-                // default type's range and follow each type change.
+                // The clamp uses the range of the current type, which SetRange gives MinDB and
+                // MaxDB at construction and on each type change.
                 if (new_val > ctrl.MaxDB)
                 {
                     new_val = ctrl.MaxDB;
@@ -274,12 +260,13 @@ namespace DSP.Controls.Dynamics
         #endregion
         string[] strMark;
         int[] valMark;
-        public int MinDB = -70;
-        public int MaxDB = 18;
+        public int MinDB = -30;
+        public int MaxDB;
         double wd, ht;
         double GapX = 16, GapY = 10;
         public DynamicDrawer()
         {
+            SetRange();
         }
         /// <summary>
         /// While this is true, property changes do not request a repaint. Call Redraw after
@@ -303,10 +290,19 @@ namespace DSP.Controls.Dynamics
 
             // A Pen with no brush fills the background without an outline.
             dc.DrawRectangle(BackBrush, new Pen(), new Rect(cPoint(0,0), cPoint(wd,ht)));
-            // MinDB, MaxDB and the grid marks are reset from DynamicLevleType on every render, so
-            // values written to the public fields last only until then. The ranges are Noise0dB
-            // -90 to 0, Comp24DB -30 to 24, and -70 to 18 for any other type. MaxDB - MinDB must
-            // stay nonzero for the scale mapping.
+            SetRange();
+
+            DrawGrid(dc);
+            DrawLine(dc);
+        }
+        /// <summary>
+        /// MinDB, MaxDB and the grid marks are reset from DynamicLevleType at construction, on each
+        /// type change and on every render, so values written to the public fields last only until
+        /// then. The ranges are Noise0dB -90 to 0, Comp24DB -30 to 24, and -70 to 18 for any other
+        /// type. MaxDB - MinDB must stay nonzero for the scale mapping.
+        /// </summary>
+        void SetRange()
+        {
             if (DynamicLevleType == DrawerType.Noise0dB)
             {
                 MinDB = -90;
@@ -325,9 +321,6 @@ namespace DSP.Controls.Dynamics
                 MaxDB = 18;
                 valMark = val18dbMark;
             }
-
-            DrawGrid(dc);
-            DrawLine(dc);
         }
         protected void DrawGrid(DrawingContext dc)
         {
