@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace SyvoRio.lib;
 
@@ -315,7 +316,7 @@ public partial class ManageDSP : ConnDSP
     /// 변경된 hdr의 PEQ 전체를 device에 전송한다.
     /// </summary>
     /// <param name="hdr"></param>
-    public static async void SEND_EQ_ALL(kStruct.tag_module_header hdr)
+    public static async Task SEND_EQ_ALL(kStruct.tag_module_header hdr)
     {
         // The progress bar is sized to eqBand * 5 + 1: five commands for each band plus the final
         // master bypass, e.g. 8 bands give 41.
@@ -834,7 +835,7 @@ public partial class ManageDSP : ConnDSP
     /// <param name="DeviceID"></param>
     /// <param name="EQHdata"></param>
     /// <param name="ChangeBypass"></param>
-    public static void SEND_EQH(int DeviceID, DataStruct.tag_eq EQHdata, bool ChangeBypass)
+    public static async void SEND_EQH(int DeviceID, DataStruct.tag_eq EQHdata, bool ChangeBypass)
     {
         bool flag = false;
         //! 기능이 바뀔 때 Unmute 상태이면 잠시 Mute 한다.
@@ -852,8 +853,8 @@ public partial class ManageDSP : ConnDSP
             DSPdata.arrDevice[DeviceID].OutputData[i].EQH = EQHdata;
         }
         // Channel 0 in the header is enough because the EQH send loops over all output channels
-        // itself.
-        ManageDSP.SEND_EQ_ALL(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQH));
+        // itself. The send is awaited, so the device stays muted until every band is out.
+        await ManageDSP.SEND_EQ_ALL(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQH));
         if (ChangeBypass)
         {
             // The master bypass is sent only when the caller asks for it.
@@ -871,7 +872,7 @@ public partial class ManageDSP : ConnDSP
     /// <param name="DeviceID"></param>
     /// <param name="EQHdata"></param>
     /// <param name="ChangeBypass"></param>
-    public static void SEND_EQHin(int DeviceID, DataStruct.tag_eq EQHdata, bool ChangeBypass)
+    public static async void SEND_EQHin(int DeviceID, DataStruct.tag_eq EQHdata, bool ChangeBypass)
     {
         bool flag = false;
         //! 기능이 바뀔 때 Unmute 상태이면 잠시 Mute 한다.
@@ -888,8 +889,8 @@ public partial class ManageDSP : ConnDSP
             DSPdata.arrDevice[DeviceID].InputData[i].EQH = EQHdata;
         }
         // Channel 0 in the header is enough because the EQHin send loops over all input channels
-        // itself.
-        ManageDSP.SEND_EQ_ALL(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQHin));
+        // itself. The send is awaited, so the device stays muted until every band is out.
+        await ManageDSP.SEND_EQ_ALL(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQHin));
         if (ChangeBypass)
         {
             ManageDSP.SEND_EQ(new kStruct.tag_module_header(DeviceID, 0, 0, kStruct.IOside.EQHin), 0, kStruct.EQ_CMD.MASTER_BYPASS);

@@ -81,5 +81,22 @@ namespace SyvoRio.lib.Tests
             Assert.True(Stand.Wait(() => S.ParamTable.TryGetValue(((byte)DataStruct.ProcID.ID_EQ, (byte)DataStruct.PeqCmd.EQ_GAIN,
                 (short)IOside.EQ_TONE, 0, 1), out var c) && c.val[3] == -42), "panel EQ send");
         }
+
+        [Fact]
+        public void EQHWindow_InputSent_DeviceStaysMutedUntilTheBandsAreIn()
+        {
+            int d = Stand.Device();
+            ManageDSP.SYS_MUTE(d, kMUTE.UNMUTE);
+            Assert.True(Stand.Wait(() => S.SysMute == kMUTE.UNMUTE && DSPdata.arrDevice[d].DSPstatus.sys_mute == kMUTE.UNMUTE), "start");
+            DataStruct.tag_eq eqh = ManageDSP.copyEQ(DSPdata.arrDevice[d].InputData[0].EQH);
+            short gain = (short)(S.In[1].EQH.eqSection[2].gain + 11);
+            eqh.eqSection[2].gain = gain;
+
+            // frmDSPicoEQH's input side, loaded from a file (MainWindow.LoadEQFile).
+            ManageDSP.SEND_EQHin(d, eqh, true);
+            Assert.Equal(kMUTE.MUTE, DSPdata.arrDevice[d].Parameter.sys_mute);
+            Assert.True(Stand.Wait(() => DSPdata.arrDevice[d].Parameter.sys_mute == kMUTE.UNMUTE && S.SysMute == kMUTE.UNMUTE), "not unmuted");
+            Assert.Equal(gain, S.In[1].EQH.eqSection[2].gain);
+        }
     }
 }
