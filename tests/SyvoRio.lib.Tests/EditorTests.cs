@@ -123,6 +123,21 @@ namespace SyvoRio.lib.Tests
             Assert.Equal(outFreq, DSPdata.arrDevice[d].OutputData[0].XOVER.highpass.freq);
         }
 
+        [Fact]
+        public void InsertEQ_OnAPortOutput_HasTheOutputInsertsBands()
+        {
+            int d = Stand.Device();
+            Device_SubModel[] keep = DeviceSubModelLIB;
+            // The server's sub model table: a PEQ8 insert on the port inputs, a PEQ4 on the outputs.
+            DeviceSubModelLIB = new[] { new Device_SubModel { ModelID = Lib.ModelID, SubModelID = (byte)DSPdata.arrDevice[d].DeviceDetail.SubModel,
+                Port_Input_Insert = Plugin_Insert_TYPE.PEQ8, Port_Output_Insert = Plugin_Insert_TYPE.PEQ4 } };
+            try
+            {
+                Assert.Equal(4, new ViewModels.EQ_Master_DATA(new tag_module_header(d, 0, 0, IOside.INSERT_PORT_OUTPUT)).eqBandNum);
+            }
+            finally { DeviceSubModelLIB = keep; }
+        }
+
         /// <summary>
         /// Runs with the stand-in's device typed BlueArt: the library keeps AUX replies only for a
         /// BlueArt unit, the type the model list gives.

@@ -547,15 +547,17 @@ namespace SyvoRio.lib.ViewModels
 					else if (modData.IOside == kStruct.IOside.EQHin) return ManageGroup.arrGroupDevice[modData.GroupID].ModelData.Input_EQH;
 					else if (modData.IOside == kStruct.IOside.EQH) return ManageGroup.arrGroupDevice[modData.GroupID].ModelData.Output_EQH;
 					else if (modData.IOside == kStruct.IOside.EQ_TONE) return 3;
-					else if (modData.IOside == kStruct.IOside.INSERT_PORT_INPUT)
+					else if (modData.IOside == kStruct.IOside.INSERT_PORT_INPUT || modData.IOside == kStruct.IOside.INSERT_PORT_OUTPUT)
 					{
 						// The insert type comes from the submodel looked up by the full header, in
 						// the group branch as well.
 						kStruct.Device_SubModel arrPortModel = DSPdata.GETsubModelData(modData);
-						if (arrPortModel.Port_Input_Insert == kStruct.Plugin_Insert_TYPE.PEQ4) return 4;
-						else if (arrPortModel.Port_Input_Insert == kStruct.Plugin_Insert_TYPE.PEQ8) return 8;
-						else if (arrPortModel.Port_Input_Insert == kStruct.Plugin_Insert_TYPE.GEQ15) return 15;
-						else if (arrPortModel.Port_Input_Insert == kStruct.Plugin_Insert_TYPE.GEQ31) return 31;
+						// A port output takes its own insert type.
+						kStruct.Plugin_Insert_TYPE insert = modData.IOside == kStruct.IOside.INSERT_PORT_INPUT ? arrPortModel.Port_Input_Insert : arrPortModel.Port_Output_Insert;
+						if (insert == kStruct.Plugin_Insert_TYPE.PEQ4) return 4;
+						else if (insert == kStruct.Plugin_Insert_TYPE.PEQ8) return 8;
+						else if (insert == kStruct.Plugin_Insert_TYPE.GEQ15) return 15;
+						else if (insert == kStruct.Plugin_Insert_TYPE.GEQ31) return 31;
 						else return 0;
 					}
 					else return ManageGroup.arrGroupDevice[modData.GroupID].ModelData.Output_EQ;
@@ -566,13 +568,15 @@ namespace SyvoRio.lib.ViewModels
 				else if (modData.IOside == kStruct.IOside.EQHin) return DSPdata.arrDevice[modData.DeviceID].ModelData.Input_EQH;
 				else if (modData.IOside == kStruct.IOside.EQH) return DSPdata.arrDevice[modData.DeviceID].ModelData.Output_EQH;
 				else if (modData.IOside == kStruct.IOside.EQ_TONE) return 3;
-				else if (modData.IOside == kStruct.IOside.INSERT_PORT_INPUT)
+				else if (modData.IOside == kStruct.IOside.INSERT_PORT_INPUT || modData.IOside == kStruct.IOside.INSERT_PORT_OUTPUT)
 				{
 					kStruct.Device_SubModel arrPortModel = DSPdata.GETsubModelData(modData);
-					if (arrPortModel.Port_Input_Insert == kStruct.Plugin_Insert_TYPE.PEQ4) return 4;
-					else if (arrPortModel.Port_Input_Insert == kStruct.Plugin_Insert_TYPE.PEQ8) return 8;
-					else if (arrPortModel.Port_Input_Insert == kStruct.Plugin_Insert_TYPE.GEQ15) return 15;
-					else if (arrPortModel.Port_Input_Insert == kStruct.Plugin_Insert_TYPE.GEQ31) return 31;
+					// A port output takes its own insert type.
+					kStruct.Plugin_Insert_TYPE insert = modData.IOside == kStruct.IOside.INSERT_PORT_INPUT ? arrPortModel.Port_Input_Insert : arrPortModel.Port_Output_Insert;
+					if (insert == kStruct.Plugin_Insert_TYPE.PEQ4) return 4;
+					else if (insert == kStruct.Plugin_Insert_TYPE.PEQ8) return 8;
+					else if (insert == kStruct.Plugin_Insert_TYPE.GEQ15) return 15;
+					else if (insert == kStruct.Plugin_Insert_TYPE.GEQ31) return 31;
 					else return 0;
 				}
 				else return DSPdata.arrDevice[modData.DeviceID].ModelData.Output_EQ;
