@@ -20,8 +20,8 @@ namespace SyvoRio.lib.ViewModels
 		public int[] chLink;
 		/// <summary>
 		/// When true, both setters go straight to the device harmonic EQ whatever GroupID is. Only
-		/// EQHin and EQH write on the channel itself. Linked channels then always get the output
-		/// harmonic EQ.
+		/// EQHin and EQH write on the channel itself. Linked channels then get the harmonic EQ of
+		/// the same side: input for EQHin, output otherwise.
 		/// </summary>
 		public bool EQH;
 		// Represents the EQ section of the channel strip.
@@ -204,9 +204,10 @@ namespace SyvoRio.lib.ViewModels
 					{
 						if (EQH)
 						{
-							// In harmonic mode, linked channels are always written on the output
-							// side, even when IOside is EQHin.
-							DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH = value;
+							// In harmonic mode, linked channels get the harmonic EQ of the
+							// channel's own side.
+							if (modData.IOside == kStruct.IOside.EQHin) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH = value;
+							else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH = value;
 						}
 						else if (modData.GroupID > 0)
 						{
@@ -459,7 +460,8 @@ namespace SyvoRio.lib.ViewModels
 					{
 						if (EQH)
 						{
-							DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH.bypass = (byte)value;
+							if (modData.IOside == kStruct.IOside.EQHin) DSPdata.arrDevice[modData.DeviceID].InputData[chLink[i]].EQH.bypass = (byte)value;
+							else DSPdata.arrDevice[modData.DeviceID].OutputData[chLink[i]].EQH.bypass = (byte)value;
 						}
 						else if (modData.GroupID > 0)
 						{
