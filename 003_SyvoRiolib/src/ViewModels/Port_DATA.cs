@@ -210,12 +210,18 @@ namespace SyvoRio.lib.ViewModels
                 {
                     for (int i = 0; i < chLink.Length; i++)
                     {
-                        // Unlike the other setters, linked indices here are used directly in the
-                        // same-side array, with no split between analog and digital ports.
-                        if (modData.IOside == IOside.PORT_ANA_INPUT) DSPdata.arrDetail[modData.DeviceID].PortInputAnalog[chLink[i]].trim_level = value;
-                        else if (modData.IOside == IOside.PORT_ANA_OUTPUT) DSPdata.arrDetail[modData.DeviceID].PortOutputAnalog[chLink[i]].trim_level = value;
-                        else if (modData.IOside == IOside.PORT_DIGITAL_INPUT) DSPdata.arrDetail[modData.DeviceID].PortInputDigital[chLink[i]].trim_level = value;
-                        else DSPdata.arrDetail[modData.DeviceID].PortOutputDigital[chLink[i]].trim_level = value;
+                        // As in the other setters, linked indices below the analog count are
+                        // analog ports and the rest are digital ports.
+                        if (modData.IOside == IOside.PORT_ANA_INPUT || modData.IOside == IOside.PORT_DIGITAL_INPUT)
+                        {
+                            if (chLink[i] < devModel.input_port_analog) DSPdata.arrDetail[modData.DeviceID].PortInputAnalog[chLink[i]].trim_level = value;
+                            else DSPdata.arrDetail[modData.DeviceID].PortInputDigital[chLink[i] - devModel.input_port_analog].trim_level = value;
+                        }
+                        else if (modData.IOside == IOside.PORT_ANA_OUTPUT || modData.IOside == IOside.PORT_DIGITAL_OUTPUT)
+                        {
+                            if (chLink[i] < devModel.output_port_analog) DSPdata.arrDetail[modData.DeviceID].PortOutputAnalog[chLink[i]].trim_level = value;
+                            else DSPdata.arrDetail[modData.DeviceID].PortOutputDigital[chLink[i] - devModel.output_port_analog].trim_level = value;
+                        }
                     }
                 }
             }
