@@ -102,13 +102,9 @@ namespace DSP.Controls
             
         }
 
-        /// <summary>
-        /// The name registered here differs from the CLR property name, so XAML bindings and styles
-        /// must use the registered name to reach this property.
-        /// </summary>
         public static readonly DependencyProperty BlockNumberProperty =
                                                DependencyProperty.Register(
-                                                             "BloackNumber",
+                                                             "BlockNumber",
                                                              typeof(int),
                                                              typeof(ctrLevelMeter),
                                                              new FrameworkPropertyMetadata(DefaultBloackNum,
