@@ -2732,7 +2732,9 @@ namespace Digit_DSP_wpf
             }
             else
             {
-                frmPicoRackGroupEdit[id].Focus();
+                // The open editor belongs to the thread that made it, so it is brought forward
+                // through cmdUpdate, as the device editors are.
+                frmPicoRackGroupEdit[id].cmdUpdate(MODULE_TYPE.ViewPUTSHOW);
             }
         }
         private void EditGroupParameter(int id)
