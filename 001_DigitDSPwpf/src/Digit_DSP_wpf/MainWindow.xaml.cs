@@ -2812,6 +2812,8 @@ namespace Digit_DSP_wpf
         {
 
             ctrEditHeader.UpdateData(hdr);
+            // Taken off first, so a block opened again leaves one handler.
+            ctrEditHeader.evnTools -= CMDtools;
             ctrEditHeader.evnTools += CMDtools;
             // The lag time label appears once a block is opened and is not hidden again here.
             bShowLagTime = true;
