@@ -43,6 +43,10 @@ namespace DSP.Controls.ControlBlock
         /// </summary>
         public int rxNum;
         /// <summary>
+        /// Number of transmit channels, the rows on the right side.
+        /// </summary>
+        public int txNum;
+        /// <summary>
         /// Index of this device's first route line in DnetMAP; set by DnetMAP.
         /// </summary>
         public int rxOffset;
@@ -149,6 +153,7 @@ namespace DSP.Controls.ControlBlock
                 foreach (tag_DnetChannel tx in dev.txChanData)
                     stkTX.Children.Add(ChannelRow(tx.ChannelName, HorizontalAlignment.Right));
                 rxNum = dev.rxChanData.Length;
+                txNum = dev.txChanData.Length;
                 int rows = System.Math.Max(dev.rxChanData.Length, dev.txChanData.Length);
                 Height = HeaderHeight - RowHeight / 2 + rows * RowHeight + 4;
                 endPos = new Point(pos.X + Width, pos.Y + Height);

@@ -619,9 +619,10 @@ namespace DSP.Controls.ControlBlock
                 return -1;
 
             // Adding half a row before dividing rounds to the nearest row. At 30 pixels below the
-            // header, (30 + 8) / 16 gives row 2. Rows are bounded by rxNum on both sides.
+            // header, (30 + 8) / 16 gives row 2. Rows are bounded by rxNum on the left (receive)
+            // side and by txNum on the right (transmit) side.
             int devCH = (int)((p.Y - devDNET[devID].pos.Y - HeaderHeight + txtBlockHeight / 2) / txtBlockHeight);
-            if (devCH >= devDNET[devID].rxNum)
+            if (devCH >= (getIOSide(devID, p) == IOside.RIGHT ? devDNET[devID].txNum : devDNET[devID].rxNum))
                 return -1;
             if (devCH < 0)
                 devCH = -1;
