@@ -245,13 +245,10 @@ namespace SyvoRio.lib
         /// <param name="GainStr"></param>
         public void gainString(String GainStr)
         {
-            // A string that fails to parse leaves 0, so 0 dB is sent. Parsing uses the current
-            // culture.
+            // Parsing uses the current culture; text that does not parse changes and sends
+            // nothing.
             double d_gain=0;
-            try
-            {
-                d_gain = Double.Parse(GainStr);
-            }catch { }
+            if (!Double.TryParse(GainStr, out d_gain)) return;
             Int16 ngain = (Int16)(d_gain * 100);
             // This sends at once and bypasses the throttling timer.
             ManageDSP.GAIN_SEND(modData, ngain);
