@@ -857,5 +857,14 @@ namespace DSP.Controls.WindowsUI
 
         }
         #endregion
+
+        protected override void OnClosed(EventArgs e)
+        {
+            // Every way out (header exit, CLOSE, ClosedStart) ends here, as in frmPicoRACK: the
+            // timer stops and the static theme event lets go of the closed window.
+            UpdateCtrVU.Stop();
+            Themes.ThemeControl.evnThemeChangeX -= ThemeChange;
+            base.OnClosed(e);
+        }
     }
 }
