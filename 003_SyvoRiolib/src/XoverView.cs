@@ -309,11 +309,6 @@ namespace SyvoRio.lib.ViewModels
         }
 
         /// <summary>
-        /// Reloads XoverData for this channel, from InputData HPF for inputs and OutputData XOVER
-        /// for outputs. It reads the group copy when GroupID is above 0. Any other IOside keeps the
-        /// previous XoverData.
-        /// </summary>
-        /// <summary>
         /// The stored crossover of channel ch on this view's side: an input's own HPF, any other
         /// side's XOVER, in the group copy when GroupID is above 0 and in the device otherwise.
         /// </summary>
@@ -327,6 +322,11 @@ namespace SyvoRio.lib.ViewModels
             if (modData.IOside == IOside.INPUT) return ref DSPdata.arrDevice[modData.DeviceID].InputData[ch].HPF;
             return ref DSPdata.arrDevice[modData.DeviceID].OutputData[ch].XOVER;
         }
+        /// <summary>
+        /// Reloads XoverData for this channel, from InputData HPF for inputs and OutputData XOVER
+        /// for outputs. It reads the group copy when GroupID is above 0. Any other IOside keeps the
+        /// previous XoverData.
+        /// </summary>
         void GetXovData()
         {
             if (modData.GroupID > 0)
